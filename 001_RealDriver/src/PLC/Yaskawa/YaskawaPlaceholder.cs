@@ -1,0 +1,9 @@
+namespace PLC.Yaskawa
+{
+    /// <summary>
+    /// Declares no members, so it carries no state or behaviour.
+    /// </summary>
+    public class YaskawaPlaceholder
+    {
+    }
+}

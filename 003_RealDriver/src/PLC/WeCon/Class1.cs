@@ -1,0 +1,9 @@
+namespace PLC.WeCon;
+
+/// <summary>
+/// Has no members and adds no behaviour.
+/// </summary>
+public class Class1
+{
+
+}

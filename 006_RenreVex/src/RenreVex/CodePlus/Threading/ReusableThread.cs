@@ -1,0 +1,86 @@
+using System;
+using System.Threading;
+
+namespace RenreVex.CodePlus.Threading
+{
+    public class ReusableThread : BaseReusableThread
+    {
+        private readonly Thread innerThread;
+        private readonly AutoResetEvent resetEvent;
+        /// <summary>
+        /// The thread starts at once and parks on the event until Start is called or the idle
+        /// timeout expires.
+        /// </summary>
+        public ReusableThread()
+        {
+            resetEvent = new AutoResetEvent(false);
+            innerThread = new Thread(InnerLifecycleHandler);
+            innerThread.Start();
+        }
+        public override void Start()
+        {
+            if (IsFree)
+            {
+                lock (runningLocker)
+                {
+                    resetEvent.Set();
+                }
+                return;
+            }
+            throw new InvalidOperationException($"The {nameof(ReusableThread)} is currently unavailable and in the {State} state");
+        }
+        public override void Dispose()
+        {
+            base.Dispose();
+            // Interrupt wakes the thread from a blocking call so it can observe the Disposed
+            // state.
+            innerThread.Interrupt();
+        }
+        protected override void InnerLifecycleHandler()
+        {
+            while (!IsDisposed)
+            {
+                // No signal within IdleTimeoutPeriod ms makes the worker dispose itself and raise
+                // IdleTimeout.
+                if (!resetEvent.WaitOne((int)IdleTimeoutPeriod))
+                {
+                    Dispose();
+                    RaiseIdleTimeout(this, new EventArgs());
+                    break;
+                }
+                if (IsDisposed)
+                    return;
+                State = ReusableState.Busy;
+                lock (runningLocker)
+                {
+                    TaskDelegation?.RaiseTaskStarted(TaskDelegation, new EventArgs());
+                    CompletedEventArgs cea;
+                    try
+                    {
+                        TaskDelegation?.TaskAction?.Invoke();
+                        cea = new CompletedEventArgs();
+                    }
+                    catch (ThreadInterruptedException)
+                    {
+                        cea = new CompletedEventArgs();
+                    }
+                    catch (Exception ex)
+                    {
+                        cea = new CompletedEventArgs(ex);
+                    }
+                    try
+                    {
+                        // Exceptions from Completed handlers are swallowed so the loop keeps
+                        // running.
+                        TaskDelegation?.RaiseTaskCompleted(TaskDelegation, cea);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    // Free is set only after the Completed handlers return.
+                    State = ReusableState.Free;
+                }
+            }
+        }
+    }
+}

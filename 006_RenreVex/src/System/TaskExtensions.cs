@@ -1,0 +1,39 @@
+using System;
+
+using System.Threading.Tasks;
+
+
+
+namespace System
+
+{
+
+    public static class TaskExtensions
+
+    {
+
+        /// <summary>
+        /// The callback is registered and the same task is returned without waiting. Reading Result
+        /// inside the callback rethrows if the task faulted or was cancelled.
+        /// </summary>
+        public static Task<T> WaitResult<T>(this Task<T> task, Action<TaskStatus, T> callback)
+
+        {
+
+            if (callback == null)
+
+            {
+
+                throw new ArgumentNullException(nameof(callback));
+
+            }
+
+            task.GetAwaiter().OnCompleted(() => callback(task.Status, task.Result));
+
+            return task;
+
+        }
+
+    }
+
+}

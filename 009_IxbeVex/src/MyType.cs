@@ -1,0 +1,9 @@
+namespace IxbeVex
+{
+    /// <summary>
+    /// 模板文件
+    /// </summary>
+    internal class MyType
+    {
+    }
+}

@@ -1,0 +1,248 @@
+using System;
+using System.Net.Cache;
+using Notify.DingTalk.Model;
+using Notify.WeChat;
+using Notify.WeChat.Model;
+using Opc.Ua;
+using IxbeVex;
+
+namespace JalmeBex
+{
+    /// <summary>
+    /// Sends queued notify messages one at a time. READY takes a message, SEND_KFMSG sends it, and
+    /// GET_TOKEN renews the access token and then returns to SEND_KFMSG.
+    /// </summary>
+    public class StateMachineNotifyWeChat : StateMachineNotifyBase
+    {
+        public enum ENUM_STATUS_WECHAT
+        {
+            UNKNOWN = 0, // 无效
+            CHECK_AUTH = 1,
+            CHECK_AUTH_FAILED = 2,
+            READY = 3,
+            SEND_KFMSG = 4,
+            GET_TOKEN = 5,
+            STOP = 6,
+        }
+
+        public static StateMachineNotifyWeChat Instance { get; set; }
+        public ENUM_STATUS_WECHAT Status { get; set; } = ENUM_STATUS_WECHAT.UNKNOWN;
+
+        //全局变量 所有消息通知控制机，用一个单元管理就可以了，只根据用户的范围发不同的消息
+        private IxbeVex.MyWeChat m_self = null;
+
+        public StateMachineNotifyWeChat()
+        {
+            // Every new instance replaces the static Instance, so it always refers to the most
+            // recently constructed state machine.
+            Instance = this;//静态全局实例
+            CurItem = null;
+            CurReTryTimes = 0;
+            // With the maximum at 0, a single failed token fetch ends GET_TOKEN and the send is
+            // tried again.
+            ReGetTokenTimesMax = 0;
+            CurGetTokenTimes = 0;
+            Enable = false;
+        }
+        ~StateMachineNotifyWeChat()
+        {
+
+        }
+
+        public void StartWork()
+        {
+            Status = ENUM_STATUS_WECHAT.READY;
+            Enable = true;
+        }
+
+        public void StopWork()
+        {
+            Enable = false;//终止服务
+        }
+
+        /// <summary>
+        /// 初始化服务
+        /// </summary>
+        public void InitService()
+        {           
+            StartWork();
+        }
+
+
+
+
+        public void task_work(System.Threading.CancellationToken token, MyNotify device)
+        {
+            MyLogger.Warn("start notify:  " + device.Name);
+
+            System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
+            try
+            {
+
+                // Throws if the device is not a MyWeChat. The outer catch logs it and the task
+                // ends without entering the loop.
+                m_self = (MyWeChat)device;
+                myNotify = m_self;
+
+
+                InitService();
+
+                while (!token.IsCancellationRequested)
+                {
+                    try
+                    {
+                        sw.Reset();
+                        sw.Start();
+
+                        Run();
+
+                        ClearForNewDay();
+
+                    }
+                    catch (System.Exception ex)
+                    {
+                        MyLogger.Error(ex.Message);
+                        if (ex.InnerException != null)
+                        {
+                            MyLogger.Error(ex.InnerException.ToString());
+                        }
+                        System.Threading.Thread.Sleep(1000);//避免发送消息太快
+                    }
+                    finally
+                    {
+
+                        sw.Stop();
+                        // The 300 ms and 500 ms sleeps inside Run count toward this 3000 ms
+                        // threshold.
+                        if (sw.ElapsedMilliseconds > 3000)
+                        {
+                            MyLogger.Warn($"{device.Name} cycle time too long : {sw.ElapsedMilliseconds} ms");
+                        }
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                MyLogger.Error(ex.Message);
+            }
+
+            MyLogger.Warn("exit task notify:  " + device.Name);
+        }
+
+
+
+
+        //暂时没用到超时时间
+
+        /// <summary>
+        /// 对于微信需要细分的状态太多， 独立出来 没用到 连接服务器 断开连接 重连等等工作
+        /// </summary>
+        public bool Run()
+        {
+            switch (Status)
+            {
+                case ENUM_STATUS_WECHAT.READY:
+                    myMsgMsg = Dequeue();
+                    if (myMsgMsg == null)
+                    {
+                        // The queue is empty, so wait before polling again to keep the loop from
+                        // spinning.
+                        System.Threading.Thread.Sleep(300);
+                    }
+                    else
+                    {
+                        Status = ENUM_STATUS_WECHAT.SEND_KFMSG;
+                        // The retry count is per message and restarts for each dequeued message.
+                        CurReTryTimes = 0;
+                    }
+                    break;
+
+                case ENUM_STATUS_WECHAT.SEND_KFMSG:
+                    {
+                        MyLogger.Info("ENUM_STATUS_WECHAT.SEND_KFMSG");
+                        int rt = m_self.do_SendMessage(myMsgMsg);
+
+                        if (rt == 0)
+                        {
+                            SetSendSuccess(myMsgMsg);
+                            Status = ENUM_STATUS_WECHAT.READY;
+                            break;
+                        }
+
+                        // Token errors go to GET_TOKEN without incrementing CurReTryTimes, so they
+                        // do not use up the message's retries.
+                        switch (rt)
+                        {
+                            case 40001: //invalid credential, access_token is invalid or not latest  
+                            case 41001: //missing access_token parameter
+                            case 40014: //invalid access_token           
+                            case 42001: //access_token expired         
+                                Status = ENUM_STATUS_WECHAT.GET_TOKEN;
+                                CurGetTokenTimes = 0;
+                                break;
+                            default:
+                                {
+                                    CurReTryTimes++;//重试次数
+
+                                    // The first send is not counted. With ReTryTimes = 3 there are
+                                    // up to 4 sends: the fourth failure makes CurReTryTimes 4 > 3
+                                    // and the message is marked failed.
+                                    if (CurReTryTimes > this.myNotify.ReTryTimes)
+                                    {
+                                        myMsgMsg = SetSendFail(myMsgMsg,  CurReTryTimes);//发送失败                                    
+                                        Status = ENUM_STATUS_WECHAT.READY;
+                                    }
+                                    else
+                                    {
+                                        MyLogger.Error($"send fail , will re send {CurReTryTimes}/{this.myNotify.ReTryTimes}");
+
+                                        Status = ENUM_STATUS_WECHAT.SEND_KFMSG;//继续发送 啥也不需要动
+                                        System.Threading.Thread.Sleep(500);
+                                    }
+
+                                }
+                                break;
+                        }
+                    }
+                    break;
+
+
+                case ENUM_STATUS_WECHAT.GET_TOKEN:
+                    {
+                        MyLogger.Info("ENUM_STATUS_WECHAT.GET_TOKEN");
+
+                        m_self.sWxToken = m_self.do_GetTocken();
+                        // An empty string is treated as a failed fetch.
+                        if (m_self.sWxToken != "")
+                        {
+                            Status = ENUM_STATUS_WECHAT.SEND_KFMSG;//继续发送
+                        }
+                        else
+                        {
+                            CurGetTokenTimes++;
+                            // With ReGetTokenTimesMax = N there are at most N + 1 fetches before
+                            // the send is tried again without a new token.
+                            if (CurGetTokenTimes > this.ReGetTokenTimesMax)  //避免死循环的控制
+                            {
+                                Status = ENUM_STATUS_WECHAT.SEND_KFMSG;//继续发送 但是大大概率 还是会失败的                            
+                            }
+                            else //继续执行 在这里sleep吧 有的地方请求太快会影响判断
+                            {                           
+                                string txt = string.Format("re get tocken {0}/{1}", CurGetTokenTimes, ReGetTokenTimesMax);
+                                MyLogger.Info(txt);
+
+                                Status = ENUM_STATUS_WECHAT.GET_TOKEN;
+
+                                System.Threading.Thread.Sleep(500);
+                            }
+                        }
+                    }
+                    break;
+            }
+
+            return true;
+        }
+
+
+    }
+}

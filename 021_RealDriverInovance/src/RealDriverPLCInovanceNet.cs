@@ -1,0 +1,388 @@
+using System;
+using System.Collections.Generic;
+using HslCommunication;
+using HslCommunication.Core.Pipe;
+using HslCommunication.Profinet.Inovance;
+using IxbeVex;
+
+namespace RealDriver.Inovance;
+/// <summary>
+/// Driver for one device reached over TCP. BulkInit builds the client and its pipe, Connect opens
+/// it, BulkReadDevice reads every configured tag one request at a time, and Close ends the
+/// connection.
+/// </summary>
+public class RealDriverPLCInovanceNet : RealDriverBase
+{
+    public static int OneBulkMaxBytes = 100;
+
+    InovanceTcpNet InnerDriver;
+    List<MyReadPair> AllReadList;
+    MyDevicePLCInovanceNet myDevice;
+
+    public override bool BulkInit(MyDevice device)
+    {
+        // The device must be a MyDevicePLCInovanceNet. With any other type the as-cast yields null
+        // and reading DataFormat below throws NullReferenceException.
+        myDevice = device as MyDevicePLCInovanceNet;
+
+
+        InnerDriver = new InovanceTcpNet();
+
+        InnerDriver.DataFormat = myDevice.DataFormat;
+        InnerDriver.Station = myDevice.Station;
+        // Addresses are treated as zero-based for every device here. The serial-over-TCP driver
+        // takes this setting from the device instead.
+        InnerDriver.AddressStartWithZero = true;
+        InnerDriver.DataFormat = myDevice.DataFormat;
+        InnerDriver.Series = myDevice.PlcType;
+
+        // Connect and receive each wait up to 5000 ms, and there is no sleep between send and
+        // receive. The persistent connection keeps one socket open across all tag reads of a
+        // cycle.
+        PipeTcpNet pipe = new PipeTcpNet(myDevice.IP, myDevice.Port);
+        pipe.ConnectTimeOut = 5000;
+        pipe.ReceiveTimeOut = 5000;
+        pipe.SleepTime = 0;
+        pipe.SocketKeepAliveTime = -1;
+        pipe.IsPersistentConnection = true;
+        InnerDriver.CommunicationPipe = pipe;
+
+
+        // BulkReadDevice reads through InnerDriverBase, so it must point at this client before the
+        // first read.
+        InnerDriverBase = InnerDriver;
+
+        return true;
+    }
+
+
+    public override bool BulkReadDevice()
+    {
+        //遍历PLCGroup
+        foreach (MyGroup csGroup in myDevice.GroupList.Values)
+        {
+            foreach (MyTag tag in csGroup.TagList.Values)
+            {
+                // Local time to the second, taken before the read. It is stamped on success and on
+                // failure alike, so it marks the last attempt, not the last good value.
+                string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                // A DataType with no case below is never read. Its counters, timestamp and
+                // ErrorCode stay as they were.
+                switch (tag.DataType)
+                {
+                    case DataType.BOOL:
+                        {
+                            // tag.Value must already hold an OperateResult of the matching type,
+                            // or value is null and the assignment below throws.
+                            OperateResult<bool> value = tag.Value as OperateResult<bool>;
+                            // On failure Content is left untouched, so the previous good value
+                            // stays readable next to ErrorCode -1.
+                            OperateResult<bool> op = InnerDriverBase.ReadBool(tag.AddrValue);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                            }
+                        }
+                        break;
+                    case DataType.BYTE:
+                        {
+                            OperateResult<byte> value = tag.Value as OperateResult<byte>;
+                            // Only the first byte of the returned buffer is stored.
+                            OperateResult<byte[]> op = InnerDriverBase.Read(tag.AddrValue, 1);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content[0];
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                            }
+                        }
+                        break;
+                    case DataType.SBYTE:
+                        {
+                            OperateResult<sbyte> value = tag.Value as OperateResult<sbyte>;
+                            OperateResult<byte[]> op = InnerDriverBase.Read(tag.AddrValue, 1);
+                            if (op.IsSuccess)
+                            {
+                                // The cast keeps the bit pattern, so a raw 200 is stored as -56.
+                                value.Content = (sbyte)op.Content[0];
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                            }
+                        }
+                        break;
+                    case DataType.SHORT:
+                        {
+                            OperateResult<short> value = tag.Value as OperateResult<short>;
+                            OperateResult<short> op = InnerDriverBase.ReadInt16(tag.AddrValue);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                            }
+                        }
+                        break;
+                    case DataType.USHORT:
+                        {
+                            OperateResult<ushort> value = tag.Value as OperateResult<ushort>;
+                            OperateResult<ushort> op = InnerDriverBase.ReadUInt16(tag.AddrValue);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                                // Of all the types in this switch, only USHORT copies the
+                                // library's failure message into the tag.
+                                value.Message = op.Message;
+                            }
+                        }
+                        break;
+                    case DataType.INT:
+                        {
+                            OperateResult<int> value = tag.Value as OperateResult<int>;
+                            OperateResult<int> op = InnerDriverBase.ReadInt32(tag.AddrValue);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                            }
+                        }
+                        break;
+                    case DataType.UINT:
+                        {
+                            OperateResult<uint> value = tag.Value as OperateResult<uint>;
+                            OperateResult<uint> op = InnerDriverBase.ReadUInt32(tag.AddrValue);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                            }
+                        }
+                        break;
+                    case DataType.LONG:
+                        {
+                            OperateResult<long> value = tag.Value as OperateResult<long>;
+                            OperateResult<long> op = InnerDriverBase.ReadInt64(tag.AddrValue);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                            }
+                        }
+                        break;
+                    case DataType.ULONG:
+                        {
+                            OperateResult<ulong> value = tag.Value as OperateResult<ulong>;
+                            OperateResult<ulong> op = InnerDriverBase.ReadUInt64(tag.AddrValue);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                            }
+                        }
+                        break;
+                    case DataType.FLOAT:
+                        {
+                            OperateResult<float> value = tag.Value as OperateResult<float>;
+                            OperateResult<float> op = InnerDriverBase.ReadFloat(tag.AddrValue);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+                            }
+                        }
+                        break;
+                    case DataType.DOUBLE:
+                        {
+                            OperateResult<double> value = tag.Value as OperateResult<double>;
+                            OperateResult<double> op = InnerDriverBase.ReadDouble(tag.AddrValue);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+
+                            }
+                        }
+                        break;
+                    case DataType.STRING:
+                        {
+                            OperateResult<string> value = tag.Value as OperateResult<string>;
+                            OperateResult<string> op = InnerDriverBase.ReadString(tag.AddrValue, 1);
+                            if (op.IsSuccess)
+                            {
+                                value.Content = op.Content;
+                                value.ErrorCode = 0;
+                                tag.UpdateTime = time;
+                                tag.GoodTimes++;
+
+                            }
+                            else
+                            {
+
+                                value.ErrorCode = -1;
+                                tag.UpdateTime = time;
+                                tag.BadTimes++;
+
+                            }
+                        }
+                        break;
+                }
+
+            }
+        }
+
+        // One tag with ErrorCode 0 is enough for the whole device to count as read. The result is
+        // false when every tag failed or the device has no tags. A tag of an unread type can still
+        // return true through an ErrorCode left from before.
+        foreach (MyGroup csGroup in myDevice.GroupList.Values)
+        {
+
+            foreach (MyTag tag in csGroup.TagList.Values)
+            {
+                if (tag.Value.ErrorCode == 0)
+                    return true;
+            }
+
+        }
+        return false;
+
+
+    }
+
+    public override bool Close()
+    {
+        // The result mirrors the library's close result, and both outcomes are logged.
+        if (InnerDriver.ConnectClose().IsSuccess)
+        {
+            MyLogger.Info("ConnectClose success-----------");
+            return true;
+        }
+        else
+        {
+            MyLogger.Error("ConnectClose failed-----------");
+            return false;
+        }
+    }
+
+    public override bool Connect()
+    {
+
+        // The address is logged on both outcomes so a failing device can be identified from the
+        // log.
+        if (InnerDriver.ConnectServer().IsSuccess)
+        {
+            MyLogger.Info($"ConnectServer success  {myDevice.IP}:{myDevice.Port}-----------");
+            return true;
+        }
+        else
+        {
+            MyLogger.Error($"ConnectServer failed  {myDevice.IP}:{myDevice.Port}-----------");
+            return false;
+        }
+    }
+}
