@@ -28,7 +28,7 @@ namespace System
 
             }
 
-            task.GetAwaiter().OnCompleted(() => callback(task.Status, task.Result));
+            task.GetAwaiter().OnCompleted(() => callback(task.Status, task.Status == TaskStatus.RanToCompletion ? task.Result : default));
 
             return task;
 

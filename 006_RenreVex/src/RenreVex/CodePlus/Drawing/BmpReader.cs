@@ -84,7 +84,7 @@ namespace RenreVex.CodePlus.Drawing
                 {
                     Reader.BaseStream.Position = FileHeader.Offset;
                     raw = Reader.ReadBytes((int)(FileHeader.Size - FileHeader.Offset))
-                        .Slice((int)InfoHeader.Width).ToArray();
+                        .Slice((InfoHeader.Width * InfoHeader.BitCount + 31) / 32 * 4).ToArray();
                 }
                 else
                 {
@@ -96,7 +96,7 @@ namespace RenreVex.CodePlus.Drawing
 
                     //设置起始位置
                     Reader.BaseStream.Position = FileHeader.Offset +
-                        ((InfoHeader.Height - rectangle.Top - rectangle.Height) * InfoHeader.Width + rectangle.Left) * pixelByteCount;
+                        (InfoHeader.Height - rectangle.Top - rectangle.Height) * (InfoHeader.Width * pixelByteCount + repeatCount) + rectangle.Left * pixelByteCount;
 
                     //每行要读取的字节数
                     int readByteCount = rectangle.Width * pixelByteCount;
@@ -111,7 +111,7 @@ namespace RenreVex.CodePlus.Drawing
                         tempRaw.Add(bytes);
                         Reader.BaseStream.Position += skipCount;
                     }
-                    raw = tempRaw.ToArray().Reverse().ToArray();
+                    raw = tempRaw.ToArray();
                 }
 
                 return raw;

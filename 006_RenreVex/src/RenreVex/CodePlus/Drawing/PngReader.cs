@@ -69,6 +69,7 @@ namespace RenreVex.CodePlus.Drawing
 
             FileHeader = new PngFileHeaderChunk(Chunks.FirstOrDefault(c => c.Name == "IHDR"));
             ImageData = Chunks.Where(c => c.Name == "IDAT").Select(c => new PngImageDataChunk(FileHeader, c)).ToArray();
+            Palette = Chunks.Where(c => c.Name == "PLTE").Select(c => new PngPaletteChunk(c)).FirstOrDefault();
         }
 
         /// <summary>

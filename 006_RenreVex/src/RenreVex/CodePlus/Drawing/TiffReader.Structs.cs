@@ -78,7 +78,7 @@ namespace RenreVex.CodePlus.Drawing
             public uint XResolution => GetEntry(TiffTags.XResolution).ValueOrOffset;
             public uint YResolution => GetEntry(TiffTags.YResolution).ValueOrOffset;
             public uint ResolutionUnit => GetEntry(TiffTags.ResolutionUnit).ValueOrOffset;
-            public ushort[] BitsPerSample => GetEntry(TiffTags.BitsPerSample).Data.Slice(2).Select(x => BitConverter.ToUInt16(x, 0)).ToArray();
+            public ushort[] BitsPerSample => GetEntry(TiffTags.BitsPerSample).Data.Slice(2).Take((int)GetEntry(TiffTags.BitsPerSample).Count).Select(x => BitConverter.ToUInt16(x, 0)).ToArray();
 
             public TiffCompression Compression => (TiffCompression)GetEntry(TiffTags.Compression).ValueOrOffset;
             public TiffPhotometricInterpretation PhotometricInterpretation => (TiffPhotometricInterpretation)GetEntry(TiffTags.PhotometricInterpretation).ValueOrOffset;

@@ -34,8 +34,8 @@ namespace RenreVex.CodePlus.Drawing
             /// 值或偏移量 无符号4字节
             /// </summary>
             /// <remarks>
-            /// 如果数据为1（Count）或者为 SHORT，则此处为数据的值，
-            /// 如果数据为多个数据或者为RATIONAL DOUBLE，...则此处为偏移量。
+            /// 如果数据总长不超过4字节，则此处为数据的值，
+            /// 如果数据超过4字节或者为RATIONAL DOUBLE，...则此处为偏移量。
             /// 然后读取文件偏移位置处数据，数据大小为GetByteLength()*Count(数据长度)
             /// </remarks>
             public uint ValueOrOffset { get; }
@@ -51,7 +51,7 @@ namespace RenreVex.CodePlus.Drawing
                 reader.BaseStream.Position -= 4;
                 ValueOrOffset = reader.ReadUInt32();
 
-                if (Count > 1 || Type == TiffDataType.RATIONAL || Type == TiffDataType.SRATIONAL || Type == TiffDataType.DOUBLE)
+                if (Count > 1 && Type.GetByteLength() * Count > 4 || Type == TiffDataType.RATIONAL || Type == TiffDataType.SRATIONAL || Type == TiffDataType.DOUBLE)
                 {
                     long begin = reader.BaseStream.Position;
                     reader.BaseStream.Position = ValueOrOffset;

@@ -57,11 +57,19 @@ namespace RenreVex.CodePlus.Drawing
         /// </summary>
         public byte[] GetImageData()
         {
-            uint offset = FileDirectory.StripOffsets;
-            Reader.BaseStream.Position = offset;
-            long available = System.Math.Max(0L, Reader.BaseStream.Length - offset);
-            long byteCount = System.Math.Min((long)FileDirectory.StripByteCounts, System.Math.Min(available, int.MaxValue));
-            return Reader.ReadBytes((int)byteCount);
+            // 各条带依次读取并拼接；条带偏移与字节数可为SHORT或LONG
+            TiffDirectoryEntry offsets = FileDirectory.GetEntry(TiffTags.StripOffsets), counts = FileDirectory.GetEntry(TiffTags.StripByteCounts);
+            uint At(TiffDirectoryEntry e, int i) => e.Type == TiffDataType.SHORT ? System.BitConverter.ToUInt16(e.Data, i * 2) : System.BitConverter.ToUInt32(e.Data, i * 4);
+            var data = new System.Collections.Generic.List<byte>();
+            for (int i = 0; i < offsets.Count; i++)
+            {
+                uint offset = At(offsets, i);
+                Reader.BaseStream.Position = offset;
+                long available = System.Math.Max(0L, Reader.BaseStream.Length - offset);
+                long byteCount = System.Math.Min((long)At(counts, i), System.Math.Min(available, int.MaxValue));
+                data.AddRange(Reader.ReadBytes((int)byteCount));
+            }
+            return data.ToArray();
         }
     }
 }

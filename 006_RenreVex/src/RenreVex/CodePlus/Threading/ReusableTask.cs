@@ -49,7 +49,7 @@ namespace RenreVex.CodePlus.Threading
                 // raises IdleTimeout and ends its loop.
                 if (!resetEvent.WaitOne((int)IdleTimeoutPeriod))
                 {
-                    Dispose();
+                    base.Dispose();
                     RaiseIdleTimeout(this, new EventArgs());
                     break;
                 }

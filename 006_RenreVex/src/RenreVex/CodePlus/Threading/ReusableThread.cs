@@ -68,17 +68,18 @@ namespace RenreVex.CodePlus.Threading
                     {
                         cea = new CompletedEventArgs(ex);
                     }
+                    // Free is set before the Completed handlers run, so a handler (such as the
+                    // pool's) may hand this thread out again; its Start waits for this lock.
+                    State = ReusableState.Free;
                     try
                     {
                         // Exceptions from Completed handlers are swallowed so the loop keeps
-                        // running.
-                        TaskDelegation?.RaiseTaskCompleted(TaskDelegation, cea);
+                        // running. The sender is this thread.
+                        TaskDelegation?.RaiseTaskCompleted(this, cea);
                     }
                     catch (Exception)
                     {
                     }
-                    // Free is set only after the Completed handlers return.
-                    State = ReusableState.Free;
                 }
             }
         }

@@ -48,7 +48,6 @@ namespace RenreVex.CodePlus.Threading
                 }
                 catch (Exception)
                 {
-                    cts.Cancel();
                     throw;
                 }
             }, cts.Token);
@@ -86,7 +85,6 @@ namespace RenreVex.CodePlus.Threading
                 }
                 catch (Exception)
                 {
-                    cts.Cancel();
                     throw;
                 }
             });

@@ -19,6 +19,7 @@ namespace RenreVex.CodePlus.Threading
         public void Run(TaskDelegation taskDelegation)
         {
             ReusableThread thread = pool.Get();
+            while (thread.IsDisposed) thread = pool.Get();  // Pooled threads that idled out have disposed themselves.
             taskDelegation.Completed += TaskContent_Completed;
             thread.IdleTimeout += Thread_IdleTimeout;
             thread.TaskDelegation = taskDelegation;

@@ -59,6 +59,7 @@ namespace RenreVex.CodePlus.Utils
                 new StringConverter<float>(float.Parse, v => v.ToString()),
                 new StringConverter<long>(long.Parse, v => v.ToString()),
                 new StringConverter<ulong>(ulong.Parse, v => v.ToString()),
+                new StringConverter<bool>(bool.Parse, v => v.ToString()),
                 new StringConverter<char>(str=>str.First(), v => v.ToString()),
                 new StringConverter<byte[]>(Convert.FromBase64String, Convert.ToBase64String),
                 new StringConverter<System.Drawing.Point>(str => { string[] tmpArr = str.Split('_'); return new System.Drawing.Point(int.Parse(tmpArr[0]), int.Parse(tmpArr[1])); }, p => $"{p.X}_{p.Y}"),
@@ -171,7 +172,7 @@ namespace RenreVex.CodePlus.Utils
                 p.GetCustomAttribute<CsvColumnAttribute>()?.ColumnName ?? p.Name));
 
             List<string> res = [headers];
-            ParallelQuery<string> bodys = items.AsParallel().Select(item =>
+            ParallelQuery<string> bodys = items.AsParallel().AsOrdered().Select(item =>
             {
                 var values = props.Select(p =>
                 {
@@ -231,7 +232,7 @@ namespace RenreVex.CodePlus.Utils
 
             // 步骤2：处理数据行
             var results = lines.Skip(1)
-                .AsParallel()
+                .AsParallel().AsOrdered()
                 .Select(line =>
                 {
                     string[] fields = ParseCsvLine(line);

@@ -10,7 +10,7 @@ namespace System.Collections.Generic
         /// </summary>
         public static bool ContainsKeyAndValueNotNull<TK, TV>(this Dictionary<TK, TV> dict, TK key)
         {
-            return dict.TryGetValue(key, out _);
+            return dict.TryGetValue(key, out var value) && value != null;
         }
 
         public static object GetValue<T, P>(this Dictionary<T, P> dict, T key, P defaultValue)

@@ -61,6 +61,7 @@ namespace System.Collections.Generic
             // Block size is rounded up and the last block takes what is left: 10 items in 3 blocks
             // gives 4, 4 and 2.
             int blockSize = (int)Math.Ceiling(data.Count() / (float)blockCount);
+            if (blockSize > 0) blockCount = (int)Math.Ceiling(data.Count() / (float)blockSize);
             ArraySegment<T>[] result = new ArraySegment<T>[blockCount];
             T[] arr = data.ToArray();
             int lastSize = data.Count() - (blockCount - 1) * blockSize;
@@ -76,8 +77,10 @@ namespace System.Collections.Generic
 
         public static T[][] Balance<T>(this IEnumerable<T> data, int blockCount)
         {
-            // Unlike the segment version, the block count is not capped here.
+            // The block count is cut to the blocks the rounded-up size fills, so the last block
+            // is never negative: 7 items in 5 blocks gives 2, 2, 2 and 1.
             int blockSize = (int)Math.Ceiling(data.Count() / (float)blockCount);
+            if (blockSize > 0) blockCount = (int)Math.Ceiling(data.Count() / (float)blockSize);
             T[][] result = new T[blockCount][];
             T[] arr = data.ToArray();
             int lastSize = data.Count() - (blockCount - 1) * blockSize;

@@ -1,0 +1,11 @@
+namespace RenreVex.CodePlus.Threading
+{
+    /// <summary>
+    /// 任务完成状态
+    /// </summary>
+    public enum CompletionStatus
+    {
+        Success,
+        Failed
+    }
+}
