@@ -288,8 +288,8 @@ namespace DotNet.GsmModem
                 // PlayTTS restores this 16000 ms read timeout after each playback.
                 this._com.ReadTimeout = 16000; //操作超时时间
                 this._com.WriteTimeout = 16000;
-                this._com.RtsEnable = true;
-                this._com.DtrEnable = true;
+                this._com.RtsEnable = false; // 不强制 RTS/DTR：没有这两条线的串口（如伪终端）置位时打开失败
+                this._com.DtrEnable = false;
                 // The only lasting subscription. Each -= elsewhere removes it by matching target
                 // and method, and the matching += adds it back.
                 this._com.DataReceived += new SerialDataReceivedEventHandler(this.SerialPortDataReceived);
@@ -528,6 +528,7 @@ namespace DotNet.GsmModem
             sertrane = new SerialPortDataTransferEventArgs(string.Format("串口收到数据的事件触发。下一步按行读取串口数据。"));
             OnSerialPortDataTransfer(sertrane);
 
+            do { // 一次事件可能到了多行（如 "\r\n+CMTI: ...\r\n"），逐行处理到缓冲读空
             string result = string.Empty;
             try
             {
@@ -593,6 +594,7 @@ namespace DotNet.GsmModem
                 OnSerialPortDataTransfer(sertrane);
                 this.OnMsgReceived(e, this._com.PortName);
             }
+            } while (this._com.IsOpen && this._com.BytesToRead > 0);
 
             sertrane = new SerialPortDataTransferEventArgs(splitString);
             OnSerialPortDataTransfer(sertrane);
@@ -879,6 +881,8 @@ namespace DotNet.GsmModem
                 }
                 catch (Exception ex)
                 {
+                    this._com.DataReceived -= new SerialDataReceivedEventHandler(this.SerialPortDataReceived); // 先移除再挂上，保证只挂一次
+                    this._com.DataReceived += new SerialDataReceivedEventHandler(this.SerialPortDataReceived);
                     throw new Exception(string.Format("执行空中充值双条指令时，读到符号\">\"后输入字符出错！发送的AT指令：第1条({0})，第2条({1})；串口返回的数据：{2}。", atCom1,atCom2,result), ex);
                 }
 
@@ -1213,7 +1217,7 @@ namespace DotNet.GsmModem
                     // that prefix.
                     if (result.StartsWith("+CCID:"))
                     {
-                        result = result.Replace("+CCID:", "");
+                        result = result.Replace("+CCID:", "").Trim();
                         result = result.Replace("\"", "");
                     }
                     return result;
@@ -1279,6 +1283,8 @@ namespace DotNet.GsmModem
                         }
                         catch (Exception ex)
                         {
+                            this._com.DataReceived -= new SerialDataReceivedEventHandler(this.SerialPortDataReceived); // 先移除再挂上：失败在 SendAT 之前时重新挂上，之后时也只挂一次
+                            this._com.DataReceived += new SerialDataReceivedEventHandler(this.SerialPortDataReceived);
                             throw new Exception(string.Format("发送短信出错！发送的AT指令：第1条({0})，第2条({1})；串口返回的数据：{2}", atCom1, atCom2, result), ex);
                         }
                         if (!result.ToUpper().Contains("+CMGS"))
