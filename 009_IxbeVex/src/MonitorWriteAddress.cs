@@ -6,7 +6,7 @@ namespace IxbeVex
     /// Watches one start address. Write events fire on every write, and change events fire only
     /// when the old and new values differ.
     /// </summary>
-    public class MonitorWriteAddress
+    public class MonitorWriteAddress : HslCommunication.ModBus.ModbusMonitorAddressBase
     {
         /// <summary>
         /// 监控的起始地址
@@ -15,7 +15,7 @@ namespace IxbeVex
 
         public MyServerTag myServerTag { set; get; }
 
-        public event Action<MonitorWriteAddress, Int16> OnWrite_4X;
+        public event Action<MonitorWriteAddress, byte[]> OnWrite_4X;
 
         public event Action<MonitorWriteAddress, Boolean> OnWrite_0X;
 
@@ -23,7 +23,7 @@ namespace IxbeVex
 
         public event Action<MonitorWriteAddress, Boolean, Boolean> OnChange_0X;
 
-        public void SetValue(Int16 value)
+        public override void SetValue(byte[] value)
         {
             // Fires even when the written value equals the current one.
             if (OnWrite_4X != null)
@@ -37,7 +37,7 @@ namespace IxbeVex
         /// 触发布尔量监控变化的地方
         /// </summary>
         /// <param name="value"></param>
-        public void SetValue(Boolean value)
+        public override void SetValue(Boolean value)
         {
             if (OnWrite_0X != null)
             {

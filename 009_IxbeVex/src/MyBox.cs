@@ -16,6 +16,11 @@ namespace IxbeVex
     {
         public string SN { get; set; }
 
+        /// <summary>
+        /// 盒子型号，运行时由硬件信息设置，不保存
+        /// </summary>
+        public BoxType BoxType { get; set; }
+
         public string FileName { get; set; }
         /// <summary>
         /// These initializers apply only to boxes made with new. LoadBox replaces them with "" when
@@ -275,7 +280,7 @@ namespace IxbeVex
         {
             MyNotifyList result = MyNotifyList.FactoryProduct(box, "通知方式");
 
-            XElement element_Notify = XDocument.Load(filename_prj)
+            XElement element_Notify = LoadXml(filename_prj)
                                                 .Root
                                                 .Descendants("NotifyList")
                                                 .FirstOrDefault();
@@ -323,6 +328,12 @@ namespace IxbeVex
                             MyEmail email = (MyEmail)MyNotify.FactoryProduct(NotifyType.Email, result, "Email");
                             email.Enable = GetXElementAttribute(element_notify, "Enable", false);
                             email.ReTryTimes = GetXElementAttribute(element_notify, "ReTryTimes", 0);
+                            email.Host = GetXElementAttribute(element_notify, "Host", email.Host);
+                            email.Port = GetXElementAttribute(element_notify, "Port", email.Port);
+                            email.UserName = GetXElementAttribute(element_notify, "UserName", email.UserName);
+                            email.UserEmail = GetXElementAttribute(element_notify, "UserEmail", email.UserEmail);
+                            email.UserPassword = GetXElementAttribute(element_notify, "UserPassword", email.UserPassword);
+                            email.Subject = GetXElementAttribute(element_notify, "Subject", email.Subject);
 
                             result.NotifyList.TryAdd(email.Name, email);
                             break;
@@ -432,6 +443,12 @@ namespace IxbeVex
                         myXml.WriteAttributeString("Enable", email.Enable.ToString());
                         myXml.WriteAttributeString("NotifyType", email.NotifyType.ToString());
                         myXml.WriteAttributeString("ReTryTimes", email.ReTryTimes.ToString());
+                        myXml.WriteAttributeString("Host", email.Host);
+                        myXml.WriteAttributeString("Port", email.Port.ToString());
+                        myXml.WriteAttributeString("UserName", email.UserName);
+                        myXml.WriteAttributeString("UserEmail", email.UserEmail);
+                        myXml.WriteAttributeString("UserPassword", email.UserPassword);
+                        myXml.WriteAttributeString("Subject", email.Subject);
                         myXml.WriteEndElement();
                         break;
                     case NotifyType.Wechat:
@@ -514,8 +531,9 @@ namespace IxbeVex
         {
             // Any exception that reaches this catch ends the load, and the method returns null for
             // the whole box. Errors inside a single driver, notify entry or server entry are
-            // caught lower down and only skip that entry. The section loaders below read
-            // fileFullPath again on their own, so it must name a readable project file.
+            // caught lower down and only skip that entry. The section loaders below read the
+            // file again on their own, or parse content again when the path is empty.
+            string source = fileFullPath != "" ? fileFullPath : content;
             try
             {
                 XDocument xDoc = null;
@@ -562,12 +580,12 @@ namespace IxbeVex
                     // tags and drivers, because every alarm destination looks up its group by name
                     // in myUserGroupList. A user rejected by the licence limit therefore also
                     // disappears from every group.
-                    mybox.myAllUserGroup = MyBox.LoadUserList(mybox, fileFullPath, callBy);
-                    mybox.myUserGroupList = MyBox.LoadUserGroupList(mybox, mybox.myAllUserGroup, fileFullPath);
-                    mybox.myNotifyList = LoadNotifyList(mybox, fileFullPath);
+                    mybox.myAllUserGroup = MyBox.LoadUserList(mybox, source, callBy);
+                    mybox.myUserGroupList = MyBox.LoadUserGroupList(mybox, mybox.myAllUserGroup, source);
+                    mybox.myNotifyList = LoadNotifyList(mybox, source);
                     // LoadSysTagGroup copies SN into the "$sn" system tag, so SN has to be
                     // assigned above before this call.
-                    mybox.mySysTagGroup = MyBox.LoadSysTagGroup(mybox, fileFullPath, mybox.myUserGroupList);
+                    mybox.mySysTagGroup = MyBox.LoadSysTagGroup(mybox, source, mybox.myUserGroupList);
 
                     // Drivers load after the system tag group, so the tag licence check inside
                     // LoadDrivers counts only driver tags. System tags are never checked against
@@ -577,7 +595,7 @@ namespace IxbeVex
                     // Servers load last. Their groups and tags are resolved by name against the
                     // finished box, including the status tags ProcessSysTagGroup has just added or
                     // removed. Anything not found is dropped.
-                    mybox.myServerList = MyBox.LoadServerList(mybox, fileFullPath);
+                    mybox.myServerList = MyBox.LoadServerList(mybox, source);
 
 
                     // Returns inside the loop, so only the first Box element is read. Any further
@@ -646,6 +664,14 @@ namespace IxbeVex
         }
 
 
+
+        /// <summary>
+        /// 各段加载器读取工程：filename_prj 是文件路径，或以 '&lt;' 开头的工程内容本身
+        /// </summary>
+        private static XDocument LoadXml(string filename_prj)
+        {
+            return filename_prj.TrimStart().StartsWith("<") ? XDocument.Parse(filename_prj) : XDocument.Load(filename_prj);
+        }
 
         /// <summary>
         /// 获取 string
@@ -986,7 +1012,7 @@ namespace IxbeVex
                     mydev_ddeclient.Topic = GetXElementAttribute(element_device, "Topic", "");
                     device = mydev_ddeclient;
                     break;
-                case DriverType.OpcDaCient:
+                case DriverType.OpcDaClient:
                     MyDeviceOpcDaClient mydev_opcda = (MyDeviceOpcDaClient)MyDevice.FactoryProduct(driverType, channel);
                     mydev_opcda.Node = GetXElementAttribute(element_device, "Node", "");
                     mydev_opcda.ProgID = GetXElementAttribute(element_device, "ProgID", "");
@@ -1621,7 +1647,7 @@ namespace IxbeVex
                     myXml.WriteAttributeString("App", mydev_ddeclient.App);
                     myXml.WriteAttributeString("Topic", mydev_ddeclient.Topic);
                     break;
-                case DriverType.OpcDaCient:
+                case DriverType.OpcDaClient:
                     MyDeviceOpcDaClient mydev_opcdaClient = device as MyDeviceOpcDaClient;
                     myXml.WriteAttributeString("Node", mydev_opcdaClient.Node);
                     myXml.WriteAttributeString("ProgID", mydev_opcdaClient.ProgID);
@@ -2073,7 +2099,7 @@ namespace IxbeVex
         /// </summary>
         public static MyAllUserGroup LoadUserList(MyBox box, string filename_prj, SoftwareLicensing.LicenseType callBy)
         {
-            XElement xElement_ul = XDocument.Load(filename_prj)
+            XElement xElement_ul = LoadXml(filename_prj)
                                                 .Root
                                                 .Descendants("UserList")
                                                 .FirstOrDefault();
@@ -2184,7 +2210,7 @@ namespace IxbeVex
             // Reparses filename_prj, and a UserGroupList element is required in the same way
             // UserList is. Groups keep only members found in myAllUserGroup, so this must run
             // after LoadUserList.
-            XElement xElement_ul = XDocument.Load(filename_prj)
+            XElement xElement_ul = LoadXml(filename_prj)
                                                .Root
                                                .Descendants("UserGroupList")
                                                .FirstOrDefault();
@@ -2262,7 +2288,7 @@ namespace IxbeVex
             // Reparses filename_prj. A SysTagGroup element is required; without it element_sg is
             // null, the Elements call throws, and LoadBox returns null. System tags skip the
             // licence count that driver tags go through.
-            XElement element_sg = XDocument.Load(filename_prj)
+            XElement element_sg = LoadXml(filename_prj)
                                                 .Root
                                                 .Descendants("SysTagGroup")
                                                 .FirstOrDefault();
@@ -2609,7 +2635,7 @@ namespace IxbeVex
             // the two disabled default servers that FactoryProduct adds.
             MyServerList result = MyServerList.FactoryProduct(box, "转发服务");
 
-            XElement element_server = XDocument.Load(filename_prj)
+            XElement element_server = LoadXml(filename_prj)
                                                 .Root
                                                 .Descendants("ServerList")
                                                 .FirstOrDefault();
@@ -2649,6 +2675,7 @@ namespace IxbeVex
                             modbusTcpServer.Port = GetXElementAttribute(element_one_server, "Port", 502);
                             modbusTcpServer.Station = (byte)GetXElementAttribute(element_one_server, "Station", 1);
                             modbusTcpServer.Comment = GetXElementAttribute(element_one_server, "Comment", "");
+                            modbusTcpServer.ReadOnly = GetXElementAttribute(element_one_server, "ReadOnly", false);
 
                             // Groups are resolved against box before the server joins result. The
                             // box's drivers and system tags must already be loaded at this point.
@@ -2721,6 +2748,7 @@ namespace IxbeVex
                         myXml.WriteAttributeString("Port", modbus.Port.ToString());
                         myXml.WriteAttributeString("Station", modbus.Station.ToString());
                         myXml.WriteAttributeString("Comment", modbus.Comment);
+                        myXml.WriteAttributeString("ReadOnly", modbus.ReadOnly.ToString());
 
                         foreach (MyServerGroup group in modbus.ServerGroupList.Values)
                         {
@@ -2805,6 +2833,8 @@ namespace IxbeVex
             // from the group name.
             myXml.WriteAttributeString("Name", myServerTag.myTag?.Name);
             myXml.WriteAttributeString("ServerAddrValue", myServerTag.ServerAddrValue);
+            myXml.WriteAttributeString("ServerAddrType", myServerTag.ServerAddrType);
+            myXml.WriteAttributeString("ReadOnly", myServerTag.ReadOnly.ToString());
             myXml.WriteEndElement();
         }
 
@@ -2844,6 +2874,8 @@ namespace IxbeVex
                 {
                     MyServerTag myServerTag=MyServerTag.FactoryProduct(myServerGroup,sName);
                     myServerTag.ServerAddrValue = sServerAddrValue;
+                    myServerTag.ServerAddrType = GetXElementAttribute(element_Tag, "ServerAddrType", "4");
+                    myServerTag.ReadOnly = GetXElementAttribute(element_Tag, "ReadOnly", false);
                     myServerTag.myTag = tag;
                     // The result is keyed by fullname, while the MyServerTag itself is named by
                     // sName. A repeated name keeps the first entry.

@@ -20,7 +20,7 @@ namespace IxbeVex
         /// MyDriver.ChannelType, so a new DriverType needs a case in both switches. GroupList
         /// always starts empty.
         /// </summary>
-        public static MyDevice FactoryProduct(DriverType driverType, MyObject parent, string name)
+        public static MyDevice FactoryProduct(DriverType driverType, MyObject parent, string name = null)
         {
             MyDevice device = null;
             switch (driverType)
@@ -28,7 +28,7 @@ namespace IxbeVex
                 case DriverType.DdeClient:
                     device = new MyDeviceDdeClient();
                     break;
-                case DriverType.OpcDaCient:
+                case DriverType.OpcDaClient:
                     device = new MyDeviceOpcDaClient();
                     break;
                 case DriverType.OpcUaClient:
@@ -80,7 +80,7 @@ namespace IxbeVex
                     device = new MyDevicePLCInovenceSerial();
                     break;
                 case DriverType.PLC_Inovance_Serial_OverTcp:
-                    device = new MyDevicePLCOmronHostLink();
+                    device = new MyDevicePLCInovenceSerialOverTcp();
                     break;
                 case DriverType.PLC_XinJE_Net:
                     device = new MyDevicePLCXinJENet();
@@ -89,7 +89,7 @@ namespace IxbeVex
                     device = new MyDevicePLCXinJESerial();
                     break;
                 case DriverType.PLC_XinJE_Serial_OverTcp:
-                    device = new MyDevicePLCOmronHostLink();
+                    device = new MyDevicePLCXinJESerialOverTcp();
                     break;
 
                 case DriverType.PLC_Delta_Net:
@@ -99,7 +99,7 @@ namespace IxbeVex
                     device = new MyDevicePLCDeltaSerial();
                     break;
                 case DriverType.PLC_Delta_Serial_OverTcp:
-                    device = new MyDevicePLCOmronHostLink();
+                    device = new MyDevicePLCDeltaSerialOverTcp();
                     break;
                 case DriverType.PLC_Beckhoff_Ads:
                     device = new MyDevicePLCBeckhoffAds();

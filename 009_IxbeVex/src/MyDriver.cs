@@ -13,8 +13,8 @@ namespace IxbeVex
 
         public DriverType DriverType { get; set; }  //选择驱动
         /// <summary>
-        /// Always derived from DriverType. Only these four types give a serial channel; every other
-        /// type gets a network one.
+        /// Always derived from DriverType. The serial types (Modbus RTU/ASCII and every *_Serial
+        /// type, not *_Serial_OverTcp) give a serial channel; every other type gets a network one.
         /// </summary>
         public ChannelType ChannelType
         {
@@ -24,10 +24,22 @@ namespace IxbeVex
                 switch (DriverType)
                 {
                     case DriverType.ModbusRtu:
+                    case DriverType.ModbusAscii:
+                    case DriverType.PLC_Omron_HostLink_Serial:
                     case DriverType.PLC_Inovance_Serial:
                     case DriverType.PLC_Delta_Serial:
                     case DriverType.PLC_XinJE_Serial:
-                        return ChannelType.Com;//只有4种串口
+                    case DriverType.PLC_MegMeet_Serial:
+                    case DriverType.PLC_Invt_Serial:
+                    case DriverType.PLC_WeCon_Serial:
+                    case DriverType.PLC_Vigor_Serial:
+                    case DriverType.PLC_Fuji_SPB_Serial:
+                    case DriverType.PLC_Fatek_Serial:
+                    case DriverType.PLC_Keyence_Nano_Ascii_Serial:
+                    case DriverType.PLC_Panasonic_Mewtocol_Serial:
+                    case DriverType.PLC_Melsec_A3C_Serial:
+                    case DriverType.PLC_Melsec_FX_Serial:
+                        return ChannelType.Com;//串口
                     default:
                         return ChannelType.Net;
                 }

@@ -45,6 +45,12 @@ namespace IxbeVex
         public string AddrValue { get; set; }
 
         /// <summary>
+        /// 按位写：只改写寄存器中 BitMask 为 1 的位
+        /// </summary>
+        public bool BitEnable { get; set; }
+        public ushort BitMask { get; set; }
+
+        /// <summary>
         /// Returns null when the parent is neither a system tag group nor a MyGroup.
         /// </summary>
         public override MyBox GetBox()
@@ -341,11 +347,11 @@ namespace IxbeVex
             tag.MyParent = newParent;
             tag.Value = IxbeVex.Utils.DeepCopy.DeepCopyWithReflect(Value) as HslCommunication.OperateResult;
 
-            tag.AlarmHH = this.AlarmHH.Clone(this, newName + "_HH");
-            tag.AlarmH = this.AlarmH.Clone(this, newName + "_H");
-            tag.AlarmL = this.AlarmL.Clone(this, newName + "_L");
-            tag.AlarmLL = this.AlarmLL.Clone(this, newName + "_LL");
-            tag.AlarmEQ = this.AlarmEQ.Clone(this, newName + "_EQ");
+            tag.AlarmHH = this.AlarmHH.Clone(tag, newName + "_HH");
+            tag.AlarmH = this.AlarmH.Clone(tag, newName + "_H");
+            tag.AlarmL = this.AlarmL.Clone(tag, newName + "_L");
+            tag.AlarmLL = this.AlarmLL.Clone(tag, newName + "_LL");
+            tag.AlarmEQ = this.AlarmEQ.Clone(tag, newName + "_EQ");
 
             return tag;
         }
@@ -962,6 +968,29 @@ namespace IxbeVex
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// 由寄存器原始字节（按设备的字节顺序）生成新值；Bool、Byte、SByte 取第一个寄存器
+        /// </summary>
+        public void NewValueFromArray(byte[] data, HslCommunication.Core.ByteTransform transform)
+        {
+            object value = DataType switch
+            {
+                DataType.Bool => transform.TransUInt16(data, 0) != 0,
+                DataType.Byte => (byte)transform.TransUInt16(data, 0),
+                DataType.SByte => (sbyte)transform.TransInt16(data, 0),
+                DataType.Int16 => transform.TransInt16(data, 0),
+                DataType.UInt16 => transform.TransUInt16(data, 0),
+                DataType.Int32 => transform.TransInt32(data, 0),
+                DataType.UInt32 => transform.TransUInt32(data, 0),
+                DataType.Int64 => transform.TransInt64(data, 0),
+                DataType.UInt64 => transform.TransUInt64(data, 0),
+                DataType.Float32 => transform.TransSingle(data, 0),
+                DataType.Double64 => transform.TransDouble(data, 0),
+                _ => transform.TransString(data),
+            };
+            NewValue(value);
         }
 
         /// <summary>
@@ -1617,9 +1646,9 @@ namespace IxbeVex
         {
             return GetGroup().MyParent as MyDevice;
         }
-        public MyDevice GetChannel()
+        public MyChannel GetChannel()
         {
-            return GetChannel().MyParent as MyDevice;
+            return GetDevice().MyParent as MyChannel;
         }
         public MyGroup GetGroup()
         {

@@ -307,6 +307,14 @@ namespace IxbeVex
 
         }
 
+        /// <summary>
+        /// 批量读取 BulkInit 时给定设备的数据，由各驱动实现；基类不知道设备，什么也没读到
+        /// </summary>
+        public virtual bool BulkReadDevice()
+        {
+            return false;
+        }
+
         public virtual bool BulkReadChannel()
         {
             return true;
@@ -431,6 +439,22 @@ namespace IxbeVex
                     return new OperateResult(StringResources.Language.NotSupportedFunction);
             }
             return new OperateResult(StringResources.Language.NotSupportedFunction);
+        }
+
+        /// <summary>
+        /// 写点位：基类按地址直接做类型写入，位掩码由需要的驱动处理
+        /// </summary>
+        public virtual OperateResult Write2Device(DataType writeDataType, OperateResult newValue, string addrType, string addrValue, bool bitEnable, ushort bitMask)
+        {
+            return WriteValue(BuildPLCAddress(addrType, addrValue), writeDataType, newValue);
+        }
+
+        /// <summary>
+        /// 由地址类型和地址组成设备地址，基类直接用地址
+        /// </summary>
+        public virtual string BuildPLCAddress<T>(string addrType, T addrValue)
+        {
+            return addrValue?.ToString();
         }
 
         public virtual OperateResult BrowseItem()

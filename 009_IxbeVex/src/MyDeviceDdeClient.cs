@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace IxbeVex
+{
+    /// <summary>
+    /// DDE客户端设备参数：DDE服务器应用程序名和主题
+    /// </summary>
+    public class MyDeviceDdeClient : MyDevice
+    {
+        [Category("设备参数"), DisplayName("应用程序"), Description("DDE服务器的应用程序名，例如 Excel")]
+        public string App { get; set; } = "";
+        [Category("设备参数"), DisplayName("主题"), Description("DDE主题，例如 Sheet1")]
+        public string Topic { get; set; } = "";
+
+        public override DeviceAddressExample[] GetDeviceAddressExamples()
+        {
+            List<DeviceAddressExample> examples = new List<DeviceAddressExample>();
+            examples.Add(new DeviceAddressExample("R1C1", "单元格", false, true, @"Excel 的第1行第1列"));
+            examples.Add(new DeviceAddressExample("Tag1", "数据项", false, true, @"DDE服务器里的数据项名"));
+            return examples.ToArray();
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace IxbeVex
+{
+    /// <summary>
+    /// Modbus TCP 设备参数
+    /// </summary>
+    public class MyDeviceModbusTcp : MyDevice
+    {
+        [Category("设备参数"), DisplayName("IP")]
+        public string IP { get; set; } = "127.0.0.1";
+        [Category("设备参数"), DisplayName("端口")]
+        public int Port { get; set; } = 502;
+        [Category("设备参数"), DisplayName("站号")]
+        public byte Station { get; set; } = 0x01;
+        [Category("设备参数"), DisplayName("DataFormat")]
+        public HslCommunication.Core.DataFormat DataFormat { get; set; } = HslCommunication.Core.DataFormat.CDAB;
+        [Category("设备参数"), DisplayName("AddressStartWithZero"), Description("地址是否从0开始编号")]
+        public bool AddressStartWithZero { get; set; } = false;
+        [Category("设备参数"), DisplayName("IsCheckMessageId"), Description("是否检查消息号")]
+        public bool IsCheckMessageId { get; set; } = false;
+        [Category("设备参数"), DisplayName("IsStringReverse"), Description("字符串是否按照字来反转")]
+        public bool IsStringReverse { get; set; } = false;
+
+        public override DeviceAddressExample[] GetDeviceAddressExamples()
+        {
+            List<DeviceAddressExample> examples = new List<DeviceAddressExample>();
+            examples.Add(new DeviceAddressExample("100", "保持寄存器", false, true, @"功能码03读取，06/16写入，地址 0-65535"));
+            examples.Add(new DeviceAddressExample("x=4;100", "输入寄存器", false, true, @"功能码04读取，只读"));
+            examples.Add(new DeviceAddressExample("x=1;100", "线圈", true, false, @"功能码01读取，05/15写入"));
+            examples.Add(new DeviceAddressExample("x=2;100", "离散输入", true, false, @"功能码02读取，只读"));
+            examples.Add(new DeviceAddressExample("s=2;100", "保持寄存器", false, true, @"支持额外指定站号"));
+            return examples.ToArray();
+        }
+    }
+}
