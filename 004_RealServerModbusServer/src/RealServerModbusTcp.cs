@@ -234,7 +234,7 @@ namespace RealServer.ModbusServer
 
                 switch (writeDataType)
                 {
-                    case DataType.BOOL:
+                    case DataType.Bool:
                         {
 
                             if (newValue is HslCommunication.OperateResult<bool> newValue0)
@@ -248,7 +248,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.SBYTE:
+                    case DataType.SByte:
                         {
 
                             if (newValue is HslCommunication.OperateResult<sbyte> newValue0)
@@ -270,7 +270,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.BYTE:
+                    case DataType.Byte:
                         {
 
                             if (newValue is HslCommunication.OperateResult<byte> newValue0)
@@ -291,7 +291,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.SHORT:
+                    case DataType.Int16:
                         {
 
                             if (newValue is HslCommunication.OperateResult<short> newValue0)
@@ -312,7 +312,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.USHORT:
+                    case DataType.UInt16:
                         {
 
                             if (newValue is HslCommunication.OperateResult<ushort> newValue0)
@@ -332,7 +332,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.INT:
+                    case DataType.Int32:
                         {
 
                             if (newValue is HslCommunication.OperateResult<int> newValue0)
@@ -352,7 +352,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.UINT:
+                    case DataType.UInt32:
                         {
 
                             if (newValue is HslCommunication.OperateResult<uint> newValue0)
@@ -373,7 +373,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.LONG:
+                    case DataType.Int64:
                         {
 
                             if (newValue is HslCommunication.OperateResult<long> newValue0)
@@ -393,7 +393,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.ULONG:
+                    case DataType.UInt64:
                         {
 
                             if (newValue is HslCommunication.OperateResult<ulong> newValue0)
@@ -413,7 +413,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.FLOAT:
+                    case DataType.Float32:
                         {
 
                             if (newValue is HslCommunication.OperateResult<float> newValue0)
@@ -433,7 +433,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.DOUBLE:
+                    case DataType.Double64:
                         {
 
                             if (newValue is HslCommunication.OperateResult<double> newValue0)
@@ -453,7 +453,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.STRING:
+                    case DataType.String:
                         MyLogger.Error($"{writeDataType} 转换数据类型失败");
                         break;
                     default:
@@ -488,7 +488,7 @@ namespace RealServer.ModbusServer
 
                 switch (writeDataType)
                 {
-                    case DataType.BOOL:
+                    case DataType.Bool:
                         {
 
                             if (newValue is HslCommunication.OperateResult<bool> newValue0)
@@ -514,7 +514,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.SBYTE:
+                    case DataType.SByte:
                         {
                             if (newValue is HslCommunication.OperateResult<sbyte> newValue0)
                             {
@@ -529,7 +529,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.BYTE:
+                    case DataType.Byte:
                         {
                             if (newValue is HslCommunication.OperateResult<byte> newValue0)
                             {
@@ -544,7 +544,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.SHORT:
+                    case DataType.Int16:
                         {
                             if (newValue is HslCommunication.OperateResult<short> newValue0)
                             {
@@ -559,7 +559,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.USHORT:
+                    case DataType.UInt16:
                         {
                             if (newValue is HslCommunication.OperateResult<ushort> newValue0)
                             {
@@ -573,7 +573,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.INT:
+                    case DataType.Int32:
                         {
                             if (newValue is HslCommunication.OperateResult<int> newValue0)
                             {
@@ -587,7 +587,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.UINT:
+                    case DataType.UInt32:
                         {
                             if (newValue is HslCommunication.OperateResult<uint> newValue0)
                             {
@@ -602,7 +602,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.LONG:
+                    case DataType.Int64:
                         {
                             if (newValue is HslCommunication.OperateResult<long> newValue0)
                             {
@@ -616,7 +616,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.ULONG:
+                    case DataType.UInt64:
                         {
                             if (newValue is HslCommunication.OperateResult<ulong> newValue0)
                             {
@@ -630,7 +630,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.FLOAT:
+                    case DataType.Float32:
                         {
                             if (newValue is HslCommunication.OperateResult<float> newValue0)
                             {
@@ -644,7 +644,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.DOUBLE:
+                    case DataType.Double64:
                         {
                             if (newValue is HslCommunication.OperateResult<double> newValue0)
                             {
@@ -658,7 +658,7 @@ namespace RealServer.ModbusServer
                             }
                         }
                         break;
-                    case DataType.STRING:
+                    case DataType.String:
                         MyLogger.Error($"{writeDataType} 转换数据类型失败");
                         break;
                     default:

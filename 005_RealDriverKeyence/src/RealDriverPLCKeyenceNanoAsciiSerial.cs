@@ -76,7 +76,7 @@ namespace RealDriver.Keyence
                     InnerDriver.UseStation = device.UseStation;
                     InnerDriver.Station   = device.Station;
 
-                    BulkReadDevice();
+                    BulkReadDevice(device);
                 }
                 catch (Exception ex)
                 {

@@ -150,7 +150,7 @@ namespace RealDriver.Keyence
                             }
                             break;
 
-                        case DataType.Short:
+                        case DataType.Int16:
                             var resultInt16 = tag.Value as OperateResult<Int16>;
                             var readresultInt16 = InnerDriverBase.ReadInt16(tag.AddrValue);
                             if (readresultInt16.IsSuccess)
@@ -168,7 +168,7 @@ namespace RealDriver.Keyence
                             }
                             break;
 
-                        case DataType.UShort:
+                        case DataType.UInt16:
                             var resultUInt16 = tag.Value as OperateResult<UInt16>;
                             var readresultUInt16 = InnerDriverBase.ReadUInt16(tag.AddrValue);
                             if (readresultUInt16.IsSuccess)
@@ -189,7 +189,7 @@ namespace RealDriver.Keyence
                             }
                             break;
 
-                        case DataType.Int:
+                        case DataType.Int32:
                             var resultInt32 = tag.Value as OperateResult<Int32>;
                             var readresultInt32 = InnerDriverBase.ReadInt32(tag.AddrValue);
                             if (readresultInt32.IsSuccess)
@@ -207,7 +207,7 @@ namespace RealDriver.Keyence
                             }
                             break;
 
-                        case DataType.UInt:
+                        case DataType.UInt32:
                             var resultUInt32 = tag.Value as OperateResult<UInt32>;
                             var readresultUInt32 = InnerDriverBase.ReadUInt32(tag.AddrValue);
                             if (readresultUInt32.IsSuccess)
@@ -225,7 +225,7 @@ namespace RealDriver.Keyence
                             }
                             break;
 
-                        case DataType.Long:
+                        case DataType.Int64:
                             var resultInt64 = tag.Value as OperateResult<Int64>;
                             var readresultInt64 = InnerDriverBase.ReadInt64(tag.AddrValue);
                             if (readresultInt64.IsSuccess)
@@ -242,7 +242,7 @@ namespace RealDriver.Keyence
                                 tag.BadTimes += 1;
                             }
                             break;
-                        case DataType.ULong:
+                        case DataType.UInt64:
                             var resultUInt64 = tag.Value as OperateResult<UInt64>;
                             var readresultUInt64 = InnerDriverBase.ReadUInt64(tag.AddrValue);
                             if (readresultUInt64.IsSuccess)
@@ -259,7 +259,7 @@ namespace RealDriver.Keyence
                                 tag.BadTimes += 1;
                             }
                             break;
-                        case DataType.Float:
+                        case DataType.Float32:
                             var resultFloat = tag.Value as OperateResult<Single>;
                             var readresultFloat = InnerDriverBase.ReadFloat(tag.AddrValue);
                             if (readresultFloat.IsSuccess)
@@ -276,7 +276,7 @@ namespace RealDriver.Keyence
                                 tag.BadTimes += 1;
                             }
                             break;
-                        case DataType.Double:
+                        case DataType.Double64:
                             var resultDouble = tag.Value as OperateResult<Double>;
                             var readresultDouble = InnerDriverBase.ReadDouble(tag.AddrValue);
                             if (readresultDouble.IsSuccess)

@@ -61,7 +61,7 @@ namespace RealDriver.PLCOmron
                     InnerDriver.DA2 = myplcdevice.DA2;
                     InnerDriver.SA2 = myplcdevice.SA2;
                     InnerDriver.ByteTransform.DataFormat = myplcdevice.DataFormat;
-                    BulkReadDevice();
+                    BulkReadDevice(myplcdevice);
                 }
                 catch (Exception ec)
                 {

@@ -137,7 +137,7 @@ namespace RealDriver.PLCOmron
 								tag.UpdateTime = UpdateTime;
 							}
 							break;
-						case DataType.Int:
+						case DataType.Int16:
 							{
 								var tagValue = tag.Value as OperateResult<Int16>;
 								var retM = InnerDriverBase!.ReadInt16(tag.AddrValue);
@@ -156,7 +156,7 @@ namespace RealDriver.PLCOmron
 							}
 							break;
 
-						case DataType.UInt:
+						case DataType.UInt16:
 							{
 								var tagValue = tag.Value as OperateResult<UInt16>;
 								var retM = InnerDriverBase!.ReadUInt16(tag.AddrValue);
@@ -179,7 +179,7 @@ namespace RealDriver.PLCOmron
 							}
 							break;
 
-						case DataType.DInt:
+						case DataType.Int32:
 							{
 								var tagValue = tag.Value as OperateResult<Int32>;
 								var retM = InnerDriverBase!.ReadInt32(tag.AddrValue);
@@ -199,7 +199,7 @@ namespace RealDriver.PLCOmron
 							}
 							break;
 
-						case DataType.UDInt:
+						case DataType.UInt32:
 							{
 								var tagValue = tag.Value as OperateResult<UInt32>;
 								var retM = InnerDriverBase!.ReadUInt32(tag.AddrValue);
@@ -218,7 +218,7 @@ namespace RealDriver.PLCOmron
 
 							}
 							break;
-						case DataType.LInt:
+						case DataType.Int64:
 							{
 								var tagValue = tag.Value as OperateResult<Int64>;
 								var retM = InnerDriverBase!.ReadInt64(tag.AddrValue);
@@ -237,7 +237,7 @@ namespace RealDriver.PLCOmron
 
 							}
 							break;
-						case DataType.ULint:
+						case DataType.UInt64:
 							{
 								var tagValue = tag.Value as OperateResult<UInt64>;
 								var retM = InnerDriverBase!.ReadUInt64(tag.AddrValue);
@@ -257,7 +257,7 @@ namespace RealDriver.PLCOmron
 							}
 							break;
 
-						case DataType.Real:
+						case DataType.Float32:
 							{
 								var tagValue = tag.Value as OperateResult<float>;
 								var retM = InnerDriverBase!.ReadFloat(tag.AddrValue);
@@ -276,7 +276,7 @@ namespace RealDriver.PLCOmron
 
 							}
 							break;
-						case DataType.LReal:
+						case DataType.Double64:
 							{
 								var tagValue = tag.Value as OperateResult<double>;
 								var retM = InnerDriverBase!.ReadDouble(tag.AddrValue);

@@ -73,7 +73,7 @@ public class RealDriverPLCOmronFinsTcp : RealDriverBase
                 // mismatch makes the cast give null, and the first assignment below then throws.
                 switch (tag.DataType)
                 {
-                    case DataType.boolean:
+                    case DataType.Bool:
                         var booldata = tag.Value as OperateResult<bool>;
                         var bresread = InnerDriverBase.ReadBool(tag.AddrValue);
                         if (bresread.IsSuccess)
@@ -235,7 +235,7 @@ public class RealDriverPLCOmronFinsTcp : RealDriverBase
                             tag.BadTimes += 1;
                         }
                         break;
-                    case DataType.Float:
+                    case DataType.Float32:
                         var floatdata = tag.Value as OperateResult<float>;
                         var floatcresread = InnerDriverBase.ReadFloat(tag.AddrValue);
                         if (floatcresread.IsSuccess)
@@ -252,7 +252,7 @@ public class RealDriverPLCOmronFinsTcp : RealDriverBase
                             tag.BadTimes += 1;
                         }
                         break;
-                    case DataType.Double:
+                    case DataType.Double64:
                         var doubledata = tag.Value as OperateResult<double>;
                         var doublecresread = InnerDriverBase.ReadDouble(tag.AddrValue);
                         if (doublecresread.IsSuccess)

@@ -35,9 +35,7 @@ public class RealDriverPLCOmronFinsUdp : RealDriverBase
         // Byte order set here applies to every multi-byte read in BulkReadDevice and must match
         // how the controller stores data.
         InnerDriver.ByteTransform.DataFormat = myDevice.DataFormat;
-        // Always true here. Unlike in the TCP driver, no device setting controls string word
-        // order.
-        InnerDriver.ByteTransform.IsStringReverseByteWord = true;
+        InnerDriver.ByteTransform.IsStringReverseByteWord = myDevice.IsStringReverse;
 
         //自定义pipe
         var pipeTcpNet = new HslCommunication.Core.Pipe.PipeUdpNet(myDevice.IP, myDevice.Port)
@@ -73,7 +71,7 @@ public class RealDriverPLCOmronFinsUdp : RealDriverBase
                 // mismatch makes the cast give null, and the first assignment below then throws.
                 switch (tag.DataType)
                 {
-                    case DataType.boolean:
+                    case DataType.Bool:
                         var booldata = tag.Value as OperateResult<bool>;
                         var bresread = InnerDriverBase.ReadBool(tag.AddrValue);
                         if (bresread.IsSuccess)
@@ -235,7 +233,7 @@ public class RealDriverPLCOmronFinsUdp : RealDriverBase
                             tag.BadTimes += 1;
                         }
                         break;
-                    case DataType.Float:
+                    case DataType.Float32:
                         var floatdata = tag.Value as OperateResult<float>;
                         var floatcresread = InnerDriverBase.ReadFloat(tag.AddrValue);
                         if (floatcresread.IsSuccess)
@@ -252,7 +250,7 @@ public class RealDriverPLCOmronFinsUdp : RealDriverBase
                             tag.BadTimes += 1;
                         }
                         break;
-                    case DataType.Double:
+                    case DataType.Double64:
                         var doubledata = tag.Value as OperateResult<double>;
                         var doublecresread = InnerDriverBase.ReadDouble(tag.AddrValue);
                         if (doublecresread.IsSuccess)

@@ -1,3 +1,4 @@
+using HslCommunication;
 using HslCommunication.Core;
 using HslCommunication.Core.Pipe;
 using HslCommunication.Profinet.Omron;

@@ -28,7 +28,7 @@ namespace RealDriver.Panasonic
             // for each device.
             foreach (MyDevice device in channel.DeviceList.Values)
             {
-                MyDevicePLCInovenceSerial myDevice = (MyDevicePLCInovenceSerial)device;
+                MyDevicePLCPanasonicMewtocolSerial myDevice = (MyDevicePLCPanasonicMewtocolSerial)device;
                 InnerDriver.Station = myDevice.Station;
             }
             PipeSerialPort pipeSerialPort = new PipeSerialPort();
@@ -57,7 +57,7 @@ namespace RealDriver.Panasonic
                     // Must be set before BulkReadDevice, because the shared driver addresses
                     // whichever station it last held.
                     InnerDriver.Station = myDevicePLCPanasonicMC3EBinaryTcp.Station;
-                    BulkReadDevice();
+                    BulkReadDevice(device);
                 }
                 catch (Exception ex)
                 {

@@ -59,7 +59,7 @@ namespace RealDriver.Panasonic
                     string UpdateTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     switch (var.DataType)
                     {
-                        case IxbeVex.DataType.BOOL:
+                        case IxbeVex.DataType.Bool:
                             {
                                 // The stored Value has to be the OperateResult of the tag's
                                 // DataType. A mismatch makes result1 null, and the next assignment
@@ -83,7 +83,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.BYTE:
+                        case IxbeVex.DataType.Byte:
                             {
                                 HslCommunication.OperateResult<byte> result1 = var.Value as HslCommunication.OperateResult<byte>;
                                 // Reads one unit and keeps only the first byte of the reply.
@@ -103,7 +103,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.SBYTE:
+                        case IxbeVex.DataType.SByte:
                             {
                                 HslCommunication.OperateResult<sbyte> result1 = var.Value as HslCommunication.OperateResult<sbyte>;
                                 HslCommunication.OperateResult<byte[]> result2 = this.InnerDriverBase.Read(var.AddrValue, 1);
@@ -124,7 +124,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.INT16:
+                        case IxbeVex.DataType.Int16:
                             {
                                 HslCommunication.OperateResult<Int16> result1 = var.Value as HslCommunication.OperateResult<Int16>;
                                 HslCommunication.OperateResult<Int16> result2 = this.InnerDriverBase.ReadInt16(var.AddrValue);
@@ -143,7 +143,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.UINT16:
+                        case IxbeVex.DataType.UInt16:
                             {
                                 HslCommunication.OperateResult<UInt16> result1 = var.Value as HslCommunication.OperateResult<UInt16>;
                                 HslCommunication.OperateResult<UInt16> result2 = this.InnerDriverBase.ReadUInt16(var.AddrValue);
@@ -165,7 +165,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.INT32:
+                        case IxbeVex.DataType.Int32:
                             {
                                 HslCommunication.OperateResult<Int32> result1 = var.Value as HslCommunication.OperateResult<Int32>;
                                 HslCommunication.OperateResult<Int32> result2 = this.InnerDriverBase.ReadInt32(var.AddrValue);
@@ -184,7 +184,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.UINT32:
+                        case IxbeVex.DataType.UInt32:
                             {
                                 HslCommunication.OperateResult<UInt32> result1 = var.Value as HslCommunication.OperateResult<UInt32>;
                                 HslCommunication.OperateResult<UInt32> result2 = this.InnerDriverBase.ReadUInt32(var.AddrValue);
@@ -203,7 +203,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.INT64:
+                        case IxbeVex.DataType.Int64:
                             {
                                 HslCommunication.OperateResult<Int64> result1 = var.Value as HslCommunication.OperateResult<Int64>;
                                 HslCommunication.OperateResult<Int64> result2 = this.InnerDriverBase.ReadInt64(var.AddrValue);
@@ -222,7 +222,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.UINT64:
+                        case IxbeVex.DataType.UInt64:
                             {
                                 HslCommunication.OperateResult<UInt64> result1 = var.Value as HslCommunication.OperateResult<UInt64>;
                                 HslCommunication.OperateResult<UInt64> result2 = this.InnerDriverBase.ReadUInt64(var.AddrValue);
@@ -241,7 +241,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.FLOAT:
+                        case IxbeVex.DataType.Float32:
                             {
                                 HslCommunication.OperateResult<float> result1 = var.Value as HslCommunication.OperateResult<float>;
                                 HslCommunication.OperateResult<float> result2 = this.InnerDriverBase.ReadFloat(var.AddrValue);
@@ -260,7 +260,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.DOUBLE:
+                        case IxbeVex.DataType.Double64:
                             {
                                 HslCommunication.OperateResult<double> result1 = var.Value as HslCommunication.OperateResult<double>;
                                 HslCommunication.OperateResult<double> result2 = this.InnerDriverBase.ReadDouble(var.AddrValue);
@@ -279,7 +279,7 @@ namespace RealDriver.Panasonic
                                 }
                             }
                             break;
-                        case IxbeVex.DataType.STRING:
+                        case IxbeVex.DataType.String:
                             {
                                 HslCommunication.OperateResult<string> result1 = var.Value as HslCommunication.OperateResult<string>;
                                 // Every STRING tag uses the fixed length 1, in the library's units

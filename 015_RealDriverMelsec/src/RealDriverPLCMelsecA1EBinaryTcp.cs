@@ -293,7 +293,7 @@ namespace RealDriver.Melsec
                                 }
                             }
                             break;
-                        case  DataType.Float:
+                        case  DataType.Float32:
                             {
                                 OperateResult<float> result = myTag.Value as OperateResult<float>;
                                 OperateResult<float> readResult = (InnerDriverBase as MelsecA1ENet).ReadFloat(myTag.AddrValue);
@@ -316,7 +316,7 @@ namespace RealDriver.Melsec
                             }
 
                             break;
-                        case  DataType.Double:
+                        case  DataType.Double64:
                             {
                                 OperateResult<double> result = myTag.Value as OperateResult<double>;
                                 OperateResult<double> readResult = (InnerDriverBase as MelsecA1ENet).ReadDouble(myTag.AddrValue);

@@ -82,7 +82,7 @@ namespace RealDriver.Melsec
                     InnerDriver.SumCheck = myDevice1.SumCheck;
                     InnerDriver.Format = myDevice1.Format;
 
-                    BulkReadDevice();
+                    BulkReadDevice(myDevice);
 
 
 

@@ -50,7 +50,10 @@ namespace RealDriver.Melsec
             return true;
         }
 
-
+        public override bool BulkReadDevice()
+        {
+            return BulkReadDevice(myDevice);
+        }
 
         public override bool Close()
         {

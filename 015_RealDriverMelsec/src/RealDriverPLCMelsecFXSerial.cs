@@ -63,7 +63,7 @@ namespace RealDriver.Melsec
                     // device before its read.
                     InnerDriver.IsNewVersion = device.IsNewVersion;
                     InnerDriver.AutoChangeBaudRate = device.AutoChangeBaudRate;
-                    BulkReadDevice();
+                    BulkReadDevice(device);
                 }
                 catch (Exception ex)
                 {

@@ -27,6 +27,8 @@ namespace RealDriver.Melsec
             myDevice = device as MyDevicePLCMelsecFXSerialOverTcp;
 
             InnerDriver = new MelsecFxSerialOverTcp();
+            InnerDriver.IsNewVersion = myDevice.IsNewVersion;
+            InnerDriver.UseGOT = myDevice.UseGOT;
             // Connect and receive each time out after 5 s. The socket is kept open between reads.
             PipeTcpNet pcp = new PipeTcpNet(myDevice.IP, myDevice.Port)
             {
@@ -85,7 +87,7 @@ namespace RealDriver.Melsec
                                 item.BadTimes++;
                             }
                             break;
-                        case DataType.UnsignedByte:
+                        case DataType.Byte:
 
                             var vbyteu = item.Value as OperateResult<byte>;
                             // Reads one unit and keeps only the first byte of the returned buffer.
@@ -104,7 +106,7 @@ namespace RealDriver.Melsec
                                 item.BadTimes++;
                             }
                             break;
-                        case DataType.SignedByte:
+                        case DataType.SByte:
 
                             var vbytes = item.Value as OperateResult<sbyte>;
                             var vbytesret = InnerDriverBase.Read(item.AddrValue, 1);
@@ -123,7 +125,7 @@ namespace RealDriver.Melsec
                                 item.BadTimes++;
                             }
                             break;
-                        case DataType.SignedWord:
+                        case DataType.Int16:
 
                             var vints = item.Value as OperateResult<Int16>;
                             var vintsret = InnerDriverBase.ReadInt16(item.AddrValue);
@@ -141,7 +143,7 @@ namespace RealDriver.Melsec
                                 item.BadTimes++;
                             }
                             break;
-                        case DataType.UnsignedWord:
+                        case DataType.UInt16:
 
                             var vintu = item.Value as OperateResult<UInt16>;
                             var vinturet = InnerDriverBase.ReadUInt16(item.AddrValue);
@@ -161,7 +163,7 @@ namespace RealDriver.Melsec
                                 vintu.Message = vinturet.Message;
                             }
                             break;
-                        case DataType.SignedDWord:
+                        case DataType.Int32:
 
                             var vdwords = item.Value as OperateResult<Int32>;
                             var vdwordsret = InnerDriverBase.ReadInt32(item.AddrValue);
@@ -179,7 +181,7 @@ namespace RealDriver.Melsec
                                 item.BadTimes++;
                             }
                             break;
-                        case DataType.UnsignedDWord:
+                        case DataType.UInt32:
 
                             var vdwordu = item.Value as OperateResult<UInt32>;
                             var vdwordur = InnerDriverBase.ReadUInt32(item.AddrValue);
@@ -197,7 +199,7 @@ namespace RealDriver.Melsec
                                 item.BadTimes++;
                             }
                             break;
-                        case DataType.SignedLWord:
+                        case DataType.Int64:
 
                             var vdwordsLs = item.Value as OperateResult<Int64>;
                             var vdwordsLr = InnerDriverBase.ReadInt64(item.AddrValue);
@@ -215,7 +217,7 @@ namespace RealDriver.Melsec
                                 item.BadTimes++;
                             }
                             break;
-                        case DataType.UnsignedLWord:
+                        case DataType.UInt64:
 
                             var vuwA = item.Value as OperateResult<ulong>;
                             var vdwordAr = InnerDriverBase.ReadUInt64(item.AddrValue);
@@ -233,7 +235,7 @@ namespace RealDriver.Melsec
                                 item.BadTimes++;
                             }
                             break;
-                        case DataType.Float:
+                        case DataType.Float32:
 
                             var vfloat = item.Value as OperateResult<float>;
                             var vfloatr = InnerDriverBase.ReadFloat(item.AddrValue);
@@ -251,7 +253,7 @@ namespace RealDriver.Melsec
                                 item.BadTimes++;
                             }
                             break;
-                        case DataType.Double:
+                        case DataType.Double64:
 
                             var vdouble = item.Value as OperateResult<double>;
                             var vdoubler = InnerDriverBase.ReadDouble(item.AddrValue);

@@ -74,7 +74,7 @@ namespace RealDriver.Melsec
                     string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     switch (tag.DataType)
                     {
-                        case DataType.Coil:
+                        case DataType.Bool:
                             {
                                 // Each case needs tag.Value to have been created as an
                                 // OperateResult of the matching type, because the as-cast relies
@@ -265,7 +265,7 @@ namespace RealDriver.Melsec
                                 }
                                 break;
                             }
-                        case DataType.Float:
+                        case DataType.Float32:
                             {
 
                                 var tmpResult = tag.Value as OperateResult<float>;
@@ -285,7 +285,7 @@ namespace RealDriver.Melsec
                                 }
                                 break;
                             }
-                        case DataType.Double:
+                        case DataType.Double64:
                             {
                                 var tmpResult = tag.Value as OperateResult<double>;
                                 var readResult = InnerDriverBase.ReadDouble(tag.AddrValue);

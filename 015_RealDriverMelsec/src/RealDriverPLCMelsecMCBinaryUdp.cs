@@ -71,7 +71,7 @@ namespace RealDriver.Melsec
                     string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     switch (tag.DataType)
                     {
-                        case DataType.Coil:
+                        case DataType.Bool:
                             {
                                 // Each case needs tag.Value to have been created as an
                                 // OperateResult of the matching type, because the as-cast relies
@@ -262,7 +262,7 @@ namespace RealDriver.Melsec
                                 }
                                 break;
                             }
-                        case DataType.Float:
+                        case DataType.Float32:
                             {
 
                                 var tmpResult = tag.Value as OperateResult<float>;
@@ -282,7 +282,7 @@ namespace RealDriver.Melsec
                                 }
                                 break;
                             }
-                        case DataType.Double:
+                        case DataType.Double64:
                             {
                                 var tmpResult = tag.Value as OperateResult<double>;
                                 var readResult = InnerDriverBase.ReadDouble(tag.AddrValue);

@@ -28,20 +28,20 @@ public class ModbusBit
         int temp_end = 0;
         switch (DataType)
         {
-            case DataType.Bit:
+            case DataType.Bool:
                 temp_begin = start_dbb;
                 temp_end = start_dbb;
                 break;
-            case DataType.Int8:
-            case DataType.UInt8:
+            case DataType.SByte:
+            case DataType.Byte:
             case DataType.Int16:
             case DataType.UInt16:
             case DataType.Int32:
             case DataType.UInt32:
             case DataType.Int64:
             case DataType.UInt64:
-            case DataType.Float:
-            case DataType.Double:
+            case DataType.Float32:
+            case DataType.Double64:
             case DataType.String:
                 temp_begin = start_dbb;
                 temp_end = start_dbb;
@@ -266,7 +266,7 @@ public class ModbusBit
         DataType dataType = myTag.DataType;
         switch (dataType)
         {
-            case DataType.Bit:
+            case DataType.Bool:
                 {
                     OperateResult<bool> operateResult1 = myTag.Value as OperateResult<bool>;
                     operateResult1.Content = operateResult.Content[startIndex];
@@ -275,7 +275,7 @@ public class ModbusBit
                     operateResult1.ErrorCode = operateResult.ErrorCode;
                 }
                 break;
-            case DataType.Int8:
+            case DataType.SByte:
                 {
                     bool tempValue = operateResult.Content[startIndex];
                     OperateResult<sbyte> operateResult1 = myTag.Value as OperateResult<sbyte>;
@@ -283,7 +283,7 @@ public class ModbusBit
                     operateResult1.ErrorCode = operateResult.ErrorCode;
                 }
                 break;
-            case DataType.UInt8:
+            case DataType.Byte:
                 {
                     bool tempValue = operateResult.Content[startIndex];
                     OperateResult<byte> operateResult1 = myTag.Value as OperateResult<byte>;
@@ -339,7 +339,7 @@ public class ModbusBit
                     operateResult1.ErrorCode = operateResult.ErrorCode;
                 }
                 break;
-            case DataType.Float:
+            case DataType.Float32:
                 {
                     bool tempValue = operateResult.Content[startIndex];
                     OperateResult<float> operateResult1 = myTag.Value as OperateResult<float>;
@@ -347,7 +347,7 @@ public class ModbusBit
                     operateResult1.ErrorCode = operateResult.ErrorCode;
                 }
                 break;
-            case DataType.Double:
+            case DataType.Double64:
                 {
                     bool tempValue = operateResult.Content[startIndex];
                     OperateResult<double> operateResult1 = myTag.Value as OperateResult<double>;
@@ -442,7 +442,7 @@ public class ModbusBit
             string str_canshu_1 = RealDriver.BuildPLCAddress(addrType, addrValue);
             switch (writeDataType)
             {
-                case DataType.Bit:
+                case DataType.Bool:
                     {
                         if (newValue is OperateResult<bool> operateResult2)
                         {
@@ -456,7 +456,7 @@ public class ModbusBit
                         }
                     }
                     break;
-                case DataType.Int8:
+                case DataType.SByte:
                     {
                         if (newValue is OperateResult<sbyte> operateResult2)
                         {
@@ -475,7 +475,7 @@ public class ModbusBit
                         }
                     }
                     break;
-                case DataType.UInt8:
+                case DataType.Byte:
                     {
                         if (newValue is OperateResult<byte> newOperateResult)
                         {
@@ -608,7 +608,7 @@ public class ModbusBit
                         }
                     }
                     break;
-                case DataType.Float:
+                case DataType.Float32:
                     {
                         if (newValue is OperateResult<float> newOperateResult)
                         {
@@ -627,7 +627,7 @@ public class ModbusBit
                         }
                     }
                     break;
-                case DataType.Double:
+                case DataType.Double64:
                     {
                         if (newValue is OperateResult<double> newOperateResult)
                         {

@@ -39,26 +39,26 @@ public class ModbusWord
                 i = start_dbb;
                 j = start_dbb;
                 break;
-            case DataType.Short:
-            case DataType.UShort:
+            case DataType.Int16:
+            case DataType.UInt16:
                 i = start_dbb;
                 j = start_dbb; // 1个字
                 break;
-            case DataType.Int:
-            case DataType.UInt:
+            case DataType.Int32:
+            case DataType.UInt32:
                 i = start_dbb;
                 j = start_dbb + 1; // 2个字
                 break;
-            case DataType.Long:
-            case DataType.ULong:
+            case DataType.Int64:
+            case DataType.UInt64:
                 i = start_dbb;
                 j = start_dbb + 3; // 4个字
                 break;
-            case DataType.Float:
+            case DataType.Float32:
                 i = start_dbb;
                 j = start_dbb + 1; // 2个字
                 break;
-            case DataType.Double:
+            case DataType.Double64:
                 i = start_dbb;
                 j = start_dbb + 3; // 4个字
                 break;
@@ -300,10 +300,9 @@ public class ModbusWord
                         // Otherwise the as-cast yields null, and the NullReferenceException that
                         // follows is recorded by the catch block.
                         OperateResult<bool> result = myTag.Value as OperateResult<bool>;
-                        // Bit index into the buffer is the byte offset times 8 plus the bit part
-                        // of the address. Example: tag "103.5" in a block at 100 gives 6 * 8 + 5 =
-                        // 53.
-                        result.Content = RealDriver.InnerDriverBase.ByteTransform.TransBool(operateResult.Content, myOffset*8 + end_dbx);
+                        // The bit part of the address is the bit of the register's 16-bit value.
+                        // Example: tag "103.5" in a block at 100 tests bit 5 of the word at byte 6.
+                        result.Content = (RealDriver.InnerDriverBase.ByteTransform.TransUInt16(operateResult.Content, myOffset) & (1 << end_dbx)) != 0;
                         // Each tag copies the block's error code, so after a good read a tag only
                         // carries an error set by the checks here or by the catch.
                         result.ErrorCode = operateResult.ErrorCode;
@@ -335,7 +334,7 @@ public class ModbusWord
                         result.ErrorCode = operateResult.ErrorCode;
                     }
                     break;
-                case DataType.Short:
+                case DataType.Int16:
                     {
                         if (myTag.BitEnable) // bitEnable
                         {
@@ -390,7 +389,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.UShort:
+                case DataType.UInt16:
                     {
                         if (myTag.BitEnable) // bitEnable
                         {
@@ -434,7 +433,7 @@ public class ModbusWord
 
                     }
                     break;
-                case DataType.Int:
+                case DataType.Int32:
                     {
                         if (myTag.BitEnable) // bitEnable
                         {
@@ -444,7 +443,7 @@ public class ModbusWord
                             {
                                 Array.Copy(operateResult.Content, myOffset, revert_byteData, 0, 4);
                                 // 应用BitMask到byteData，最后赋值给value, 显式转换回数组
-                                byte[] bitMaskBytes = BitConverter.GetBytes(myTag.BitMask);
+                                byte[] bitMaskBytes = BitConverter.GetBytes((UInt32)myTag.BitMask);
                                 bytesFiltered[0] = (byte)(revert_byteData[0] & bitMaskBytes[1]);
                                 bytesFiltered[1] = (byte)(revert_byteData[1] & bitMaskBytes[0]);
                                 bytesFiltered[2] = (byte)(revert_byteData[2] & bitMaskBytes[3]);
@@ -478,7 +477,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.UInt:
+                case DataType.UInt32:
                     {
                         if (myTag.BitEnable) // bitEnable
                         {
@@ -488,7 +487,7 @@ public class ModbusWord
                             {
                                 Array.Copy(operateResult.Content, myOffset, revert_byteData, 0, 4);
                                 // 应用BitMask到byteData，最后赋值给value, 显式转换回数组
-                                byte[] bitMaskBytes = BitConverter.GetBytes(myTag.BitMask);
+                                byte[] bitMaskBytes = BitConverter.GetBytes((UInt32)myTag.BitMask);
                                 bytesFiltered[0] = (byte)(revert_byteData[0] & bitMaskBytes[1]);
                                 bytesFiltered[1] = (byte)(revert_byteData[1] & bitMaskBytes[0]);
                                 bytesFiltered[2] = (byte)(revert_byteData[2] & bitMaskBytes[3]);
@@ -522,7 +521,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.Long:
+                case DataType.Int64:
                     {
                         if (myTag.BitEnable) // bitEnable
                         {
@@ -532,7 +531,7 @@ public class ModbusWord
                             {
                                 Array.Copy(operateResult.Content, myOffset, revert_byteData, 0, 8);
                                 // 应用BitMask到byteData，最后赋值给value, 显式转换回数组
-                                byte[] bitMaskBytes = BitConverter.GetBytes(myTag.BitMask);
+                                byte[] bitMaskBytes = BitConverter.GetBytes((UInt32)myTag.BitMask);
                                 bytesFiltered[0] = (byte)(revert_byteData[0] & bitMaskBytes[1]);
                                 bytesFiltered[1] = (byte)(revert_byteData[1] & bitMaskBytes[0]);
                                 bytesFiltered[2] = (byte)(revert_byteData[2] & bitMaskBytes[3]);
@@ -570,7 +569,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.ULong:
+                case DataType.UInt64:
                     {
 
                         if (myTag.BitEnable) // bitEnable
@@ -581,7 +580,7 @@ public class ModbusWord
                             {
                                 Array.Copy(operateResult.Content, myOffset, revert_byteData, 0, 8);
                                 // 应用BitMask到byteData，最后赋值给value, 显式转换回数组
-                                byte[] bitMaskBytes = BitConverter.GetBytes(myTag.BitMask);
+                                byte[] bitMaskBytes = BitConverter.GetBytes((UInt32)myTag.BitMask);
                                 bytesFiltered[0] = (byte)(revert_byteData[0] & bitMaskBytes[1]);
                                 bytesFiltered[1] = (byte)(revert_byteData[1] & bitMaskBytes[0]);
                                 bytesFiltered[2] = (byte)(revert_byteData[2] & bitMaskBytes[3]);
@@ -620,7 +619,7 @@ public class ModbusWord
 
                     }
                     break;
-                case DataType.Float:
+                case DataType.Float32:
                     {
                         if (myTag.BitEnable)
                         {
@@ -633,7 +632,7 @@ public class ModbusWord
                         port.ErrorCode = operateResult.ErrorCode;
                     }
                     break;
-                case DataType.Double:
+                case DataType.Double64:
                     {
                         if (myTag.BitEnable)
                         {
@@ -787,7 +786,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.Short:
+                case DataType.Int16:
                     {
                         if (newValue is OperateResult<Int16> p)
                         {
@@ -826,7 +825,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.UShort:
+                case DataType.UInt16:
                     {
                         if (newValue is OperateResult<UInt16> p)
                         {
@@ -858,7 +857,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.Int:
+                case DataType.Int32:
                     {
                         if (newValue is OperateResult<Int32> p)
                         {
@@ -888,7 +887,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.UInt:
+                case DataType.UInt32:
                     {
                         if (newValue is OperateResult<UInt32> p)
                         {
@@ -918,7 +917,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.Long:
+                case DataType.Int64:
                     {
                         if (newValue is OperateResult<Int64> p)
                         {
@@ -948,7 +947,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.ULong:
+                case DataType.UInt64:
                     {
                         if (newValue is OperateResult<UInt64> p)
                         {
@@ -978,7 +977,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.Float:
+                case DataType.Float32:
                     {
                         if (newValue is OperateResult<Single> p)
                         {
@@ -995,7 +994,7 @@ public class ModbusWord
                         }
                     }
                     break;
-                case DataType.Double:
+                case DataType.Double64:
                     {
                         if (newValue is OperateResult<Double> p)
                         {

@@ -68,8 +68,7 @@ namespace RealDriver.Modbus
             // Addresses are one-based, so "x=3;100" reaches register offset 99 in the request.
             modbusAscii.AddressStartWithZero = false;
             modbusAscii.IsStringReverse = false;
-            // Serial channels always swap the two 16-bit words of 32-bit values. The TCP drivers
-            // take the order from the device instead.
+            // This is only a starting value; each poll sets the device's own word order.
             modbusAscii.DataFormat = HslCommunication.Core.DataFormat.CDAB;
             // This is only a starting value; each poll overwrites it with the device's own
             // station.
@@ -117,6 +116,7 @@ namespace RealDriver.Modbus
                     // exception skips the rest of the pass. The one-second sleep after each device
                     // means a pass over N devices takes at least N seconds.
                     InnerDriver.Station = dvc.Station;
+                    InnerDriver.DataFormat = dvc.DataFormat;
                     ModbusWord.BulkRead(myReadListPair.AllReadListByteList, this);
                     ModbusBit.BulkRead(myReadListPair.AllReadListBitList, this);
 

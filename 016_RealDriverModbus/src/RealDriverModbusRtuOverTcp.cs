@@ -33,8 +33,7 @@ namespace RealDriver.Modbus
             InnerDriver = new HslCommunication.ModBus.ModbusRtuOverTcp();
 
 
-            // Always true, whatever the device is configured with.
-            InnerDriver.AddressStartWithZero = true;
+            InnerDriver.AddressStartWithZero = myDevice.AddressStartWithZero;
             //在channel已经连接，不需要在checkmacthin下
             InnerDriver.Station = myDevice.Station;
             InnerDriver.IsStringReverse = myDevice.IsStringReverse;
@@ -60,6 +59,14 @@ namespace RealDriver.Modbus
 
 
 
+
+        /// <summary>
+        /// 逐个读取本设备的标签
+        /// </summary>
+        public override bool BulkReadDevice()
+        {
+            return BulkReadDevice(myDevice);
+        }
 
         public override bool Close()
         {

@@ -31,9 +31,7 @@ namespace RealDriver.Modbus
             InnerDriver.IsStringReverse = myDevice.IsStringReverse;
 
 
-            // Always CDAB, whatever the device says: 0x12345678 is sent as registers 0x5678,
-            // 0x1234.
-            InnerDriver.DataFormat = HslCommunication.Core.DataFormat.CDAB;
+            InnerDriver.DataFormat = myDevice.DataFormat;
             InnerDriver.BroadcastStation = -1;
 
             var pipeTcpNet = new HslCommunication.Core.Pipe.PipeTcpNet(myDevice.IP, myDevice.Port);
@@ -54,6 +52,14 @@ namespace RealDriver.Modbus
 
 
 
+
+        /// <summary>
+        /// 逐个读取本设备的标签
+        /// </summary>
+        public override bool BulkReadDevice()
+        {
+            return BulkReadDevice(myDevice);
+        }
 
         public override bool Close()
         {

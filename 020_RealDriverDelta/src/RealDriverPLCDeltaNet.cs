@@ -272,7 +272,7 @@ namespace RealDriver.Delta
                                 }
                                 }
                                 break;
-                            case DataType.Float:
+                            case DataType.Float32:
                                 {
                                     OperateResult<float> fvalue = null;
                                     fvalue = tag.Value as OperateResult<float>;
@@ -293,7 +293,7 @@ namespace RealDriver.Delta
                                 }
                                 }
                                 break;
-                            case DataType.Double:
+                            case DataType.Double64:
                                 {
                                     OperateResult<double> fvalue = null;
                                     fvalue = tag.Value as OperateResult<double>;

@@ -100,7 +100,7 @@ namespace RealDriver.Delta
                     // addresses whichever station was set last.
                     InnerDriver.Station = d1.Station;
                     InnerDriver.Series = d1.PlcType;
-                    BulkReadDevice();
+                    BulkReadDevice(device);
                 }
                 catch (Exception e)
                 {

@@ -257,7 +257,7 @@ namespace RealDriver.Delta
 								}
 							}
 							break;
-						case DataType.Float:
+						case DataType.Float32:
 							{
 								OperateResult<float> fvalue = null;
 								fvalue = tag.Value as OperateResult<float>;
@@ -278,7 +278,7 @@ namespace RealDriver.Delta
 								}
 							}
 							break;
-						case DataType.Double:
+						case DataType.Double64:
 							{
 								OperateResult<double> fvalue = null;
 								fvalue = tag.Value as OperateResult<double>;

@@ -30,9 +30,8 @@ public class RealDriverPLCInovanceNet : RealDriverBase
 
         InnerDriver.DataFormat = myDevice.DataFormat;
         InnerDriver.Station = myDevice.Station;
-        // Addresses are treated as zero-based for every device here. The serial-over-TCP driver
-        // takes this setting from the device instead.
-        InnerDriver.AddressStartWithZero = true;
+        InnerDriver.AddressStartWithZero = myDevice.AddressStartWithZero;
+        InnerDriver.IsStringReverse = myDevice.IsStringReverse;
         InnerDriver.DataFormat = myDevice.DataFormat;
         InnerDriver.Series = myDevice.PlcType;
 
@@ -70,7 +69,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                 // ErrorCode stay as they were.
                 switch (tag.DataType)
                 {
-                    case DataType.BOOL:
+                    case DataType.Bool:
                         {
                             // tag.Value must already hold an OperateResult of the matching type,
                             // or value is null and the assignment below throws.
@@ -95,7 +94,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.BYTE:
+                    case DataType.Byte:
                         {
                             OperateResult<byte> value = tag.Value as OperateResult<byte>;
                             // Only the first byte of the returned buffer is stored.
@@ -116,7 +115,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.SBYTE:
+                    case DataType.SByte:
                         {
                             OperateResult<sbyte> value = tag.Value as OperateResult<sbyte>;
                             OperateResult<byte[]> op = InnerDriverBase.Read(tag.AddrValue, 1);
@@ -137,7 +136,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.SHORT:
+                    case DataType.Int16:
                         {
                             OperateResult<short> value = tag.Value as OperateResult<short>;
                             OperateResult<short> op = InnerDriverBase.ReadInt16(tag.AddrValue);
@@ -158,7 +157,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.USHORT:
+                    case DataType.UInt16:
                         {
                             OperateResult<ushort> value = tag.Value as OperateResult<ushort>;
                             OperateResult<ushort> op = InnerDriverBase.ReadUInt16(tag.AddrValue);
@@ -182,7 +181,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.INT:
+                    case DataType.Int32:
                         {
                             OperateResult<int> value = tag.Value as OperateResult<int>;
                             OperateResult<int> op = InnerDriverBase.ReadInt32(tag.AddrValue);
@@ -203,7 +202,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.UINT:
+                    case DataType.UInt32:
                         {
                             OperateResult<uint> value = tag.Value as OperateResult<uint>;
                             OperateResult<uint> op = InnerDriverBase.ReadUInt32(tag.AddrValue);
@@ -224,7 +223,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.LONG:
+                    case DataType.Int64:
                         {
                             OperateResult<long> value = tag.Value as OperateResult<long>;
                             OperateResult<long> op = InnerDriverBase.ReadInt64(tag.AddrValue);
@@ -245,7 +244,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.ULONG:
+                    case DataType.UInt64:
                         {
                             OperateResult<ulong> value = tag.Value as OperateResult<ulong>;
                             OperateResult<ulong> op = InnerDriverBase.ReadUInt64(tag.AddrValue);
@@ -266,7 +265,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.FLOAT:
+                    case DataType.Float32:
                         {
                             OperateResult<float> value = tag.Value as OperateResult<float>;
                             OperateResult<float> op = InnerDriverBase.ReadFloat(tag.AddrValue);
@@ -287,7 +286,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.DOUBLE:
+                    case DataType.Double64:
                         {
                             OperateResult<double> value = tag.Value as OperateResult<double>;
                             OperateResult<double> op = InnerDriverBase.ReadDouble(tag.AddrValue);
@@ -309,7 +308,7 @@ public class RealDriverPLCInovanceNet : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.STRING:
+                    case DataType.String:
                         {
                             OperateResult<string> value = tag.Value as OperateResult<string>;
                             OperateResult<string> op = InnerDriverBase.ReadString(tag.AddrValue, 1);

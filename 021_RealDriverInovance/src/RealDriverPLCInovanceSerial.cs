@@ -60,11 +60,12 @@ public class RealDriverPLCInovanceSerial : RealDriverBase
                 MyDevicePLCInovenceSerial myDevice = myDevice1 as MyDevicePLCInovenceSerial;
                 InnerDriver.DataFormat = myDevice.DataFormat;
                 InnerDriver.Station = myDevice.Station;
-                InnerDriver.AddressStartWithZero = true;
+                InnerDriver.AddressStartWithZero = myDevice.AddressStartWithZero;
+                InnerDriver.IsStringReverse = myDevice.IsStringReverse;
                 InnerDriver.DataFormat = myDevice.DataFormat;
                 InnerDriver.Series = myDevice.PlcType;
 
-                BulkReadDevice();
+                BulkReadDevice(myDevice);
             }
             catch (Exception ex)
             {

@@ -10,7 +10,7 @@ using DataType = IxbeVex.DataType;
 namespace RealDriver.Inovance;
 /// <summary>
 /// Driver for one device reached by serial protocol framed over TCP. It has the same read cycle as
-/// the Ethernet driver, but series and byte order are set here instead of coming from the device.
+/// the Ethernet driver.
 /// </summary>
 public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
 {
@@ -30,14 +30,10 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
         InnerDriver = new InovanceSerialOverTcp();
 
         InnerDriver.Station = myDevice.Station;
-        // Zero-based addressing comes from the device here, unlike the Ethernet driver where it is
-        // always true.
         InnerDriver.AddressStartWithZero = myDevice.AddressStartWithZero;
-        InnerDriver.IsStringReverse = false;
-        // Series AM, CDAB word order and non-reversed strings apply to every device, whatever the
-        // device configuration holds.
-        InnerDriver.Series = InovanceSeries.AM;
-        InnerDriver.DataFormat = DataFormat.CDAB;
+        InnerDriver.IsStringReverse = myDevice.IsStringReverse;
+        InnerDriver.Series = myDevice.PlcType;
+        InnerDriver.DataFormat = myDevice.DataFormat;
         // Connect and receive each wait up to 5000 ms, and there is no sleep between send and
         // receive. One socket stays open across all tag reads.
         PipeTcpNet pipe = new PipeTcpNet(myDevice.IP, myDevice.Port);
@@ -73,7 +69,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                 // unchanged.
                 switch (tag.DataType)
                 {
-                    case DataType.BOOL:
+                    case DataType.Bool:
                         {
                             // tag.Value must already hold an OperateResult of the matching type,
                             // or value is null and the assignment below throws.
@@ -98,7 +94,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.BYTE:
+                    case DataType.Byte:
                         {
                             OperateResult<byte> value = tag.Value as OperateResult<byte>;
                             // Only the first byte of the returned buffer is stored.
@@ -119,7 +115,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.SBYTE:
+                    case DataType.SByte:
                         {
                             OperateResult<sbyte> value = tag.Value as OperateResult<sbyte>;
                             OperateResult<byte[]> op = InnerDriverBase.Read(tag.AddrValue, 1);
@@ -140,7 +136,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.SHORT:
+                    case DataType.Int16:
                         {
                             OperateResult<short> value = tag.Value as OperateResult<short>;
                             OperateResult<short> op = InnerDriverBase.ReadInt16(tag.AddrValue);
@@ -161,7 +157,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.USHORT:
+                    case DataType.UInt16:
                         {
                             OperateResult<ushort> value = tag.Value as OperateResult<ushort>;
                             OperateResult<ushort> op = InnerDriverBase.ReadUInt16(tag.AddrValue);
@@ -185,7 +181,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.INT:
+                    case DataType.Int32:
                         {
                             OperateResult<int> value = tag.Value as OperateResult<int>;
                             OperateResult<int> op = InnerDriverBase.ReadInt32(tag.AddrValue);
@@ -206,7 +202,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.UINT:
+                    case DataType.UInt32:
                         {
                             OperateResult<uint> value = tag.Value as OperateResult<uint>;
                             OperateResult<uint> op = InnerDriverBase.ReadUInt32(tag.AddrValue);
@@ -227,7 +223,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.LONG:
+                    case DataType.Int64:
                         {
                             OperateResult<long> value = tag.Value as OperateResult<long>;
                             OperateResult<long> op = InnerDriverBase.ReadInt64(tag.AddrValue);
@@ -248,7 +244,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.ULONG:
+                    case DataType.UInt64:
                         {
                             OperateResult<ulong> value = tag.Value as OperateResult<ulong>;
                             OperateResult<ulong> op = InnerDriverBase.ReadUInt64(tag.AddrValue);
@@ -269,7 +265,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.FLOAT:
+                    case DataType.Float32:
                         {
                             OperateResult<float> value = tag.Value as OperateResult<float>;
                             OperateResult<float> op = InnerDriverBase.ReadFloat(tag.AddrValue);
@@ -290,7 +286,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.DOUBLE:
+                    case DataType.Double64:
                         {
                             OperateResult<double> value = tag.Value as OperateResult<double>;
                             OperateResult<double> op = InnerDriverBase.ReadDouble(tag.AddrValue);
@@ -312,7 +308,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             }
                         }
                         break;
-                    case DataType.STRING:
+                    case DataType.String:
                         {
                             OperateResult<string> value = tag.Value as OperateResult<string>;
                             OperateResult<string> op = InnerDriverBase.ReadString(tag.AddrValue, 1);

@@ -27,9 +27,7 @@ namespace RealDriver.Inovance
             InnerDriver = new XinJESerialOverTcp();
             InnerDriver.DataFormat = myDevice.DataFormat;
             InnerDriver.Station = myDevice.Station;
-            // Tag addresses are taken as zero-based by the client, so the same tag address must
-            // not be written with a one-based offset in the configuration.
-            InnerDriver.AddressStartWithZero = true;
+            InnerDriver.AddressStartWithZero = myDevice.AddressStartWithZero;
             InnerDriver.IsStringReverse = myDevice.IsStringReverse;
 
             InnerDriver.Series = myDevice.PlcType;
@@ -68,7 +66,7 @@ namespace RealDriver.Inovance
                     string now = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     switch (item.DataType)
                     {
-                        case DataType.BOOL:
+                        case DataType.Bool:
                             {
                                 // item.Value must already hold an OperateResult of the type
                                 // matching DataType. The code only updates it and never creates
@@ -94,7 +92,7 @@ namespace RealDriver.Inovance
 
                             }
                             break;
-                        case DataType.BYTE:
+                        case DataType.Byte:
                             {
                                 OperateResult<byte> val = item.Value as OperateResult<byte>;
                                 OperateResult<byte[]> rt = InnerDriverBase.Read(item.AddrValue, 1);
@@ -116,7 +114,7 @@ namespace RealDriver.Inovance
 
                             }
                             break;
-                        case DataType.SBYTE:
+                        case DataType.SByte:
                             {
                                 OperateResult<sbyte> val = item.Value as OperateResult<sbyte>;
                                 OperateResult<byte[]> rt = InnerDriverBase.Read(item.AddrValue, 1);
@@ -138,7 +136,7 @@ namespace RealDriver.Inovance
 
                             }
                             break;
-                        case DataType.INT16:
+                        case DataType.Int16:
                             {
                                 OperateResult<Int16> val = item.Value as OperateResult<Int16>;
                                 OperateResult<Int16> rt = InnerDriverBase.ReadInt16(item.AddrValue);
@@ -158,7 +156,7 @@ namespace RealDriver.Inovance
 
                             }
                             break;
-                        case DataType.UINT16:
+                        case DataType.UInt16:
                             {
                                 OperateResult<UInt16> val = item.Value as OperateResult<UInt16>;
                                 OperateResult<UInt16> rt = InnerDriverBase.ReadUInt16(item.AddrValue);
@@ -180,7 +178,7 @@ namespace RealDriver.Inovance
                                 }
                             }
                             break;
-                        case DataType.INT32:
+                        case DataType.Int32:
                             {
                                 OperateResult<int> val = item.Value as OperateResult<int>;
                                 OperateResult<int> rt = InnerDriverBase.ReadInt32(item.AddrValue);
@@ -199,7 +197,7 @@ namespace RealDriver.Inovance
                                 }
                             }
                             break;
-                        case DataType.UINT32:
+                        case DataType.UInt32:
                             {
                                 OperateResult<UInt32> val = item.Value as OperateResult<UInt32>;
                                 OperateResult<UInt32> rt = InnerDriverBase.ReadUInt32(item.AddrValue);
@@ -218,7 +216,7 @@ namespace RealDriver.Inovance
                                 }
                             }
                             break;
-                        case DataType.INT64:
+                        case DataType.Int64:
                             {
                                 OperateResult<Int64> val = item.Value as OperateResult<Int64>;
                                 OperateResult<Int64> rt = InnerDriverBase.ReadInt64(item.AddrValue);
@@ -237,7 +235,7 @@ namespace RealDriver.Inovance
                                 }
                             }
                             break;
-                        case DataType.UINT64:
+                        case DataType.UInt64:
                             {
                                 OperateResult<UInt64> val = item.Value as OperateResult<UInt64>;
                                 OperateResult<UInt64> rt = InnerDriverBase.ReadUInt64(item.AddrValue);
@@ -256,7 +254,7 @@ namespace RealDriver.Inovance
                                 }
                             }
                             break;
-                        case DataType.FLOAT:
+                        case DataType.Float32:
                             {
                                 OperateResult<Single> val = item.Value as OperateResult<Single>;
                                 OperateResult<Single> rt = InnerDriverBase.ReadFloat(item.AddrValue);
@@ -275,7 +273,7 @@ namespace RealDriver.Inovance
                                 }
                             }
                             break;
-                        case DataType.DOUBLE:
+                        case DataType.Double64:
                             {
                                 OperateResult<Double> val = item.Value as OperateResult<Double>;
                                 OperateResult<Double> rt = InnerDriverBase.ReadDouble(item.AddrValue);
@@ -294,7 +292,7 @@ namespace RealDriver.Inovance
                                 }
                             }
                             break;
-                        case DataType.STRING:
+                        case DataType.String:
                             {
                                 OperateResult<String> val = item.Value as OperateResult<String>;
                                 // The length of 1 goes to the client unchanged. What unit it

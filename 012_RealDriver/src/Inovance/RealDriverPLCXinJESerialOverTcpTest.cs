@@ -18,7 +18,7 @@ namespace RealDriver.Inovance
 
             inovanceTCPtest.AddressStartWithZero = true;
             inovanceTCPtest.IsStringReverse = false;
-            inovanceTCPtest.Series = XinJESeries.AM;
+            inovanceTCPtest.Series = XinJESeries.XL;
             inovanceTCPtest.DataFormat = HslCommunication.Core.DataFormat.ABCD;
             inovanceTCPtest.Station = 1;
             inovanceTCPtest.CommunicationPipe = new PipeTcpNet("127.0.0.1", 502)

@@ -29,9 +29,7 @@ namespace RealDriver.XinJE
             InnerDriver = new XinJETcpNet();
             InnerDriver.DataFormat = myDevice.DataFormat;
             InnerDriver.Station = myDevice.Station;
-            // Tag addresses are taken as zero-based by the client, so the same tag address must
-            // not be written with a one-based offset in the configuration.
-            InnerDriver.AddressStartWithZero = true;
+            InnerDriver.AddressStartWithZero = myDevice.AddressStartWithZero;
             InnerDriver.IsStringReverse = myDevice.IsStringReverse;
 
             InnerDriver.Series = myDevice.PlcType;
@@ -70,7 +68,7 @@ namespace RealDriver.XinJE
                     string now = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     switch (item.DataType)
                     {
-                        case DataType.BOOL:
+                        case DataType.Bool:
                             {
                                 // item.Value must already hold an OperateResult of the type
                                 // matching DataType. The code only updates it and never creates
@@ -96,7 +94,7 @@ namespace RealDriver.XinJE
 
                             }
                             break;
-                        case DataType.BYTE:
+                        case DataType.Byte:
                             {
                                 OperateResult<byte> val = item.Value as OperateResult<byte>;
                                 OperateResult<byte[]> rt = InnerDriverBase.Read(item.AddrValue, 1);
@@ -118,7 +116,7 @@ namespace RealDriver.XinJE
 
                             }
                             break;
-                        case DataType.SBYTE:
+                        case DataType.SByte:
                             {
                                 OperateResult<sbyte> val = item.Value as OperateResult<sbyte>;
                                 OperateResult<byte[]> rt = InnerDriverBase.Read(item.AddrValue, 1);
@@ -140,7 +138,7 @@ namespace RealDriver.XinJE
 
                             }
                             break;
-                        case DataType.INT16:
+                        case DataType.Int16:
                             {
                                 OperateResult<Int16> val = item.Value as OperateResult<Int16>;
                                 OperateResult<Int16> rt = InnerDriverBase.ReadInt16(item.AddrValue);
@@ -160,7 +158,7 @@ namespace RealDriver.XinJE
 
                             }
                             break;
-                        case DataType.UINT16:
+                        case DataType.UInt16:
                             {
                                 OperateResult<UInt16> val = item.Value as OperateResult<UInt16>;
                                 OperateResult<UInt16> rt = InnerDriverBase.ReadUInt16(item.AddrValue);
@@ -182,7 +180,7 @@ namespace RealDriver.XinJE
                                 }
                             }
                             break;
-                        case DataType.INT32:
+                        case DataType.Int32:
                             {
                                 OperateResult<int> val = item.Value as OperateResult<int>;
                                 OperateResult<int> rt = InnerDriverBase.ReadInt32(item.AddrValue);
@@ -201,7 +199,7 @@ namespace RealDriver.XinJE
                                 }
                             }
                             break;
-                        case DataType.UINT32:
+                        case DataType.UInt32:
                             {
                                 OperateResult<UInt32> val = item.Value as OperateResult<UInt32>;
                                 OperateResult<UInt32> rt = InnerDriverBase.ReadUInt32(item.AddrValue);
@@ -220,7 +218,7 @@ namespace RealDriver.XinJE
                                 }
                             }
                             break;
-                        case DataType.INT64:
+                        case DataType.Int64:
                             {
                                 OperateResult<Int64> val = item.Value as OperateResult<Int64>;
                                 OperateResult<Int64> rt = InnerDriverBase.ReadInt64(item.AddrValue);
@@ -239,7 +237,7 @@ namespace RealDriver.XinJE
                                 }
                             }
                             break;
-                        case DataType.UINT64:
+                        case DataType.UInt64:
                             {
                                 OperateResult<UInt64> val = item.Value as OperateResult<UInt64>;
                                 OperateResult<UInt64> rt = InnerDriverBase.ReadUInt64(item.AddrValue);
@@ -258,7 +256,7 @@ namespace RealDriver.XinJE
                                 }
                             }
                             break;
-                        case DataType.FLOAT:
+                        case DataType.Float32:
                             {
                                 OperateResult<Single> val = item.Value as OperateResult<Single>;
                                 OperateResult<Single> rt = InnerDriverBase.ReadFloat(item.AddrValue);
@@ -277,7 +275,7 @@ namespace RealDriver.XinJE
                                 }
                             }
                             break;
-                        case DataType.DOUBLE:
+                        case DataType.Double64:
                             {
                                 OperateResult<Double> val = item.Value as OperateResult<Double>;
                                 OperateResult<Double> rt = InnerDriverBase.ReadDouble(item.AddrValue);
@@ -296,7 +294,7 @@ namespace RealDriver.XinJE
                                 }
                             }
                             break;
-                        case DataType.STRING:
+                        case DataType.String:
                             {
                                 OperateResult<String> val = item.Value as OperateResult<String>;
                                 // The length of 1 goes to the client unchanged. What unit it

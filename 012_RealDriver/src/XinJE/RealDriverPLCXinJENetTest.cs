@@ -19,7 +19,7 @@ namespace RealDriver.XinJE
             inovanceTCPtest.IsStringReverse = false;
             inovanceTCPtest.DataFormat = HslCommunication.Core.DataFormat.ABCD;
             inovanceTCPtest.Station = 1;
-            inovanceTCPtest.Series = XinJESeries.AM;
+            inovanceTCPtest.Series = XinJESeries.XL;
             inovanceTCPtest.CommunicationPipe = new PipeTcpNet("127.0.0.1", 502)
             {
                 ConnectTimeOut = 5000,

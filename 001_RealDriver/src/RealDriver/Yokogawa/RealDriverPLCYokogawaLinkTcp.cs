@@ -249,7 +249,7 @@ namespace RealDriver.Yokogawa
                                 }
                                 break;
                             }
-                        case IxbeVex.DataType.Float:
+                        case IxbeVex.DataType.Float32:
                             {
                                 OperateResult<Single> mr = mt.Value as OperateResult<Single>;
                                 var rt = InnerDriverBase.ReadFloat(mt.AddrValue);
@@ -268,7 +268,7 @@ namespace RealDriver.Yokogawa
                                 }
                                 break;
                             }
-                        case IxbeVex.DataType.Double:
+                        case IxbeVex.DataType.Double64:
                             {
                                 OperateResult<Double> mr = mt.Value as OperateResult<Double>;
                                 var rt = InnerDriverBase.ReadDouble(mt.AddrValue);

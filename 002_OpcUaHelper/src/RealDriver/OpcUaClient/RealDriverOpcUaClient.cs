@@ -2,6 +2,7 @@ using Opc.Ua;
 using Opc.Ua.Client;
 using OpcUaHelper;
 using IxbeVex;
+using HslCommunication;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -35,7 +36,7 @@ public class RealDriverOpcUaClient : RealDriverBase
     }
     public override bool Close()
     {
-
+        _opcUaClient.Disconnect();
         return true;
     }
 
@@ -46,6 +47,7 @@ public class RealDriverOpcUaClient : RealDriverBase
             // Blocks for at most 3000 ms. A faulted connect rethrows here and makes Connect return
             // false.
             _opcUaClient.ConnectServer(myDevice.Uri).Wait(3000);
+            myOPCUaGrouplist.Clear();
             if (myDevice.GroupList is null)
                 return true;
 
@@ -75,7 +77,7 @@ public class RealDriverOpcUaClient : RealDriverBase
 
         return true;
     }
-    public override bool BulkReadDevice(MyDevice myDeviceBase)
+    public override bool BulkReadDevice()
     {
         // A device with no groups has nothing to read, and this counts as success.
         if (myDevice.GroupList is null)
@@ -107,7 +109,7 @@ public class RealDriverOpcUaClient : RealDriverBase
                     // error.
                     if (myGroup.TagList.TryGetValue(Tagname, out var tag))
                     {
-                        var type = DataTypeHelper.ConvertOpcDaDataType2PS(value.GetType().Name);
+                        var type = DataTypeOfValue(value.Value, tag.DataType);
                         // On a type change the stored value is rebuilt for the new type before
                         // anything is written into it.
                         if (tag.DataType != type)
@@ -189,6 +191,33 @@ public class RealDriverOpcUaClient : RealDriverBase
 
         return false;
 
+    }
+
+    /// <summary>
+    /// 由读到的值的类型得到标签的数据类型, 其它类型 (或 null) 保留原类型
+    /// </summary>
+    public static DataType DataTypeOfValue(object value, DataType old) => value switch
+    {
+        bool => DataType.Bool, byte => DataType.Byte, sbyte => DataType.SByte,
+        short => DataType.Int16, ushort => DataType.UInt16, int => DataType.Int32, uint => DataType.UInt32,
+        long => DataType.Int64, ulong => DataType.UInt64, float => DataType.Float32, double => DataType.Double64,
+        string => DataType.String, _ => old
+    };
+
+    /// <summary>
+    /// 写一个节点: addrValue 是节点 id, 值按节点的类型写入
+    /// </summary>
+    public override OperateResult Write2Device(DataType writeDataType, OperateResult newValue, string addrType, string addrValue, bool bitEnable, ushort bitMask)
+    {
+        try
+        {
+            return new OperateResult { IsSuccess = _opcUaClient.WriteNode(new NodeId(addrValue), newValue.GetType().GetProperty("Content").GetValue(newValue)) };
+        }
+        catch (Exception e)
+        {
+            MyLogger.Error("Write2Device " + e.Message);
+            return new OperateResult(e.Message);
+        }
     }
 
     /// <summary>

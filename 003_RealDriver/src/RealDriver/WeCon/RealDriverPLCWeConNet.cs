@@ -85,7 +85,7 @@ namespace RealDriver.WeCon
                     // check below still counts.
                     switch (myTag.DataType)
                     {
-                        case DataType.BOOL:
+                        case DataType.Bool:
                             {
                                 // Value must already hold an OperateResult of the type matching
                                 // DataType. It is updated in place, so anyone holding Value sees
@@ -109,7 +109,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.BYTE:
+                        case DataType.Byte:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<byte>;
                                 // Modbus counts this length in registers, so one register (two
@@ -130,7 +130,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.SBYTE:
+                        case DataType.SByte:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<sbyte>;
                                 var r = InnerDriverBase.Read(myTag.AddrValue, 1);
@@ -151,7 +151,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.SHORT:
+                        case DataType.Int16:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<short>;
                                 var r = InnerDriverBase.ReadInt16(myTag.AddrValue);
@@ -170,7 +170,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.USHORT:
+                        case DataType.UInt16:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<ushort>;
                                 var r = InnerDriverBase.ReadUInt16(myTag.AddrValue);
@@ -192,7 +192,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.INT:
+                        case DataType.Int32:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<int>;
                                 // This value spans two registers, and their word order follows the
@@ -213,7 +213,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.UINT:
+                        case DataType.UInt32:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<uint>;
                                 var r = InnerDriverBase.ReadUInt32(myTag.AddrValue);
@@ -232,7 +232,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.LONG:
+                        case DataType.Int64:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<long>;
                                 var r = InnerDriverBase.ReadInt64(myTag.AddrValue);
@@ -251,7 +251,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.ULONG:
+                        case DataType.UInt64:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<ulong>;
                                 var r = InnerDriverBase.ReadUInt64(myTag.AddrValue);
@@ -270,7 +270,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.FLOAT:
+                        case DataType.Float32:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<float>;
                                 var r = InnerDriverBase.ReadFloat(myTag.AddrValue);
@@ -289,7 +289,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.DOUBLE:
+                        case DataType.Double64:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<double>;
                                 var r = InnerDriverBase.ReadDouble(myTag.AddrValue);
@@ -308,7 +308,7 @@ namespace RealDriver.WeCon
                                 }
                                 break;
                             }
-                        case DataType.STRING:
+                        case DataType.String:
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<string>;
                                 // Length 1 is one register, so at most two single-byte characters

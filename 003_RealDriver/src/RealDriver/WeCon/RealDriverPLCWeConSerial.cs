@@ -72,7 +72,7 @@ namespace RealDriver.WeCon
                     InnerDriver.Station = device_1.Station;
                     InnerDriver.AddressStartWithZero = device_1.AddressStartWithZero;
                     InnerDriver.IsStringReverse = device_1.IsStringReverse;
-                    BulkReadDevice();
+                    BulkReadDevice(device);
                 }
                 catch (Exception ex)
                 {

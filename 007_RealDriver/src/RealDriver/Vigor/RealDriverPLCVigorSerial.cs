@@ -8,7 +8,6 @@ using HslCommunication.Profinet.Omron;
 using HslCommunication.Profinet.Vigor;
 using HslCommunication.Profinet.XINJE;
 using HslCommunication.Reflection;
-using PSAlarm.PLC;
 using IxbeVex;
 using System;
 using System.Collections.Generic;
@@ -58,7 +57,7 @@ namespace RealDriver.Vigor
                     // The station is set just before each device is read because one driver serves
                     // every station on the bus. Requests go to whichever station was set last.
                     InnerDriver.Station = myDevice.Station;
-                    this.BulkReadDevice();
+                    this.BulkReadDevice(myDevice);
                 }
                 catch (Exception ex)
                 {

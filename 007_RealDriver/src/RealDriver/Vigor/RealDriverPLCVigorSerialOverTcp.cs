@@ -6,7 +6,6 @@ using HslCommunication.Profinet.Melsec;
 using HslCommunication.Profinet.Omron;
 using HslCommunication.Profinet.Vigor;
 using HslCommunication.Profinet.XINJE;
-using PSAlarm.PLC;
 using IxbeVex;
 using System;
 using System.Collections.Generic;
@@ -66,7 +65,7 @@ namespace RealDriver.Vigor
                     var time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     switch (tag.DataType)
                     {
-                        case DataType.BOOL:
+                        case DataType.Bool:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<bool>;
                                 var result = InnerDriverBase.ReadBool(tag.AddrValue);
@@ -88,7 +87,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.SBYTE:
+                        case DataType.SByte:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<sbyte>;
                                 // Reads a length of 1 and keeps only the first byte. The sbyte
@@ -109,7 +108,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.BYTE:
+                        case DataType.Byte:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<byte>;
                                 // Same single-byte read as SBYTE, kept unsigned, so 0xFF stays
@@ -130,7 +129,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.SHORT:
+                        case DataType.Int16:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<short>;
                                 var result = InnerDriverBase.ReadInt16(tag.AddrValue);
@@ -150,7 +149,7 @@ namespace RealDriver.Vigor
 
                             }
                             break;
-                        case DataType.USHORT:
+                        case DataType.UInt16:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<ushort>;
                                 var result = InnerDriverBase.ReadUInt16(tag.AddrValue);
@@ -172,7 +171,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.INT:
+                        case DataType.Int32:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<int>;
                                 var result = InnerDriverBase.ReadInt32(tag.AddrValue);
@@ -191,7 +190,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.UINT:
+                        case DataType.UInt32:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<uint>;
                                 var result = InnerDriverBase.ReadUInt32(tag.AddrValue);
@@ -210,7 +209,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.LONG:
+                        case DataType.Int64:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<long>;
                                 var result = InnerDriverBase.ReadInt64(tag.AddrValue);
@@ -229,7 +228,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.ULONG:
+                        case DataType.UInt64:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<ulong>;
                                 var result = InnerDriverBase.ReadUInt64(tag.AddrValue);
@@ -248,7 +247,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.FLOAT:
+                        case DataType.Float32:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<float>;
                                 var result = InnerDriverBase.ReadFloat(tag.AddrValue);
@@ -267,7 +266,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.DOUBLE:
+                        case DataType.Double64:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<double>;
                                 var result = InnerDriverBase.ReadDouble(tag.AddrValue);
@@ -286,7 +285,7 @@ namespace RealDriver.Vigor
                                 }
                             }
                             break;
-                        case DataType.STRING:
+                        case DataType.String:
                             {
                                 var value = tag.Value as HslCommunication.OperateResult<string>;
                                 // ReadString is always called with a length of 1, whatever the tag

@@ -121,7 +121,7 @@ public class RealDriverPLCInvtNet : RealDriverBase
                             }
                             break;
                         }
-                    case DataType.Short:
+                    case DataType.Int16:
                         {
                             var myvalue = mytag.Value as OperateResult<short>;
                             var _result = InnerDriverBase.ReadInt16(mytag.AddrValue);
@@ -140,7 +140,7 @@ public class RealDriverPLCInvtNet : RealDriverBase
                             }
                             break;
                         }
-                    case DataType.UShort:
+                    case DataType.UInt16:
                         {
                             var myvalue = mytag.Value as OperateResult<ushort>;
                             var _result = InnerDriverBase.ReadUInt16(mytag.AddrValue);
@@ -161,7 +161,7 @@ public class RealDriverPLCInvtNet : RealDriverBase
                             }
                             break;
                         }
-                    case DataType.Int:
+                    case DataType.Int32:
                         {
                             var myvalue = mytag.Value as OperateResult<int>;
                             // Spans two registers; their word order follows the DataFormat set in
@@ -182,7 +182,7 @@ public class RealDriverPLCInvtNet : RealDriverBase
                             }
                             break;
                         }
-                    case DataType.UInt:
+                    case DataType.UInt32:
                         {
                             var myvalue = mytag.Value as OperateResult<uint>;
                             var _result = InnerDriverBase.ReadUInt32(mytag.AddrValue);
@@ -201,7 +201,7 @@ public class RealDriverPLCInvtNet : RealDriverBase
                             }
                             break;
                         }
-                    case DataType.Long:
+                    case DataType.Int64:
                         {
                             var myvalue = mytag.Value as OperateResult<long>;
                             // Spans four registers, ordered by DataFormat.
@@ -221,7 +221,7 @@ public class RealDriverPLCInvtNet : RealDriverBase
                             }
                             break;
                         }
-                    case DataType.ULong:
+                    case DataType.UInt64:
                         {
                             var myvalue = mytag.Value as OperateResult<ulong>;
                             var _result = InnerDriverBase.ReadUInt64(mytag.AddrValue);
@@ -240,7 +240,7 @@ public class RealDriverPLCInvtNet : RealDriverBase
                             }
                             break;
                         }
-                    case DataType.Float:
+                    case DataType.Float32:
                         {
                             var myvalue = mytag.Value as OperateResult<float>;
                             var _result = InnerDriverBase.ReadFloat(mytag.AddrValue);
@@ -259,7 +259,7 @@ public class RealDriverPLCInvtNet : RealDriverBase
                             }
                             break;
                         }
-                    case DataType.Double:
+                    case DataType.Double64:
                         {
                             var myvalue = mytag.Value as OperateResult<double>;
                             var _result = InnerDriverBase.ReadDouble(mytag.AddrValue);

@@ -51,7 +51,7 @@ public class RealDriverPLCInvtSerial : RealDriverBase
                 // base.
                 InnerDriver.RegisteredAddressMapping(ModbusMappingAddress.Invt_Ts);
                 // Reads using the station and formats applied just above.
-                BulkReadDevice();
+                BulkReadDevice(myDevice);
             }
             catch (Exception e)
             {

@@ -1,4 +1,5 @@
 using HslCommunication;
+using HslCommunication.ModBus;
 using IxbeVex;
 
 namespace RealDriver.Invt;

@@ -77,7 +77,7 @@ namespace RealDriver.MegMeet
                     string nowtime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     switch (tag.DataType)
                     {
-                        case DataType.bool1:
+                        case DataType.Bool:
                             // tag.Value must already hold an OperateResult of the matching type.
                             // Otherwise the cast gives null and the assignment below throws.
                             var val1 = (tag.Value as OperateResult<bool>);
@@ -90,7 +90,7 @@ namespace RealDriver.MegMeet
                             }
                             else { val1.ErrorCode = -1; tag.UpdateTime = nowtime; tag.BadTimes += 1; }
                             break;
-                        case DataType.UInt8:
+                        case DataType.Byte:
                             var valByte = (tag.Value as OperateResult<Byte>);
                             var readByte = this.InnerDriverBase.Read(tag.AddrValue, 1);
                             if (readByte.IsSuccess)
@@ -101,7 +101,7 @@ namespace RealDriver.MegMeet
                             }
                             else { valByte.ErrorCode = -1; tag.UpdateTime = nowtime; tag.BadTimes += 1; }
                             break;
-                        case DataType.Int8:
+                        case DataType.SByte:
                             var ValInt16 = (tag.Value as OperateResult<SByte>);
                             var readshort16 = this.InnerDriverBase.Read(tag.AddrValue, 1);
                             if (readshort16.IsSuccess)
@@ -188,7 +188,7 @@ namespace RealDriver.MegMeet
                             }
                             else { valUInt64.ErrorCode = -1; tag.UpdateTime = nowtime; tag.BadTimes += 1; }
                             break;
-                        case DataType.Float:
+                        case DataType.Float32:
                             var valFloat = (tag.Value as OperateResult<float>);
                             var readFloat = this.InnerDriverBase.ReadFloat(tag.AddrValue);
                             if (readFloat.IsSuccess)
@@ -199,7 +199,7 @@ namespace RealDriver.MegMeet
                             }
                             else { valFloat.ErrorCode = -1; tag.UpdateTime = nowtime; tag.BadTimes += 1; }
                             break;
-                        case DataType.Double:
+                        case DataType.Double64:
                             var valDouble = (tag.Value as OperateResult<double>);
                             var readDouble = this.InnerDriverBase.ReadDouble(tag.AddrValue);
                             if (readDouble.IsSuccess)

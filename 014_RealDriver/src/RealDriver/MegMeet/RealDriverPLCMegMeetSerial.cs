@@ -78,7 +78,7 @@ namespace RealDriver.MegMeet
                     this.InnerDriver.AddressStartWithZero = megdev.AddressStartWithZero;
                     
 
-                    BulkReadDevice();
+                    BulkReadDevice(megdev);
 
                     
                 }

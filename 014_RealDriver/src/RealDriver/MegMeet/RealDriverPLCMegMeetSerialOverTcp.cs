@@ -20,7 +20,7 @@ namespace RealDriver.MegMeet
 
         List<MyReadPair> AllReadList;
 
-        MyDevicePLCInovenceSerialOverTcp myDevice;
+        MyDevicePLCMegMeetSerialOverTcp myDevice;
 
         /// <summary>
         /// Builds the client from the device settings and wires up its TCP pipe. It opens no
@@ -28,9 +28,9 @@ namespace RealDriver.MegMeet
         /// </summary>
         public override bool BulkInit(MyDevice device)
         {
-            // The device passed in must be a MyDevicePLCInovenceSerialOverTcp, since its fields
+            // The device passed in must be a MyDevicePLCMegMeetSerialOverTcp, since its fields
             // are read straight after this cast.
-            myDevice = device as MyDevicePLCInovenceSerialOverTcp;
+            myDevice = device as MyDevicePLCMegMeetSerialOverTcp;
             InnerDriver = new MegMeetSerialOverTcp();
             // Word order, station number, string reversal and the address base all come from the
             // device config. The same address can decode differently if these change.
@@ -250,7 +250,7 @@ namespace RealDriver.MegMeet
                             }
                             break;
 
-                        case DataType.Float:
+                        case DataType.Float32:
                             OperateResult<float> p10 = tag.Value as OperateResult<float>;
                             OperateResult<float> r10 = InnerDriverBase.ReadFloat(tag.AddrValue);
                             if (r10.IsSuccess)
@@ -268,7 +268,7 @@ namespace RealDriver.MegMeet
                             }
                             break;
 
-                        case DataType.Double:
+                        case DataType.Double64:
                             OperateResult<double> p11 = tag.Value as OperateResult<double>;
                             OperateResult<double> r11 = InnerDriverBase.ReadDouble(tag.AddrValue);
                             if (r11.IsSuccess)

@@ -106,7 +106,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     }
 
                     break;
-                case DataType.Sbyte:
+                case DataType.SByte:
                     var rSByteValue = t.Value as OperateResult<sbyte>;
                     var readRes_sbyte = InnerDriverBase.Read(t.AddrValue, 1);
                     if (readRes_sbyte.IsSuccess)
@@ -127,7 +127,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     }
 
                     break;
-                case DataType.Short:
+                case DataType.Int16:
                     var rShortValue = t.Value as OperateResult<short>;
                     var narr_short = InnerDriverBase.ReadInt16(t.AddrValue);
                     if (narr_short.IsSuccess)
@@ -146,7 +146,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     }
 
                     break;
-                case DataType.Ushort:
+                case DataType.UInt16:
                     var rUshortValue = t.Value as OperateResult<ushort>;
                     var narr_ushort = InnerDriverBase.ReadUInt16(t.AddrValue);
                     if (narr_ushort.IsSuccess)
@@ -168,7 +168,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     }
 
                     break;
-                case DataType.Int:
+                case DataType.Int32:
                     var rIntValue = t.Value as OperateResult<int>;
                     var narr_int = InnerDriverBase.ReadInt32(t.AddrValue);
                     if (narr_int.IsSuccess)
@@ -187,7 +187,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     }
 
                     break;
-                case DataType.Uint:
+                case DataType.UInt32:
                     var rUintValue = t.Value as OperateResult<uint>;
                     var narr_uint = InnerDriverBase.ReadUInt32(t.AddrValue);
                     if (narr_uint.IsSuccess)
@@ -206,7 +206,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     }
 
                     break;
-                case DataType.Long:
+                case DataType.Int64:
                     var rLongValue = t.Value as OperateResult<long>;
                     var narr_long = InnerDriverBase.ReadInt64(t.AddrValue);
                     if (narr_long.IsSuccess)
@@ -225,7 +225,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     }
 
                     break;
-                case DataType.Ulong:
+                case DataType.UInt64:
                     var rUlongValue = t.Value as OperateResult<ulong>;
                     var narr_ulong = InnerDriverBase.ReadUInt64(t.AddrValue);
                     if (narr_ulong.IsSuccess)
@@ -244,7 +244,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     }
 
                     break;
-                case DataType.Float:
+                case DataType.Float32:
                     var rFloatValue = t.Value as OperateResult<float>;
                     var narr_float = InnerDriverBase.ReadFloat(t.AddrValue);
                     if (narr_float.IsSuccess)
@@ -263,7 +263,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     }
 
                     break;
-                case DataType.Double:
+                case DataType.Double64:
                     var rDoubleValue = t.Value as OperateResult<double>;
                     var narr_double = InnerDriverBase.ReadDouble(t.AddrValue);
                     if (narr_double.IsSuccess)
