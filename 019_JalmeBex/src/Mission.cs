@@ -5,11 +5,6 @@ namespace JalmeBex {
     #region 任务 
 
 
-    public enum MissionType {
-        WriteTag,
-        BrowserServer,
-        BrowserItems
-    }
 
     /// <summary>
     /// One queued operation. Type selects which of WriteTag, BrowseItem or BrowseServer carries its

@@ -121,7 +121,7 @@ namespace JalmeBex
                                 taskList.Add(taskUpdate);
                             }
                             break;
-                        case NotifyType.WeChat:
+                        case NotifyType.Wechat:
                             {
                                 StateMachineNotifyWeChat stateMachine = new StateMachineNotifyWeChat();
                                 var taskUpdate = factory.StartNew(() => stateMachine.task_work(token_TransmitterTask, notify));
@@ -178,12 +178,12 @@ namespace JalmeBex
                             MyLogger.Info(channel.Name + " 已禁用");
                             continue;
                         }
-                        // The driver's ChannelType decides the task granularity. Device starts one
-                        // collector task per enabled device, while Direct starts one task for the
+                        // The driver's ChannelType decides the task granularity. Net starts one
+                        // collector task per enabled device, while Com starts one task for the
                         // whole channel and ignores its device list.
                         switch (driver.ChannelType)
                         {
-                            case ChannelType.Device:
+                            case ChannelType.Net:
                                 foreach (var device in channel.DeviceList.Values)
                                 {
                                     if (device.Enable == false)
@@ -200,7 +200,7 @@ namespace JalmeBex
                                     taskList.Add(taskRead);
                                 }
                                 break;
-                            case ChannelType.Direct:
+                            case ChannelType.Com:
                                 {
                                     var statemachine = new StateMachineDataChannel();
                                     // This is the channel-level counterpart of
@@ -229,7 +229,7 @@ namespace JalmeBex
 
                     switch (server.ServerType)
                     {
-                        case ServerType.ModbusTCP:
+                        case ServerType.ModbusTcpServer:
                             {
                                 var statemachine = new StateMachineServerModbusTcpServer();
                                 server.stateMachine = statemachine;
@@ -237,7 +237,7 @@ namespace JalmeBex
                                 taskList.Add(taskUpdate);
                             }
                             break;
-                        case ServerType.MQTT:
+                        case ServerType.MQTTClient:
                             {
                                 var statemachine = new StateMachineServerMQTTClient();
                                 server.stateMachine = statemachine;
@@ -328,177 +328,183 @@ namespace JalmeBex
                 case DriverType.OpcUaClient:
                     driver = new RealDriver.OpcUaClient.RealDriverOpcUaClient();
                     break;
-                case DriverType.ModbusTcpClientBatch:
-                    driver = new RealDriver.Modbus.RealDriverModbusTcpBatch();
+                case DriverType.ModbusTcp:
+                    driver = new RealDriver.Modbus.RealDriverModbusTcp();
                     break;
-                case DriverType.ModbusRtuBatch:
+                case DriverType.ModbusRtu:
                     driver = new RealDriver.Modbus.RealDriverModbusRtuBatch();
                     break;
-                case DriverType.ModbusRtuOverTcpBatch:
+                case DriverType.ModbusRtu_OverTcp:
                     driver = new RealDriver.Modbus.RealDriverModbusRtuOverTcpBatch();
                     break;
-                case DriverType.ModbusASCIIBatch:
+                case DriverType.ModbusAscii:
                     driver = new RealDriver.Modbus.RealDriverModbusAsciiBatch();
                     break;
-                case DriverType.ModbusASCIIOverTcpBatch:
+                case DriverType.ModbusAscii_OverTcp:
                     driver = new RealDriver.Modbus.RealDriverModbusAsciiOverTcpBatch();
                     break;
-                case DriverType.PlcSiemensS7NetBatch:
+                case DriverType.PLC_Siemens_S7NET:
                     driver = new RealDriver.PLCSiemens.RealDriverPLCSiemensS7NetBatch();
                     break;
-                case DriverType.PlcSiemensNet200:
+                case DriverType.PLC_Siemens_S7NET200:
                     // These Siemens 200 drivers are created from the RealDriver.PLC.AB namespace,
                     // as written.
                     driver = new RealDriver.PLC.AB.RealDriverPLCSiemensS7Net200();
                     break;
-                case DriverType.PlcSiemensNet200SMART:
+                case DriverType.PLC_Siemens_S7NET200Smart:
                     driver = new RealDriver.PLC.AB.RealDriverPLCSiemensS7Net200Smart();
                     break;
-                case DriverType.PlcAB:
+                case DriverType.PLC_AB_CIP:
                     driver = new RealDriver.PLC.AB.RealDriverPLCAB();
                     break;
-                case DriverType.PlcOmronFinsTcp:
+                case DriverType.PLC_Omron_FinsTcp:
                     driver = new RealDriver.PLCOmron.RealDriverPLCOmronFinsTcp();
                     break;
-                case DriverType.PlcOmronFinsUdp:
+                case DriverType.PLC_Omron_FinsUdp:
                     driver = new RealDriver.PLCOmron.RealDriverPLCOmronFinsUdp();
                     break;
 
-                case DriverType.PlcInovanceNet:
+                case DriverType.PLC_Inovance_Net:
                     driver = new RealDriver.Inovance.RealDriverPLCInovanceNet();
                     break;
-                case DriverType.PlcInovanceSerial:
+                case DriverType.PLC_Inovance_Serial:
                     driver = new RealDriver.Inovance.RealDriverPLCInovanceSerial();
                     break;
-                case DriverType.PlcInovanceSerialOverTcp:
+                case DriverType.PLC_Inovance_Serial_OverTcp:
                     driver = new RealDriver.Inovance.RealDriverPLCInovanceSerialOverTcp();
                     break;
-                case DriverType.PlcXinJENet:
+                case DriverType.PLC_XinJE_Net:
                     driver = new RealDriver.XinJE.RealDriverPLCXinJENet();
                     break;
-                case DriverType.PlcXinJESerial:
+                case DriverType.PLC_XinJE_Serial:
                     driver = new RealDriver.XinJE.RealDriverPLCXinJESerial();
                     break;
-                case DriverType.PlcXinJESerialOverTcp:
+                case DriverType.PLC_XinJE_Serial_OverTcp:
                     // The namespace here differs from the other XinJE cases. The type is used as
                     // written.
                     driver = new RealDriver.Inovance.RealDriverPLCXinJESerialOverTcp();
                     break;
-                case DriverType.PlcDeltaNet:
+                case DriverType.PLC_Delta_Net:
                     driver = new RealDriver.Delta.RealDriverPLCDeltaNet();
                     break;
-                case DriverType.PlcDeltaSerial:
+                case DriverType.PLC_Delta_Serial:
                     driver = new RealDriver.Delta.RealDriverPLCDeltaSerial();
                     break;
-                case DriverType.PlcDeltaSerialOverTcp:
+                case DriverType.PLC_Delta_Serial_OverTcp:
                     driver = new RealDriver.Delta.RealDriverPLCDeltaSerialOverTcp();
                     break;
-                case DriverType.PlcGESRTP:
+                case DriverType.PLC_GE_SRTP:
                     driver = new RealDriver.PLC.GE.RealDriverPLCGESRTP();
                     break;
-                case DriverType.PlcBeckhoffADS:
+                case DriverType.PLC_Beckhoff_Ads:
                     driver = new RealDriver.Beckhoff.RealDriverPLCBeckhoffAds();
                     break;
-                case DriverType.PlcToyotaToyoPuc:
+                case DriverType.PLC_Toyota_ToyoPuc:
                     driver = new RealDriver.Toyota.RealDriverPLCToyotaToyoPuc();
                     break;
-                case DriverType.PlcOmronHostLinkOverTcp:
+                case DriverType.PLC_Omron_HostLink_Serial_OverTcp:
                     driver = new RealDriver.PLCOmron.RealDrivePLCOmronHostLinkOverTcp();
                     break;
-                case DriverType.PlcOmronHostLink:
+                case DriverType.PLC_Omron_HostLink_Serial:
                     driver = new RealDriver.PLCOmron.RealDrivePLCOmronHostLink();
                     break;
-                case DriverType.PlcMegMeetNet:
+                case DriverType.PLC_MegMeet_Net:
                     driver = new RealDriver.MegMeet.RealDriverPLCMegMeetNet();
                     break;
-                case DriverType.PlcMegMeetSerial:
+                case DriverType.PLC_MegMeet_Serial:
                     driver = new RealDriver.MegMeet.RealDriverPLCMegMeetSerial();
                     break;
-                case DriverType.PlcMegMeetSerialOverTcp:
+                case DriverType.PLC_MegMeet_Serial_OverTcp:
                     driver = new RealDriver.MegMeet.RealDriverPLCMegMeetSerialOverTcp();
                     break;
-                case DriverType.PlcInvtNet:
+                case DriverType.PLC_Invt_Net:
                     driver = new RealDriver.Invt.RealDriverPLCInvtNet();
                     break;
-                case DriverType.PlcInvtSerial:
+                case DriverType.PLC_Invt_Serial:
                     driver = new RealDriver.Invt.RealDriverPLCInvtSerial();
                     break;
-                case DriverType.PlcWeConNet:
+                case DriverType.PLC_WeCon_Net:
                     driver = new RealDriver.WeCon.RealDriverPLCWeConNet();
                     break;
-                case DriverType.PlcWeConSerial:
+                case DriverType.PLC_WeCon_Serial:
                     driver = new RealDriver.WeCon.RealDriverPLCWeConSerial();
                     break;
-                case DriverType.PlcVigorSerial:
+                case DriverType.PLC_Vigor_Serial:
                     driver = new RealDriver.Vigor.RealDriverPLCVigorSerial();
                     break;
-                case DriverType.PlcVigorSerialOverTcp:
+                case DriverType.PLC_Vigor_Serial_OverTcp:
                     driver = new RealDriver.Vigor.RealDriverPLCVigorSerialOverTcp();
                     break;
-                case DriverType.PlcFujiSPHNet:
+                case DriverType.PLC_Fuji_SPH_NET:
                     driver = new RealDriver.Fuji.RealDriverPLCFujiSPHNet();
                     break;
-                case DriverType.PlcFujiSPBSerial:
+                case DriverType.PLC_Fuji_SPB_Serial:
                     driver = new RealDriver.Fuji.RealDriverPLCFujiSPBSerial();
                     break;
-                case DriverType.PlcFujiSPBSerialOverTcp:
+                case DriverType.PLC_Fuji_SPB_Serial_OverTcp:
                     driver = new RealDriver.Fuji.RealDriverPLCFujiSPBSerialOverTcp();
                     break;
-                case DriverType.PlcFatekSerial:
+                case DriverType.PLC_Fatek_Serial:
                     driver = new RealDriver.Fatek.RealDriverPLCFatekSerial();
                     break;
-                case DriverType.PlcFatekSerialOverTcp:
+                case DriverType.PLC_Fatek_Serial_OverTcp:
                     driver = new RealDriver.Fatek.RealDriverPLCFatekSerialOverTcp();
                     break;
-                case DriverType.PlcYaskawaMemobusTcp:
+                case DriverType.PLC_Yaskawa_Memobus_Tcp:
                     driver = new RealDriver.Yaskawa.RealDriverPLCYaskawaMemobusTcp();
                     break;
-                case DriverType.PlcYaskawaMemobusUdp:
+                case DriverType.PLC_Yaskawa_Memobus_Udp:
                     driver = new RealDriver.Yaskawa.RealDriverPLCYaskawaMemobusUdp();
                     break;
-                case DriverType.PlcYokogawaLink:
+                case DriverType.PLC_Yokogawa_Link_Tcp:
                     driver = new RealDriver.Yokogawa.RealDriverPLCYokogawaLinkTcp();
                     break;
-                case DriverType.PlcKyenceMC3EBinaryTcp:
+                case DriverType.PLC_Keyence_MC3E_Binary_Tcp:
                     driver = new RealDriver.Keyence.RealDriverPLCKyenceMC3EBinaryTcp();
                     break;
-                case DriverType.PlcKyenceMC3EAsciiTcp:
+                case DriverType.PLC_Keyence_MC3E_Ascii_Tcp:
                     driver = new RealDriver.Keyence.RealDriverPLCKyenceMC3EAsciiTcp();
                     break;
-                case DriverType.PlcKeyenceNanoAsciiSerial:
+                case DriverType.PLC_Keyence_Nano_Ascii_Serial:
                     driver = new RealDriver.Keyence.RealDriverPLCKeyenceNanoAsciiSerial();
                     break;
-                case DriverType.PlcKeyenceNanoAsciiSerialOverTcp:
+                case DriverType.PLC_Keyence_Nano_Ascii_Serial_OverTcp:
                     driver = new RealDriver.Keyence.RealDriverPLCKeyenceNanoAsciiSerialOverTcp();
                     break;
-                case DriverType.PlcPanasonicMC3EBinaryTcp:
+                case DriverType.PLC_Panasonic_MC3E_Binary_Tcp:
                     driver = new RealDriver.Panasonic.RealDriverPLCPanasonicMC3EBinaryTcp();
                     break;
-                case DriverType.PlcPanasonicMewtocolSerial:
+                case DriverType.PLC_Panasonic_Mewtocol_Serial:
                     driver = new RealDriver.Panasonic.RealDriverPLCPanasonicMewtocolSerial();
                     break;
-                case DriverType.PlcPanasonicMewtocolSerialOverTcp:
+                case DriverType.PLC_Panasonic_Mewtocol_Serial_OverTcp:
                     driver = new RealDriver.Panasonic.RealDriverPLCPanasonicMewtocolSerialOverTcp();
                     break;
-                case DriverType.PlcMelsecMCBinaryTcp:
+                case DriverType.PLC_Melsec_MC_Binary_Tcp:
                     driver = new RealDriver.Melsec.RealDriverPLCMelsecMCBinaryTcp();
                     break;
-                case DriverType.PlcMelsecMCBinaryUdp:
+                case DriverType.PLC_Melsec_MC_Binary_Udp:
                     driver = new RealDriver.Melsec.RealDriverPLCMelsecMCBinaryUdp();
                     break;
-                case DriverType.PlcMelsecMCAsciiTcp:
+                case DriverType.PLC_Melsec_MC_Ascii_Tcp:
                     driver = new RealDriver.Melsec.RealDriverPLCMelsecMCAsciiTcp();
                     break;
-                case DriverType.PlcMelsecA3CSerial:
+                case DriverType.PLC_Melsec_A1E_Binary_Tcp:
+                    driver = new RealDriver.Melsec.RealDriverPLCMelsecA1EBinaryTcp();
+                    break;
+                case DriverType.PLC_Melsec_A1E_Ascii_Tcp:
+                    driver = new RealDriver.Melsec.RealDriverPLCMelsecA1EAsciiTcp();
+                    break;
+                case DriverType.PLC_Melsec_A3C_Serial:
                     driver = new RealDriver.Melsec.RealDriverPLCMelsecA3CSerial();
                     break;
-                case DriverType.PlcMelsecA3CSerialOverTcp:
+                case DriverType.PLC_Melsec_A3C_Serial_OverTcp:
                     driver = new RealDriver.Melsec.RealDriverPLCMelsecA3CSerialOverTcp();
                     break;
-                case DriverType.PlcMelsecFXSerial:
+                case DriverType.PLC_Melsec_FX_Serial:
                     driver = new RealDriver.Melsec.RealDriverPLCMelsecFXSerial();
                     break;
-                case DriverType.PlcMelsecFXSerialOverTcp:
+                case DriverType.PLC_Melsec_FX_Serial_OverTcp:
                     driver = new RealDriver.Melsec.RealDriverPLCMelsecFXSerialOverTcp();
                     break;
                 default:
@@ -530,10 +536,10 @@ namespace JalmeBex
             RealServerBase server = null;
             switch (serverType)
             {
-                case ServerType.ModbusTCP:
+                case ServerType.ModbusTcpServer:
                     server = new RealServer.ModbusServer.RealServerModbusTcp();
                     break;
-                case ServerType.MQTT:
+                case ServerType.MQTTClient:
                 default:
 
                     break;

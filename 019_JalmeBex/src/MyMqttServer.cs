@@ -483,35 +483,35 @@ namespace JalmeBex
 
 
             MyLogger.Info($"receive PostAlmMsg MsgId is : {rcvMsg.MsgId}");
-            if (rcvMsg.SendMethod == SendMethod.WECHAT)
+            if (rcvMsg.SendMethod == SendMethod.WeChat)
             {
                 StateMachineNotifyWeChat.Instance?.Enqueue(rcvMsg);
             }
-            else if (rcvMsg.SendMethod == SendMethod.WECOM)
+            else if (rcvMsg.SendMethod == SendMethod.WeCom)
             {
                 StateMachineNotifyWeCom.Instance?.Enqueue(rcvMsg);
             }
-            else if (rcvMsg.SendMethod == SendMethod.SMS_CENTER)
+            else if (rcvMsg.SendMethod == SendMethod.SMS)
             {
                 StateMachineNotifyModem.Instance?.Enqueue(rcvMsg);
             }
-            else if (rcvMsg.SendMethod == SendMethod.PHONE_CALL)
+            else if (rcvMsg.SendMethod == SendMethod.CALL)
             {
                 StateMachineNotifyModem.Instance?.Enqueue(rcvMsg);
             }
-            else if (rcvMsg.SendMethod == SendMethod.DING_DING)
+            else if (rcvMsg.SendMethod == SendMethod.Speech)
             {
                 StateMachineNotifySpeech.Instance?.Enqueue(rcvMsg);
             }
-            else if (rcvMsg.SendMethod == SendMethod.BOT_GALAXY)
+            else if (rcvMsg.SendMethod == SendMethod.Bot)
             {
                 StateMachineNotifyBot.Instance?.Enqueue(rcvMsg);
             }
-            else if (rcvMsg.SendMethod == SendMethod.EMAIL)
+            else if (rcvMsg.SendMethod == SendMethod.Email)
             {
                 StateMachineNotifyEmail.Instance?.Enqueue(rcvMsg);
             }
-            else if (rcvMsg.SendMethod == SendMethod.SOUND_LIGHT)
+            else if (rcvMsg.SendMethod == SendMethod.SP)
             {
                 StateMachineNotifySP.Instance?.Enqueue(rcvMsg);
             }
@@ -639,7 +639,7 @@ namespace JalmeBex
                 case DriverType.OpcDaClient:
                     return RealDriverOpcDaClient.BrowseItem(host, ProgID);
 
-                case DriverType.PLCAB:
+                case DriverType.PLC_AB_CIP:
                     return RealDriverPLCAB.BrowserItem(host, port);
 
                 case DriverType.OpcUaClient:

@@ -102,11 +102,11 @@ public class StateMachineDataBase
         msg.NotSendEnable = toPostItem.myUser.NotSendEnable;
         msg.NotSendIntVal = toPostItem.myUser.NotSendIntVal;
 
-        // A method not listed here leaves Dst unset; SMS, WXPublishMsg and Whatapp all use the
+        // A method not listed here leaves Dst unset; SMS, CALL and SP all use the
         // phone number.
         switch (toPostItem.sendMethod)
         {
-            case SendMethod.Dingtalk:
+            case SendMethod.WeChat:
                 msg.Dst = toPostItem.myUser.OpenID;
                 break;
             case SendMethod.WeCom:
@@ -115,16 +115,16 @@ public class StateMachineDataBase
             case SendMethod.SMS:
                 msg.Dst = toPostItem.myUser.Phone;
                 break;
-            case SendMethod.WXPublishMsg:
+            case SendMethod.CALL:
                 msg.Dst = toPostItem.myUser.Phone;
                 break;
-            case SendMethod.Webhook:
+            case SendMethod.Bot:
                 msg.Dst = toPostItem.myUser.WebHook;
                 break;
             case SendMethod.Email:
                 msg.Dst = toPostItem.myUser.Email;
                 break;
-            case SendMethod.Whatapp:
+            case SendMethod.SP:
                 msg.Dst = toPostItem.myUser.Phone;
                 break;
         }

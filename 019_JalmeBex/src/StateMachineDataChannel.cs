@@ -168,7 +168,7 @@ namespace JalmeBex
                                     // Digital tags use only the EQ alarm. The four limit alarms
                                     // are switched off on every pass, and that Enable state is
                                     // copied to the snapshot.
-                                    case DataType.DIGITAL:
+                                    case DataType.Bool:
                                         tag.AlarmEQ.CheckAlarm_IsAlarmed();
                                         tag.AlarmEQ.CheckAlarm_IsFirst();
                                         tag.AlarmEQ.CheckAlarm_Send(this.ToPostList);
@@ -180,7 +180,7 @@ namespace JalmeBex
 
                                         break;
                                     // Text tags are never checked for alarms.
-                                    case DataType.UTF8:
+                                    case DataType.String:
                                         break;
                                     default:
                                         // All four limit levels are evaluated and first-flagged

@@ -166,7 +166,7 @@ namespace JalmeBex
                             switch (tag.DataType)
                             {
                                 #region 1 绝对报警
-                                case DataType.bit:
+                                case DataType.Bool:
                                     // Each alarm is checked in the order IsAlarmed, IsFirst, Send.
                                     // ToSend runs right after every Send so the list is flushed
                                     // per alarm.
@@ -185,17 +185,17 @@ namespace JalmeBex
                                 #endregion
 
                                 #region 2 高低限报警
-                                case DataType.sbyte_8:
-                                case DataType.byte_8:
-                                case DataType.short_16:
-                                case DataType.ushort_16:
-                                case DataType.int_32:
-                                case DataType.uint_32:
-                                case DataType.int_64:
-                                case DataType.uint_64:
-                                case DataType.real_32:
-                                case DataType.real_64:
-                                // Any data type not listed, apart from ansichar_8, falls into this
+                                case DataType.SByte:
+                                case DataType.Byte:
+                                case DataType.Int16:
+                                case DataType.UInt16:
+                                case DataType.Int32:
+                                case DataType.UInt32:
+                                case DataType.Int64:
+                                case DataType.UInt64:
+                                case DataType.Float32:
+                                case DataType.Double64:
+                                // Any data type not listed, apart from String, falls into this
                                 // branch and gets limit alarms plus the equality alarm.
                                 default:
                                     tag.AlarmHH.CheckAlarm_IsAlarmed();
@@ -225,7 +225,7 @@ namespace JalmeBex
                                 #endregion
                                 #region 3 char  
                                 // Character tags never raise alarms.
-                                case DataType.ansichar_8:
+                                case DataType.String:
                                     break;
                                 #endregion
                             }

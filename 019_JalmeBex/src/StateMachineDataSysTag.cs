@@ -106,7 +106,7 @@ namespace JalmeBex
                     // are never checked.
                     switch (item.DataType)
                     {
-                        case DataType.BOOL:
+                        case DataType.Bool:
                             item.AlarmEQ.CheckAlarm_IsAlarmed();
                             item.AlarmEQ.CheckAlarm_IsFirst();
                             item.AlarmEQ.CheckAlarm_Send(ToPostList);
@@ -118,7 +118,7 @@ namespace JalmeBex
                             item.AlarmLL.Enable = false;
 
                             break;
-                        case DataType.STRING:
+                        case DataType.String:
                             break;
                         default:
                             // For numeric tags each step runs over all four limits before the next

@@ -143,14 +143,14 @@ namespace JalmeBex
                             else
                             {
 
-                                // If SendMethod is neither Tel nor Msg, Status stays READY, and
+                                // If SendMethod is neither CALL nor SMS, Status stays READY, and
                                 // this notice gets no SetSendSuccess or SetSendFail call here.
-                                if(myMsgMsg.SendMethod == SendMethod.Tel)
+                                if(myMsgMsg.SendMethod == SendMethod.CALL)
                                 {
                                     Status = ENUM_STATUS_MODEM.CALL;
                                     CurReTryTimes = 0;
                                 }
-                                else if (myMsgMsg.SendMethod == SendMethod.Msg)
+                                else if (myMsgMsg.SendMethod == SendMethod.SMS)
                                 {
                                     Status = ENUM_STATUS_MODEM.SEND_KFMSG;
                                     CurReTryTimes = 0;

@@ -194,9 +194,10 @@ namespace JalmeBex
                                     }
                                     else
                                     {
+                                        myMsgMsg = SetSendFail(myMsgMsg, CurReTryTimes);//每次失败都记录, 重发返回的副本
                                         MyLogger.Error($"send fail , will re send {CurReTryTimes}/{this.myNotify.ReTryTimes}");
 
-                                        Status = ENUM_STATUS_WECHAT.SEND_KFMSG;//继续发送 啥也不需要动
+                                        Status = ENUM_STATUS_WECHAT.SEND_KFMSG;//继续发送
                                         System.Threading.Thread.Sleep(500);
                                     }
 
