@@ -116,7 +116,7 @@ namespace IxbeVex
         [Category("服务参数"), DisplayName("字节顺序")]
         public HslCommunication.Core.DataFormat DataFormat { get; set; } = HslCommunication.Core.DataFormat.ABCD;
         [Category("服务参数"), DisplayName("地址从0开始")]
-        public bool AddressStartWithZero { get; set; } = true;
+        public bool AddressStartWithZero { get; set; } = false;
     }
 
     /// <summary>

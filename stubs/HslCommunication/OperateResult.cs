@@ -44,6 +44,6 @@ namespace HslCommunication
 
     public static class HslExtension
     {
-        public static string ToJsonString(this object obj, Formatting formatting = Formatting.None) => JsonConvert.SerializeObject(obj, formatting);
+        public static string ToJsonString(this object obj, Formatting formatting = Formatting.None) => JsonConvert.SerializeObject(obj, formatting, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
     }
 }
