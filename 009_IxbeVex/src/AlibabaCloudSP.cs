@@ -32,7 +32,7 @@ namespace IxbeVex
             return new AlibabaCloud.SDK.Dysmsapi20170525.Client(config);
         }
         /// <summary>
-        /// Credentials come from the MySP settings. The endpoint is fixed.
+        /// Credentials and endpoint come from the MySP settings.
         /// </summary>
         public static AlibabaCloud.SDK.Dysmsapi20170525.Client CreateClient(MySP mySP)
         {
@@ -42,7 +42,7 @@ namespace IxbeVex
                 AccessKeyId = mySP.AccessKeyId,
                 AccessKeySecret = mySP.AccessKeySecret,
                 // Endpoint 请参考 https://api.aliyun.com/product/Dysmsapi
-                Endpoint = "dysmsapi.aliyuncs.com"
+                Endpoint = mySP.Endpoint
             };
             #endregion
             return new AlibabaCloud.SDK.Dysmsapi20170525.Client(config);
@@ -101,8 +101,9 @@ namespace IxbeVex
             }
             catch (TeaException error)
             {
-                // Failures are handed to AssertAsString instead of being rethrown directly.
+                // Failures are handed to AssertAsString, then rethrown so the caller records the failure.
                 AlibabaCloud.TeaUtil.Common.AssertAsString(error.Message);
+                throw;
             }
             catch (Exception _error)
             {
@@ -113,6 +114,7 @@ namespace IxbeVex
                     { "message", _error.Message }
                 });
                 AlibabaCloud.TeaUtil.Common.AssertAsString(error.Message);
+                throw error;
             }
         }
     }

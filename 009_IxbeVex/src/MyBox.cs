@@ -372,6 +372,7 @@ namespace IxbeVex
                             sp.ReTryTimes = GetXElementAttribute(element_notify, "ReTryTimes", 0);
 
                             sp.Brand = GetXElementAttribute(element_notify, "Brand", "");
+                            sp.Endpoint = GetXElementAttribute(element_notify, "Endpoint", sp.Endpoint);
                             sp.AccessKeyId = GetXElementAttribute(element_notify, "AccessKeyId", "");
                             sp.AccessKeySecret = GetXElementAttribute(element_notify, "AccessKeySecret", "");
                             sp.SignName = GetXElementAttribute(element_notify, "SignName", "");
@@ -490,6 +491,7 @@ namespace IxbeVex
                         myXml.WriteAttributeString("ReTryTimes", sp.ReTryTimes.ToString());
 
                         myXml.WriteAttributeString("Brand", sp.Brand);
+                        myXml.WriteAttributeString("Endpoint", sp.Endpoint);
                         myXml.WriteAttributeString("AccessKeyId", sp.AccessKeyId);
                         myXml.WriteAttributeString("AccessKeySecret", sp.AccessKeySecret);
                         myXml.WriteAttributeString("SignName", sp.SignName);

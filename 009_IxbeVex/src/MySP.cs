@@ -13,6 +13,9 @@ namespace IxbeVex
         [DisplayName("平台商")]
         [Category("通知参数")]
         public string Brand { get; set; } = "Aliyun";
+        [DisplayName("Endpoint")]
+        [Category("通知参数")]
+        public string Endpoint { get; set; } = "dysmsapi.aliyuncs.com";
         [DisplayName("AccessKeyId")]
         [Category("通知参数")]
         public string AccessKeyId { get; set; } = "YOUR_ACCESS_KEY_ID";

@@ -3,7 +3,7 @@ using HslCommunication.Core.Device;
 
 namespace HslCommunication.Profinet.Siemens
 {
-    public enum SiemensPLCS { S1200, S300, S400, S1500, S200Smart, S200 }
+    public enum SiemensPLCS { S1200, S200Smart, S200 }
 
     public class SiemensS7Net : DeviceLineProtocol
     {
