@@ -610,6 +610,8 @@ namespace JalmeBex
             //构造一个临时类，用来做从字符型转化成实数
             MyTag strTag = MyTag.FactoryProduct(dataType);
             strTag.DataType = dataType;
+            strTag.AddrType = myTag.AddrType;
+            strTag.AddrValue = myTag.AddrValue;
             bool bb = strTag.GetValueContentFromString(newValue);
             if (bb == false)
             {
