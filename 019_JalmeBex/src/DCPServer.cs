@@ -150,6 +150,7 @@ namespace JalmeBex {
                             // 填充设备信息
                             var typeInfo = new DCPTypeInfo {
                                 DeviceName = ((MyObject)Program.GetDefaultBox()).Name,
+                                DeviceSn = Program.GetDefaultBox().SN,
                                 BoxType = Program.GetDefaultBox().BoxType,
                                 MacAddress = iface.MacAddress,
                                 IpAddress = iface.IpAddress.ToString(),

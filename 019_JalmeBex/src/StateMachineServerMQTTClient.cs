@@ -221,7 +221,7 @@ namespace JalmeBex
                     break;
             }
 
-            return true;
+            return rc;
         }
 
         public override bool UpdateOutValue_Server()
