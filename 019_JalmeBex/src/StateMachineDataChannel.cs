@@ -527,6 +527,8 @@ namespace JalmeBex
                     {
                         m_channel_rawdata.DeviceErrorCode = 0;
                     }                    
+                    // 通道的通讯状态也记到其下各设备上：系统标签 CommStatus 按设备读取
+                    foreach (var dev in m_channel_rawdata.DeviceList.Values) dev.DeviceErrorCode = m_channel_rawdata.DeviceErrorCode;
                     // Enable is checked after the work, so disabling takes effect after one more
                     // read.
                     if (Enable == false)
