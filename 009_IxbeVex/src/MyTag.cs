@@ -463,6 +463,7 @@ namespace IxbeVex
                     break;
 
                 case DataType.String:
+                    content = (Value as OperateResult<string>).Content;
                     break;
             }
 

@@ -569,10 +569,14 @@ namespace JalmeBex
             StateMachineDataBase sm = myDevice.stateMachine as StateMachineDataBase;
             Mission item_mission = new Mission();
             item_mission.Type = MissionType.BrowseItem;
-            sm.EnqueueMission(item_mission);
+            OperateResult ret = sm.EnqueueMission(item_mission);
 
             item_mission.Result = true;
 
+            if (ret is OperateResult<List<PSBrowseItem>> items && items.IsSuccess)
+            {
+                return items.Content.Select(item => item.Name).ToList();
+            }
             return new List<string>();
         }
 
@@ -603,7 +607,7 @@ namespace JalmeBex
                 return false;
             }
 
-            StateMachineDataBase sm = myDevice.stateMachine as StateMachineDataBase;
+            StateMachineDataBase sm = myTag.GetStateMachine() as StateMachineDataBase;
             Mission write_mission = new Mission();
             write_mission.Type = MissionType.WriteVaue;
 
@@ -668,7 +672,7 @@ namespace JalmeBex
         [HslMqttApi]
         public static List<string>? BrowserOpcUaServer(string node)
         {
-            return null;
+            return RealDriverOpcUaClient.BrowserOpcUaServer(node);
         }
 
 

@@ -1,4 +1,4 @@
-// Stand-in for the OPC UA SDK: the Opc.Ua types the tree names (node ids, values, status codes, browse results).
+// Stand-in for the OPC UA SDK: the Opc.Ua types the tree names (node ids, values, status codes, browse results, server discovery).
 namespace Opc.Ua
 {
     /// <summary>A node id kept as its text, e.g. "ns=2;s=Channel1.Device1.Tag1"; that text is the device address.</summary>
@@ -53,4 +53,39 @@ namespace Opc.Ua
     }
 
     public class LocalizedText { }
+
+    public class StringCollection : List<string> { }
+
+    /// <summary>One server a discovery endpoint knows, with the URLs it is reached at.</summary>
+    public class ApplicationDescription
+    {
+        public StringCollection DiscoveryUrls { get; } = new StringCollection();
+    }
+
+    public class ApplicationDescriptionCollection : List<ApplicationDescription> { }
+
+    /// <summary>
+    /// The discovery endpoint at opc.tcp://host:port. The stand-in device there is one server: once it
+    /// answers a browse line, FindServers gives it with the endpoint's URL. A node that does not answer throws.
+    /// </summary>
+    public class DiscoveryClient : IDisposable
+    {
+        readonly Uri url;
+        readonly Client.Session session;
+
+        DiscoveryClient(Uri url, Client.Session session) { this.url = url; this.session = session; }
+
+        public static DiscoveryClient Create(Uri discoveryUrl) =>
+            new DiscoveryClient(discoveryUrl, Client.Session.Open(discoveryUrl.Host, discoveryUrl.Port).GetAwaiter().GetResult());
+
+        public ApplicationDescriptionCollection FindServers(StringCollection serverUris)
+        {
+            session.Request("B");
+            var server = new ApplicationDescription();
+            server.DiscoveryUrls.Add(url.GetLeftPart(UriPartial.Authority));
+            return new ApplicationDescriptionCollection { server };
+        }
+
+        public void Dispose() => session.Dispose();
+    }
 }

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -14,8 +15,9 @@ using SoftwareLicensing;
 namespace JalmeBex.Api.Tests;
 
 // The remote API as the program serves it (MyMqttServer.Start on a free port), over a box loaded
-// behind the licence with LicenseType.IDE: an AB device on the stand-in device, a Bot notifier, the
-// device, system-tag and notifier state machines started as MyDataSrc.Start starts them.
+// behind the licence with LicenseType.IDE: an AB device on the stand-in device, an Inovance serial
+// device on a socat pty to it, a Bot notifier, the device, channel, system-tag and notifier state
+// machines started as MyDataSrc.Start starts them.
 public sealed class ApiFixture : IDisposable
 {
     public readonly Device Dev = new();
@@ -26,11 +28,15 @@ public sealed class ApiFixture : IDisposable
     readonly CancellationTokenSource cts = new();
     readonly List<Task> tasks = new();
     readonly string dir = Directory.CreateTempSubdirectory("jalmebex-api").FullName;
+    readonly string link = Path.Combine(Path.GetTempPath(), "api-" + Guid.NewGuid().ToString("N")[..8]);
+    readonly Process socat;
 
     public ApiFixture()
     {
         DevPort = Dev.Start(0, 0).Tcp;
-        foreach (var line in new[] { "W ns=2;s=Dev.T1 FFFB", "W ns=2;s=Dev.T1.type 496E743136", "W Srv/Item1 4004000000000000" }) Assert.Equal("OK", Dev.Handle(line));
+        foreach (var line in new[] { "W ns=2;s=Dev.T1 FFFB", "W ns=2;s=Dev.T1.type 496E743136", "W Srv/Item1 4004000000000000", "W Str1 4F4B" }) Assert.Equal("OK", Dev.Handle(line));
+        socat = Process.Start("socat", $"pty,raw,echo=0,link={link} tcp:127.0.0.1:{DevPort}");
+        for (int i = 0; i < 100 && !File.Exists(link); i++) Thread.Sleep(100);
         Directory.SetCurrentDirectory(dir); // as Program.Main: history.db next to box1.box
         MyConfig.dir = dir;
         MyConfig.fileName = "box1.box";
@@ -39,13 +45,17 @@ public sealed class ApiFixture : IDisposable
             <project><BoxList><Box Name="box1" Enable="True" IP="127.0.0.1" NotifyIP="127.0.0.1">
               <Driver Name="D1" Enable="True" DriverType="PLC_AB_CIP"><Channel Name="C1" Enable="True">
                 <Device Name="Dev1" Enable="True" IP="127.0.0.1" Port="{DevPort}" Slot="0">
-                  <Group Name="G1" Enable="True"><Tag Name="T1" DataType="Int16" AddrValue="Tag1" Enable="True" /></Group>
+                  <Group Name="G1" Enable="True"><Tag Name="T1" DataType="Int16" AddrValue="Tag1" Enable="True" /><Tag Name="S1" DataType="String" AddrValue="Str1" Enable="True" /></Group>
                 </Device></Channel></Driver>
-              <UserList /><UserGroupList /><SysTagGroup />
+              <Driver Name="D2" Enable="True" DriverType="PLC_Inovance_Serial"><Channel Name="C1" Enable="True" Com="{link}-9600-8-N-1">
+                <Device Name="Dev1" Enable="True"><Group Name="G1" Enable="True"><Tag Name="T1" DataType="Int16" AddrValue="D300" Enable="True" /></Group></Device>
+              </Channel></Driver>
+              <UserList /><UserGroupList /><SysTagGroup><Tag Name="$sn" DataType="String" Enable="True" /></SysTagGroup>
               <NotifyList><Notify Name="Bot" Enable="True" NotifyType="Bot" /></NotifyList>
             </Box></BoxList></project>
             """);
         Box = MyBox.LoadBox(MyConfig.filePathName, "", LicenseType.IDE);
+        Box.SN = Hardware.GetHashedMotherboardSerial(32); // as MyDataSrc.Start
         HistoryEF.CreateDataBase();
         Program._myDataSrc = new MyDataSrc { BoxList = new() };
         Program._myDataSrc.BoxList.TryAdd(Box.Name, Box);
@@ -53,6 +63,10 @@ public sealed class ApiFixture : IDisposable
         var device = Box.DriverList["D1"].ChannelList["C1"].DeviceList["Dev1"];
         var dsm = new StateMachineDataDevice();
         device.stateMachine = dsm;
+        var channel = Box.DriverList["D2"].ChannelList["C1"];
+        var csm = new StateMachineDataChannel();
+        channel.stateMachine = csm;
+        tasks.Add(Task.Factory.StartNew(() => csm.task_work(cts.Token, csm, channel)));
         var sys = new StateMachineDataSysTag();
         tasks.Add(Task.Factory.StartNew(() => sys.task_work(cts.Token, sys, Box.mySysTagGroup)));
         tasks.Add(Task.Factory.StartNew(() => dsm.task_work(cts.Token, dsm, device)));
@@ -72,6 +86,9 @@ public sealed class ApiFixture : IDisposable
         cts.Cancel();
         Task.WaitAll(tasks.ToArray(), TimeSpan.FromSeconds(30));
         server.Stop();
+        socat.Kill();
+        socat.WaitForExit();
+        File.Delete(link);
         Dev.Stop();
         Directory.Delete(dir, true);
     }
@@ -125,6 +142,26 @@ public class ApiTests : IClassFixture<ApiFixture>
         Assert.Contains("\"T1\": \"300`", Await("GetIOData", io, "\"T1\": \"300`"));
     }
 
+    // 串口设备的状态机在通道上：写任务经 MyTag.GetStateMachine 排进通道状态机
+    [Fact]
+    public void A_write_to_a_serial_device_goes_through_its_channel()
+    {
+        var io = new { boxName = "box1", driverName = "D2", channelName = "C1", deviceName = "Dev1", groupName = "G1", tagNameList = new[] { "T1" } };
+        Assert.Contains("\"T1\": \"0`0`Good`", Await("GetIOData", io, "\"T1\": \"0`0`Good`"));
+        Assert.True(Call<bool>("WriteValue", new { driverName = "D2", channelName = "C1", deviceName = "Dev1", groupName = "G1", tagName = "T1", dataType = "Int16", newValue = "-2" }));
+        Assert.Equal("OK FFFE", f.Dev.Handle("R D300 2"));
+        Assert.Contains("\"T1\": \"-2`", Await("GetIOData", io, "\"T1\": \"-2`"));
+    }
+
+    [Fact]
+    public void String_tags_give_their_text_and_sn_the_box_serial()
+    {
+        var io = new { boxName = "box1", driverName = "D1", channelName = "C1", deviceName = "Dev1", groupName = "G1", tagNameList = new[] { "S1" } };
+        Assert.Contains("\"S1\": \"OK`0`Good`", Await("GetIOData", io, "\"S1\": \"OK`"));
+        var sn = Call<string>("GetSN", new { boxName = "box1" });
+        Assert.Contains($"\"$sn\": \"{sn}`0`Good`", Await("GetSysData", new { boxName = "box1" }, sn + "`"));
+    }
+
     [Fact]
     public void A_notifier_message_of_the_day_is_in_its_list_and_in_the_history()
     {
@@ -143,14 +180,15 @@ public class ApiTests : IClassFixture<ApiFixture>
     [InlineData("BrowserOpcUaItem", "{uri:'opc.tcp://127.0.0.1:PORT',nodeid:'ns=2;s=Dev'}", "[{\"NodeId\":{\"Text\":\"ns=2;s=Dev.T1\"},\"BrowseName\":\"T1\"}]")]
     [InlineData("ReadNodes", "{uri:'opc.tcp://127.0.0.1:PORT',nodeIds:['ns=2;s=Dev.T1']}", "[{\"Value\":-5,\"StatusCode\":{\"Code\":0}}]")]
     [InlineData("ReadOneNode5Attr", "{uri:'opc.tcp://127.0.0.1:PORT',nodeIds:['ns=2;s=Dev.T1']}", "{\"Value\":\"Int16\",\"StatusCode\":{\"Code\":0}},{\"Value\":-5,")]
-    [InlineData("BrowserOpcUaServer", "{node:'127.0.0.1'}", "null")]
-    [InlineData("BrowserABPLCItem", "{driverName:'D1',channelName:'C1',deviceName:'Dev1'}", "[]")]
+    [InlineData("BrowserOpcUaServer", "{node:'127.0.0.1:PORT'}", "[\"opc.tcp://127.0.0.1:PORT\"]")]
+    [InlineData("BrowserOpcUaServer", "{node:'127.0.0.1:1'}", "null")]
+    [InlineData("BrowserABPLCItem", "{driverName:'D1',channelName:'C1',deviceName:'Dev1'}", "\"Srv/Item1\"")]
     [InlineData("BrowserAdapter", "{}", "\"IPList\":[\"127.0.0.1\"]")]
     [InlineData("BrowserCom", "{}", "[")]
     public void Browse_methods_answer_from_the_stand_in_device(string method, string args, string expected)
     {
         var answer = Call<JToken>(method, JObject.Parse(args.Replace("PORT", f.DevPort.ToString())));
-        Assert.Contains(expected, answer?.ToString(Formatting.None) ?? "null");
+        Assert.Contains(expected.Replace("PORT", f.DevPort.ToString()), answer?.ToString(Formatting.None) ?? "null");
     }
 
     // SetBoxFile restarts the data source: this test runs one started as Program starts it.

@@ -1,3 +1,4 @@
+using HslCommunication;
 using HslCommunication.Core.Pipe;
 using HslCommunication.Profinet.AllenBradley;
 using IxbeVex;
@@ -60,6 +61,15 @@ namespace RealDriver.PLC.AB
                 MyLogger.Error($"ConnectServer failed  {myDevice.IP}:{myDevice.Port}-----------");
                 return false;
             }
+        }
+
+        /// <summary>
+        /// 浏览本设备的标签（由 BrowseItem 任务调用）
+        /// </summary>
+        public override OperateResult BrowseItem()
+        {
+            List<PSBrowseItem> items = BrowserItem(myDevice.IP, myDevice.Port);
+            return new OperateResult<List<PSBrowseItem>> { IsSuccess = items != null, Content = items };
         }
 
         /// <summary>

@@ -250,6 +250,22 @@ public class RealDriverOpcUaClient : RealDriverBase
         }
     }
     /// <summary>
+    /// 向 opc.tcp://node 查询其服务器（FindServers），返回各服务器的发现地址；节点不应答时返回 null
+    /// </summary>
+    public static List<string>? BrowserOpcUaServer(string node)
+    {
+        try
+        {
+            using DiscoveryClient client = DiscoveryClient.Create(new Uri("opc.tcp://" + node));
+            return client.FindServers(null).SelectMany(server => server.DiscoveryUrls).ToList();
+        }
+        catch (Exception e)
+        {
+            MyLogger.Error("BrowserOpcUaServer " + e.Message);
+            return null;
+        }
+    }
+    /// <summary>
     /// Opens a separate connection per call. Results follow the order of nodeIds, or null on any
     /// exception.
     /// </summary>
