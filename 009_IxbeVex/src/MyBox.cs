@@ -2678,6 +2678,8 @@ namespace IxbeVex
                             modbusTcpServer.Station = (byte)GetXElementAttribute(element_one_server, "Station", 1);
                             modbusTcpServer.Comment = GetXElementAttribute(element_one_server, "Comment", "");
                             modbusTcpServer.ReadOnly = GetXElementAttribute(element_one_server, "ReadOnly", false);
+                            modbusTcpServer.DataFormat = DataTypeHelper.GetDataFormatFromString(GetXElementAttribute(element_one_server, "DataFormat", "ABCD"));
+                            modbusTcpServer.AddressStartWithZero = GetXElementAttribute(element_one_server, "AddressStartWithZero", false);
 
                             // Groups are resolved against box before the server joins result. The
                             // box's drivers and system tags must already be loaded at this point.
@@ -2751,6 +2753,8 @@ namespace IxbeVex
                         myXml.WriteAttributeString("Station", modbus.Station.ToString());
                         myXml.WriteAttributeString("Comment", modbus.Comment);
                         myXml.WriteAttributeString("ReadOnly", modbus.ReadOnly.ToString());
+                        myXml.WriteAttributeString("DataFormat", modbus.DataFormat.ToString());
+                        myXml.WriteAttributeString("AddressStartWithZero", modbus.AddressStartWithZero.ToString());
 
                         foreach (MyServerGroup group in modbus.ServerGroupList.Values)
                         {

@@ -13,8 +13,8 @@ using System.Net.Http.Headers;
 namespace JalmeBex
 {
     /// <summary>
-    /// Drives one MQTT connection through the connection states; about once a second it rebuilds
-    /// one JSON message per server group and publishes them.
+    /// Drives one MQTT connection through the connection states; once every IntVal seconds it
+    /// rebuilds one JSON message per server group and publishes them.
     /// </summary>
     public class StateMachineServerMQTTClient : StateMachineServerBase
     {
@@ -101,14 +101,14 @@ namespace JalmeBex
                         if (ex.InnerException != null)
                             MyLogger.Error(ex.InnerException.ToString());
                         // This pause comes on top of the cycle sleep in finally, so a failing
-                        // cycle waits about two seconds.
+                        // cycle waits one second longer.
                         Thread.Sleep(1000);
                     }
                     finally
                     {
-                        // 设置执行周期为1秒
+                        // 执行周期为发布间隔 IntVal 秒
                         sw.Stop();
-                        var maxMS = 1000;
+                        var maxMS = m_serverParam.IntVal * 1000;
                         var ss = maxMS - sw.ElapsedMilliseconds;
                         if (ss > 0)
                             Thread.Sleep((int)ss);

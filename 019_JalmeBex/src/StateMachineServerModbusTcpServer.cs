@@ -398,9 +398,8 @@ namespace JalmeBex
                 // The tag's bit settings are carried over, whereas the coil handler clears them.
                 wtag.BitEnable = stag.myTag.BitEnable;//配置的byte，位掩码
                 wtag.BitMask = stag.myTag.BitMask;
-                // The raw register bytes are decoded with the device driver's ByteTransform, so
-                // they are read in the device's byte order.
-                wtag.NewValueFromArray(arg2, statemachine.RealDriver.InnerDriverBase.ByteTransform);
+                // 客户端写入的寄存器按网关自己的字节序（发布数值所用的 DataFormat）解码，写设备时再由设备驱动编码
+                wtag.NewValueFromArray(arg2, new HslCommunication.Core.ByteTransform { DataFormat = ((MyServerModbus)m_server).DataFormat });
                 Mission missionWriteTag = new Mission();
                 missionWriteTag.WriteTag = wtag;
                 missionWriteTag.Type = MissionType.WriteVaue;

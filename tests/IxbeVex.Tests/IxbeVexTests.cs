@@ -79,7 +79,7 @@ public class IxbeVexTests : IDisposable
         email.Host = "127.0.0.1"; email.Port = 2525; email.UserEmail = "box@example.com"; email.Subject = "报警";
 
         var server = (MyServerModbus)box.myServerList.ServerList["ModbusTcpServer"];
-        server.Enable = true; server.Port = 1503; server.ReadOnly = true;
+        server.Enable = true; server.Port = 1503; server.ReadOnly = true; server.DataFormat = HslCommunication.Core.DataFormat.CDAB; server.AddressStartWithZero = true;
         var sg = MyServerGroup.FactoryProduct(server, "DDev1.CDev1.Dev1.G1");
         var st = MyServerTag.FactoryProduct(sg, "T1");
         st.myTag = t1; st.ServerAddrValue = "10"; st.ServerAddrType = "0"; st.ReadOnly = true;
@@ -127,7 +127,7 @@ public class IxbeVexTests : IDisposable
         Assert.Equal(("127.0.0.1", 2525, "box@example.com", "报警"), (email.Host, email.Port, email.UserEmail, email.Subject));
 
         var server = Assert.IsType<MyServerModbus>(box.myServerList.ServerList["ModbusTcpServer"]);
-        Assert.Equal((true, 1503, true), (server.Enable, server.Port, server.ReadOnly));
+        Assert.Equal((true, 1503, true, HslCommunication.Core.DataFormat.CDAB, true), (server.Enable, server.Port, server.ReadOnly, server.DataFormat, server.AddressStartWithZero));
         var st = server.ServerGroupList["DDev1.CDev1.Dev1.G1"].ServerTagList["DDev1.CDev1.Dev1.G1.T1"];
         Assert.Equal(("10", "0", true), (st.ServerAddrValue, st.ServerAddrType, st.ReadOnly));
         Assert.Same(t1, st.myTag);

@@ -175,6 +175,49 @@ public class CollectTests
         }
     }
 
+    // 串口设备（伪终端）与 Modbus RTU/ASCII over TCP 设备同在一个 box：三者都读写
+    [Fact]
+    public async Task Serial_device_beside_modbus_over_tcp_devices_reads_and_writes()
+    {
+        var plc = new Device();
+        var rtu = new Device { ModbusRtuOverTcp = true };
+        plc.Modbus.AddressStartWithZero = rtu.Modbus.AddressStartWithZero = false;
+        int port = plc.Start(0, 0).Tcp, rtuPort = rtu.Start(0, 0).Tcp;
+        Seed(plc, true);
+        Seed(plc, false);
+        Seed(rtu, true);
+        var link = Path.Combine(Path.GetTempPath(), "collect-" + Guid.NewGuid().ToString("N")[..8]);
+        var socat = await Socat(link, port);
+        var box = LoadBox(DriverXml("Com", DriverType.PLC_Delta_Serial, $"Com=\"{link}-9600-8-N-1\"", DeviceXml("Dev", ""))
+            + DriverXml("Rtu", DriverType.ModbusRtu_OverTcp, "", DeviceXml("Dev", $"Port=\"{rtuPort}\""))
+            + DriverXml("Ascii", DriverType.ModbusAscii_OverTcp, "", DeviceXml("Dev", $"Port=\"{port}\"")));
+        var i16 = box.DriverList.Values.Select(d => d.ChannelList["C"].DeviceList["Dev"].GroupList["G"].TagList["I16"]).ToList();
+        using var cts = new CancellationTokenSource();
+        var tasks = Start(box, cts.Token);
+        try
+        {
+            await Until(() => i16.All(t => V(t) is (short)1234), "first read", 20);
+            foreach (var tag in i16)
+            {
+                var w = new MyTag { DataType = DataType.Int16, AddrType = "4", AddrValue = "100" };
+                w.NewValue(77);
+                var r = ((StateMachineDataBase)tag.GetStateMachine()).EnqueueMission(new Mission { Type = MissionType.WriteVaue, WriteTag = w, TimeoutSeconds = 20 });
+                Assert.True(r.IsSuccess, r.Message);
+            }
+            await Until(() => i16.All(t => V(t) is (short)77), "written values read back", 20);
+            Assert.Equal("OK 004D", plc.Handle("R 100 2"));
+        }
+        finally
+        {
+            cts.Cancel();
+            plc.Stop();
+            rtu.Stop();
+            Kill(socat);
+            File.Delete(link);
+            await Task.WhenAll(tasks).WaitAsync(TimeSpan.FromSeconds(60));
+        }
+    }
+
     [Fact]
     public void Every_driver_type_goes_to_the_state_machine_its_driver_serves()
     {

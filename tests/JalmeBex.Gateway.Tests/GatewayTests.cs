@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using HslCommunication;
+using HslCommunication.Core;
 using HslCommunication.ModBus;
 using IxbeVex;
 using JalmeBex;
@@ -21,7 +22,7 @@ public class GatewayTests
     static int FreePort() { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int p = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
 
     // box1.box: a Modbus TCP device with three tags, the system tags, a Modbus TCP gateway and an MQTT gateway.
-    static MyBox LoadBox(int plc, int gateway, int broker, bool readOnly = false)
+    static MyBox LoadBox(int plc, int gateway, int broker, bool readOnly = false, string format = "ABCD", int intVal = 1)
     {
         var dir = Directory.CreateTempSubdirectory("gateway").FullName;
         Directory.SetCurrentDirectory(dir);
@@ -34,15 +35,17 @@ public class GatewayTests
               <Driver Name="D1" Enable="True" DriverType="ModbusTcp"><Channel Name="C1" Enable="True">
                 <Device Name="Dev1" Enable="True" IP="127.0.0.1" Port="{plc}" Station="1" AddressStartWithZero="True">
                   <Group Name="G1" Enable="True"><Tag Name="T1" DataType="Int16" AddrValue="100" Enable="True" />
-                    <Tag Name="B1" DataType="Bool" AddrValue="5" Enable="True" /><Tag Name="R1" DataType="Int16" AddrValue="101" Enable="True" /></Group>
+                    <Tag Name="B1" DataType="Bool" AddrValue="5" Enable="True" /><Tag Name="R1" DataType="Int16" AddrValue="101" Enable="True" />
+                    <Tag Name="F1" DataType="Float32" AddrValue="110" Enable="True" /><Tag Name="L1" DataType="Int32" AddrValue="112" Enable="True" /></Group>
                 </Device></Channel></Driver>
               <UserList /><UserGroupList /><SysTagGroup>{sys}<Tag Name="$sn" DataType="String" Enable="True" /></SysTagGroup>
               <ServerList>
-                <Server Name="ModbusTcpServer" Enable="True" ServerType="ModbusTcpServer" Port="{gateway}" ReadOnly="{readOnly}">
+                <Server Name="ModbusTcpServer" Enable="True" ServerType="ModbusTcpServer" Port="{gateway}" ReadOnly="{readOnly}" DataFormat="{format}">
                   <ServerGroup Name="D1.C1.Dev1.G1"><ServerTag Name="T1" ServerAddrType="4" ServerAddrValue="10" />
-                    <ServerTag Name="B1" ServerAddrType="0" ServerAddrValue="3" /><ServerTag Name="R1" ServerAddrType="4" ServerAddrValue="11" ReadOnly="True" /></ServerGroup>
+                    <ServerTag Name="B1" ServerAddrType="0" ServerAddrValue="3" /><ServerTag Name="R1" ServerAddrType="4" ServerAddrValue="11" ReadOnly="True" />
+                    <ServerTag Name="F1" ServerAddrType="4" ServerAddrValue="20" /><ServerTag Name="L1" ServerAddrType="4" ServerAddrValue="22" /></ServerGroup>
                 </Server>
-                <Server Name="MQTTClient" Enable="True" ServerType="MQTTClient" IP="127.0.0.1" Port="{broker}" Topic="box1">
+                <Server Name="MQTTClient" Enable="True" ServerType="MQTTClient" IP="127.0.0.1" Port="{broker}" Topic="box1" IntVal="{intVal}">
                   <ServerGroup Name="D1.C1.Dev1.G1"><ServerTag Name="T1" /></ServerGroup>
                 </Server>
               </ServerList>
@@ -81,15 +84,17 @@ public class GatewayTests
 
     static ModbusTcpNet Master(int port) => new() { Station = 1, AddressStartWithZero = false, CommunicationPipe = new HslCommunication.Core.Pipe.PipeTcpNet("127.0.0.1", port) };
 
-    // Runs body while the box's tasks run against a stand-in PLC holding 1234 at register 100 and coil 5 on.
-    static async Task Run(Func<MyBox, ModbusTcpServer, int, int, Task> body, bool readOnly = false)
+    // Runs body while the box's tasks run against a stand-in PLC holding 1234 at register 100, coil 5 on
+    // and 12.34375 at register 110 in the device's own byte order (CDAB).
+    static async Task Run(Func<MyBox, ModbusTcpServer, int, int, Task> body, bool readOnly = false, string format = "ABCD", int intVal = 1)
     {
-        var plc = new ModbusTcpServer();
+        var plc = new ModbusTcpServer { DataFormat = DataFormat.CDAB };
         plc.ServerStart(0);
         plc.Write("100", (short)1234);
         plc.Write("5", true);
+        plc.Write("110", 12.34375f);
         int gateway = FreePort(), broker = FreePort();
-        var box = LoadBox(plc.Port, gateway, broker, readOnly);
+        var box = LoadBox(plc.Port, gateway, broker, readOnly, format, intVal);
         using var cts = new CancellationTokenSource();
         var tasks = StartTasks(box, cts.Token);
         try { await body(box, plc, gateway, broker); }
@@ -116,6 +121,23 @@ public class GatewayTests
         Assert.Equal(0, device.ReadInt16("102").Content);
     });
 
+    // 网关按自己的字节序发布 32 位值，也按它解码客户端写入；设备驱动再按设备的字节序写入
+    [Theory]
+    [InlineData("ABCD")]
+    [InlineData("CDAB")]
+    public Task Modbus_gateway_serves_and_takes_32_bit_values_in_its_own_byte_order(string format) => Run(async (box, plc, gateway, _) =>
+    {
+        var master = Master(gateway);
+        master.DataFormat = Enum.Parse<DataFormat>(format);
+        var device = Master(plc.Port);
+        device.DataFormat = DataFormat.CDAB;
+        await Until(() => master.ReadFloat("20").Content == 12.34375f);
+        Assert.True(master.Write("20", 3.5f).IsSuccess);
+        Assert.True(master.Write("22", 70000).IsSuccess);
+        Assert.Equal((3.5f, 70000), (device.ReadFloat("111").Content, device.ReadInt32("113").Content));
+        await Until(() => master.ReadFloat("20").Content == 3.5f && master.ReadInt32("22").Content == 70000);
+    }, format: format);
+
     [Fact]
     public Task Read_only_modbus_gateway_refuses_writes() => Run(async (box, plc, gateway, _) =>
     {
@@ -127,35 +149,54 @@ public class GatewayTests
 
     static Process Mosquitto(int port) => Process.Start(new ProcessStartInfo("mosquitto", $"-p {port}") { RedirectStandardError = true, RedirectStandardOutput = true });
 
+    static async Task<IMqttClient> Subscribe(int port, ConcurrentQueue<JObject> got)
+    {
+        var c = new MqttClientFactory().CreateMqttClient();
+        c.ApplicationMessageReceivedAsync += e => { got.Enqueue(JObject.Parse(e.ApplicationMessage.ConvertPayloadToString())); return Task.CompletedTask; };
+        for (int i = 0; !c.IsConnected; i++)
+            try { await c.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build()); }
+            catch (Exception) when (i < 50) { await Task.Delay(200); }
+        await c.SubscribeAsync("box1/#");
+        return c;
+    }
+
     [Fact]
     public Task Mqtt_gateway_publishes_each_group_and_reconnects_after_the_broker_returns() => Run(async (box, plc, _, port) =>
     {
         var got = new ConcurrentQueue<JObject>();
-        async Task<IMqttClient> Subscribe()
-        {
-            var c = new MqttClientFactory().CreateMqttClient();
-            c.ApplicationMessageReceivedAsync += e => { got.Enqueue(JObject.Parse(e.ApplicationMessage.ConvertPayloadToString())); return Task.CompletedTask; };
-            for (int i = 0; !c.IsConnected; i++)
-                try { await c.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build()); }
-                catch (Exception) when (i < 50) { await Task.Delay(200); }
-            await c.SubscribeAsync("box1/#");
-            return c;
-        }
         bool Published(string value) => got.Any(j => (string)j["topic"] == "box1/D1.C1.Dev1.G1" && (string)j["payload"][0]["name"] == "T1" && (string)j["payload"][0]["value"] == value);
         var broker = Mosquitto(port);
         try
         {
-            using var sub = await Subscribe();
+            using var sub = await Subscribe(port, got);
             await Until(() => Published("1234"));
             broker.Kill(); broker.WaitForExit();
             await Task.Delay(2000);
             Master(plc.Port).Write("101", (short)4321);
             broker = Mosquitto(port);
-            using var sub2 = await Subscribe();
+            using var sub2 = await Subscribe(port, got);
             await Until(() => Published("4321"), 60);
         }
         finally { broker.Kill(); broker.WaitForExit(); }
     });
+
+    [Theory]
+    [InlineData(1)]
+    [InlineData(3)]
+    public Task Mqtt_gateway_publishes_every_IntVal_seconds(int intVal) => Run(async (box, plc, _, port) =>
+    {
+        var got = new ConcurrentQueue<JObject>();
+        var broker = Mosquitto(port);
+        try
+        {
+            using var sub = await Subscribe(port, got);
+            await Until(() => got.Count >= 3);
+            var times = got.Take(3).Select(j => DateTime.Parse((string)j["updatetime"])).ToArray();
+            // updatetime 精确到秒
+            Assert.All(new[] { times[1] - times[0], times[2] - times[1] }, d => Assert.InRange(d.TotalSeconds, intVal - 1, intVal + 1));
+        }
+        finally { broker.Kill(); broker.WaitForExit(); }
+    }, intVal: intVal);
 
     [Fact]
     public Task System_tags_are_updated_every_second_and_shown_by_GetSysData() => Run(async (box, plc, _, _) =>

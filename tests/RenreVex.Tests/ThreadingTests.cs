@@ -33,6 +33,17 @@ public class ThreadingTests
         Assert.Throws<InvalidOperationException>(worker.Start);
     }
 
+    // Dispose 中断空闲等待：线程安静结束，进程继续
+    [Fact]
+    public void ReusableThread_DisposedWhileIdle_EndsQuietly()
+    {
+        var worker = new ReusableThread();
+        for (int i = 0; i < 3; i++) Assert.Equal(CompletionStatus.Success, RunOn(worker, () => { }).Status);
+        var inner = (Thread)typeof(ReusableThread).GetField("innerThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(worker);
+        worker.Dispose();
+        Assert.True(inner.Join(5000));
+    }
+
 #pragma warning disable CS0612
     [Fact]
     public void ReusableTask_RunsTaskAndRaisesIdleTimeout()

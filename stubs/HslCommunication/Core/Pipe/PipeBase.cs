@@ -132,8 +132,10 @@ namespace HslCommunication.Core.Pipe
     public class PipeSerialPort : PipeBase
     {
         readonly SerialPort port = new SerialPort();
-        public bool DtrEnable { get => port.DtrEnable; set => port.DtrEnable = value; }
-        public bool RtsEnable { get => port.RtsEnable; set => port.RtsEnable = value; }
+        bool dtrEnable, rtsEnable;
+        /// <summary>Answers the setting it was given: asking an open pseudo-terminal for DTR/RTS throws.</summary>
+        public bool DtrEnable { get => dtrEnable; set => port.DtrEnable = dtrEnable = value; }
+        public bool RtsEnable { get => rtsEnable; set => port.RtsEnable = rtsEnable = value; }
         public override bool IsOpen => port.IsOpen;
 
         /// <summary>Settings as "COM5-9600-8-N-1" or "/dev/pts/3-9600-8-N-1": port name, baud rate, data bits, parity (N/O/E/M/S), stop bits.</summary>

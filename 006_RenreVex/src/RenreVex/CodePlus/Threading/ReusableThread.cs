@@ -42,11 +42,19 @@ namespace RenreVex.CodePlus.Threading
             {
                 // No signal within IdleTimeoutPeriod ms makes the worker dispose itself and raise
                 // IdleTimeout.
-                if (!resetEvent.WaitOne((int)IdleTimeoutPeriod))
+                try
                 {
-                    Dispose();
-                    RaiseIdleTimeout(this, new EventArgs());
-                    break;
+                    if (!resetEvent.WaitOne((int)IdleTimeoutPeriod))
+                    {
+                        Dispose();
+                        RaiseIdleTimeout(this, new EventArgs());
+                        break;
+                    }
+                }
+                catch (ThreadInterruptedException)
+                {
+                    // Dispose 中断了空闲等待，线程安静结束
+                    return;
                 }
                 if (IsDisposed)
                     return;
