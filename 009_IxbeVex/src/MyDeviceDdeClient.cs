@@ -13,13 +13,5 @@ namespace IxbeVex
         public string App { get; set; } = "";
         [Category("设备参数"), DisplayName("主题"), Description("DDE主题，例如 Sheet1")]
         public string Topic { get; set; } = "";
-
-        public override DeviceAddressExample[] GetDeviceAddressExamples()
-        {
-            List<DeviceAddressExample> examples = new List<DeviceAddressExample>();
-            examples.Add(new DeviceAddressExample("R1C1", "单元格", false, true, @"Excel 的第1行第1列"));
-            examples.Add(new DeviceAddressExample("Tag1", "数据项", false, true, @"DDE服务器里的数据项名"));
-            return examples.ToArray();
-        }
     }
 }

@@ -23,16 +23,5 @@ namespace IxbeVex
         public bool IsCheckMessageId { get; set; } = false;
         [Category("设备参数"), DisplayName("IsStringReverse"), Description("字符串是否按照字来反转")]
         public bool IsStringReverse { get; set; } = false;
-
-        public override DeviceAddressExample[] GetDeviceAddressExamples()
-        {
-            List<DeviceAddressExample> examples = new List<DeviceAddressExample>();
-            examples.Add(new DeviceAddressExample("100", "保持寄存器", false, true, @"功能码03读取，06/16写入，地址 0-65535"));
-            examples.Add(new DeviceAddressExample("x=4;100", "输入寄存器", false, true, @"功能码04读取，只读"));
-            examples.Add(new DeviceAddressExample("x=1;100", "线圈", true, false, @"功能码01读取，05/15写入"));
-            examples.Add(new DeviceAddressExample("x=2;100", "离散输入", true, false, @"功能码02读取，只读"));
-            examples.Add(new DeviceAddressExample("s=2;100", "保持寄存器", false, true, @"支持额外指定站号"));
-            return examples.ToArray();
-        }
     }
 }

@@ -13,13 +13,5 @@ namespace IxbeVex
         public string Node { get; set; } = "";
         [Category("设备参数"), DisplayName("ProgID"), Description("OPC服务器的ProgID")]
         public string ProgID { get; set; } = "";
-
-        public override DeviceAddressExample[] GetDeviceAddressExamples()
-        {
-            List<DeviceAddressExample> examples = new List<DeviceAddressExample>();
-            examples.Add(new DeviceAddressExample("Channel1.Device1.Tag1", "数据项", true, true, @"OPC服务器里的完整项名"));
-            examples.Add(new DeviceAddressExample("Random.Int4", "数据项", false, true, @"模拟服务器的随机数"));
-            return examples.ToArray();
-        }
     }
 }

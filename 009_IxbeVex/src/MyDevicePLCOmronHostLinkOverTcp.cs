@@ -23,17 +23,5 @@ namespace IxbeVex
         public byte DA2 { get; set; } = 0;
         [Category("设备参数"), DisplayName("SA2"), Description("上位机的单元号地址")]
         public byte SA2 { get; set; } = 0;
-
-        public override DeviceAddressExample[] GetDeviceAddressExamples()
-        {
-            List<DeviceAddressExample> examples = new List<DeviceAddressExample>();
-            examples.Add(new DeviceAddressExample("D100", "DM区", true, true, @"读位使用 D100.1"));
-            examples.Add(new DeviceAddressExample("C100", "CIO区", true, true, @"读位使用 C100.1"));
-            examples.Add(new DeviceAddressExample("W100", "工作区", true, true, @"读位使用 W100.1"));
-            examples.Add(new DeviceAddressExample("H100", "保持区", true, true, @"读位使用 H100.1"));
-            examples.Add(new DeviceAddressExample("A100", "辅助区", true, true, @"读位使用 A100.1"));
-            examples.Add(new DeviceAddressExample("E0.100", "EM区", true, true, @"E0.0-EF.0，E后面跟bank号"));
-            return examples.ToArray();
-        }
     }
 }

@@ -21,18 +21,6 @@ namespace IxbeVex
         [Category("设备参数"), DisplayName("槽号")]
         public byte Slot { get; set; } = 0;
 
-        public override DeviceAddressExample[] GetDeviceAddressExamples()
-        {
-            List<DeviceAddressExample> examples = new List<DeviceAddressExample>();
-            examples.Add(new DeviceAddressExample("I0.0", "输入", true, false, @"读位使用 I0.0，读字使用 I0"));
-            examples.Add(new DeviceAddressExample("Q0.0", "输出", true, false, @"读位使用 Q0.0，读字使用 Q0"));
-            examples.Add(new DeviceAddressExample("M100", "中间寄存器", true, true, @"读位使用 M100.1，读字使用 M100"));
-            examples.Add(new DeviceAddressExample("DB1.100", "数据块", true, true, @"读位使用 DB1.100.1，读字使用 DB1.100"));
-            examples.Add(new DeviceAddressExample("T0", "定时器", false, true, @"读字就是当前值"));
-            examples.Add(new DeviceAddressExample("C0", "计数器", false, true, @"读字就是当前值"));
-            return examples.ToArray();
-        }
-
         /// <summary>
         /// 根据类型字符串返回相应的类型
         /// </summary>

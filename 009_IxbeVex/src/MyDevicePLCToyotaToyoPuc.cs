@@ -13,17 +13,5 @@ namespace IxbeVex
         public string IP { get; set; } = "127.0.0.1";
         [Category("设备参数"), DisplayName("端口")]
         public int Port { get; set; } = 6000;
-
-        public override DeviceAddressExample[] GetDeviceAddressExamples()
-        {
-            List<DeviceAddressExample> examples = new List<DeviceAddressExample>();
-            examples.Add(new DeviceAddressExample("X0", "输入", true, false, @"地址16进制"));
-            examples.Add(new DeviceAddressExample("Y0", "输出", true, false, @"地址16进制"));
-            examples.Add(new DeviceAddressExample("M0", "内部继电器", true, false, @"地址16进制"));
-            examples.Add(new DeviceAddressExample("K0", "保持继电器", true, false, @"地址16进制"));
-            examples.Add(new DeviceAddressExample("D0", "数据寄存器", false, true, @"地址16进制"));
-            examples.Add(new DeviceAddressExample("R0", "链接寄存器", false, true, @"地址16进制"));
-            return examples.ToArray();
-        }
     }
 }

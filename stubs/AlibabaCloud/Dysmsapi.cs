@@ -36,7 +36,6 @@ namespace AlibabaCloud.SDK.Dysmsapi20170525.Models
     {
         public string Code { get; set; }
         public string Message { get; set; }
-        public string BizId { get; set; }
         public string RequestId { get; set; }
     }
 
@@ -85,7 +84,6 @@ namespace AlibabaCloud.SDK.Dysmsapi20170525
             if (!rsp.IsSuccessStatusCode)
                 throw new Tea.TeaException(new Dictionary<string, object>
                 {
-                    { "code", answer?.Code ?? ((int)rsp.StatusCode).ToString() },
                     { "message", $"code: {(int)rsp.StatusCode}, {answer?.Message} request id: {answer?.RequestId}" },
                 });
             return new SendSmsResponse { StatusCode = (int)rsp.StatusCode, Body = answer };
@@ -119,11 +117,8 @@ namespace Tea
 {
     public class TeaException : Exception
     {
-        public string Code { get; }
-
         public TeaException(Dictionary<string, object> dict) : base(dict.TryGetValue("message", out object m) ? m?.ToString() : null)
         {
-            Code = dict.TryGetValue("code", out object c) ? c?.ToString() : null;
         }
     }
 }

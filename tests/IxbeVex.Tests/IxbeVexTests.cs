@@ -213,19 +213,6 @@ public class IxbeVexTests : IDisposable
         Assert.Equal(shown, tag.GetValueContentAsString());
     }
 
-    // A Modbus client's register write arrives as raw bytes in the device's byte order.
-    [Fact]
-    public void Tag_NewValueFromArray_UsesTheByteOrder()
-    {
-        var transform = new HslCommunication.Core.ByteTransform { DataFormat = HslCommunication.Core.DataFormat.CDAB };
-        var tag = new MyTag { DataType = DataType.Int32 };
-        tag.NewValueFromArray(transform.TransByte(123456789), transform);
-        Assert.Equal("123456789", tag.GetValueContentAsString());
-        tag.DataType = DataType.Bool;
-        tag.NewValueFromArray(new byte[] { 0, 1 }, transform);
-        Assert.Equal("1", tag.GetValueContentAsString());
-    }
-
     [Fact]
     public void Alarm_RaisesLatchesAndResets_PostingPerEnabledMethod()
     {

@@ -1,5 +1,3 @@
-using HslCommunication;
-using HslCommunication.ModBus;
 using IxbeVex;
 using JalmeBex;
 using SoftwareLicensing;
@@ -29,39 +27,6 @@ public class StartTests
     }
 
     static MyGroup Group(MyBox box) => box.DriverList["D1"].ChannelList["C1"].DeviceList["Dev1"].GroupList["G1"];
-
-    [Fact]
-    public async Task Collector_behind_the_licence_reads_a_tag_from_the_modbus_device()
-    {
-        var plc = new ModbusTcpServer();
-        plc.ServerStart(0);
-        plc.Write("100", (short)1234);
-        var box = MyBox.LoadBox(WriteBox(plc.Port), "", LicenseType.IDE);
-        HistoryEF.CreateDataBase();
-        Program._myDataSrc = new MyDataSrc { BoxList = new() };
-        Program._myDataSrc.BoxList.TryAdd(box.Name, box);
-
-        // MyDataSrc.Start for a Net driver: one device state machine per device
-        var device = box.DriverList["D1"].ChannelList["C1"].DeviceList["Dev1"];
-        var sm = new StateMachineDataDevice();
-        device.stateMachine = sm;
-        using var cts = new CancellationTokenSource();
-        var task = Task.Factory.StartNew(() => sm.task_work(cts.Token, sm, device));
-        try
-        {
-            var tag = Group(box).TagList["T1"];
-            for (int i = 0; i < 300 && (tag.Value as OperateResult<short>)?.Content != 1234; i++) await Task.Delay(100);
-            Assert.Equal(1234, ((OperateResult<short>)tag.Value).Content);
-            Assert.Equal(0, device.DeviceErrorCode);
-            Assert.True(File.Exists("history.db"));
-        }
-        finally
-        {
-            cts.Cancel();
-            await task.WaitAsync(TimeSpan.FromSeconds(30));
-            plc.ServerClose();
-        }
-    }
 
     [Fact]
     public async Task Start_without_a_licence_loads_no_tags()

@@ -3,7 +3,7 @@ using HslCommunication;
 using HslCommunication.Core;
 using IxbeVex;
 
-// 各厂商驱动（每族一个）经模型设备读写替身设备：网口驱动直连 TCP，串口驱动经 socat 伪终端
+// 各厂商驱动（每族一个）经模型设备读写替身设备：网口驱动直连 TCP（UDP 驱动走 UDP），串口驱动经 socat 伪终端
 public class VendorDriverTests
 {
     static readonly (string Addr, DataType Type, object Value)[] Tags =
@@ -30,6 +30,7 @@ public class VendorDriverTests
     [InlineData(typeof(RealDriver.Yokogawa.RealDriverPLCYokogawaLinkTcp), DriverType.PLC_Yokogawa_Link_Tcp)]
     [InlineData(typeof(RealDriver.XinJE.RealDriverPLCXinJENet), DriverType.PLC_XinJE_Net)]
     [InlineData(typeof(RealDriver.Yaskawa.RealDriverPLCYaskawaMemobusTcp), DriverType.PLC_Yaskawa_Memobus_Tcp)]
+    [InlineData(typeof(RealDriver.PLCOmron.RealDriverPLCOmronFinsUdp), DriverType.PLC_Omron_FinsUdp)]
     [InlineData(typeof(RealDriver.Melsec.RealDriverPLCMelsecA3CSerialOverTcp), DriverType.PLC_Melsec_A3C_Serial_OverTcp)]
     [InlineData(typeof(RealDriver.Keyence.RealDriverPLCKeyenceNanoAsciiSerial), DriverType.PLC_Keyence_Nano_Ascii_Serial)]
     [InlineData(typeof(RealDriver.Vigor.RealDriverPLCVigorSerial), DriverType.PLC_Vigor_Serial)]
@@ -60,7 +61,8 @@ public class VendorDriverTests
             IsStringReverseByteWord = Set(device, "IsStringReverse", true),
         };
         var plc = new DeviceStandIn.Device();
-        int port = plc.Start(0, 0).Tcp;
+        var (tcp, udp) = plc.Start(0, 0);
+        int port = type.ToString().EndsWith("Udp") ? udp : tcp;
         foreach (var t in Tags) plc.Handle($"W {t.Addr} {Convert.ToHexString(Bytes(format, t.Value))}");
 
         var driver = (RealDriverBase)Activator.CreateInstance(driverClass);

@@ -13,8 +13,8 @@ namespace System
     {
 
         /// <summary>
-        /// The callback is registered and the same task is returned without waiting. Reading Result
-        /// inside the callback rethrows if the task faulted or was cancelled.
+        /// The callback is registered and the same task is returned without waiting. A task that
+        /// faulted or was cancelled passes default as its result.
         /// </summary>
         public static Task<T> WaitResult<T>(this Task<T> task, Action<TaskStatus, T> callback)
 

@@ -48,8 +48,6 @@ namespace HslCommunication.Core
             return Reorder(b, 0, length);
         }
 
-        /// <summary>Bit <paramref name="index"/> of the buffer, lowest bit of each byte first.</summary>
-        public bool TransBool(byte[] buffer, int index) => (buffer[index / 8] & (1 << (index % 8))) != 0;
         public byte TransByte(byte[] buffer, int index) => buffer[index];
         public short TransInt16(byte[] buffer, int index) => (short)Big(buffer, index, 2);
         public ushort TransUInt16(byte[] buffer, int index) => (ushort)Big(buffer, index, 2);

@@ -6,10 +6,8 @@ namespace HslCommunication.Core.Net
 {
     public class PipeSession
     {
-        public PipeSession(Socket socket) { Socket = socket; EndPoint = socket.RemoteEndPoint as IPEndPoint; }
-        public Socket Socket { get; }
+        public PipeSession(Socket socket) { EndPoint = socket.RemoteEndPoint as IPEndPoint; }
         public IPEndPoint EndPoint { get; }
-        public DateTime OnlineTime { get; } = DateTime.Now;
         public override string ToString() => $"PipeSession[{EndPoint}]";
     }
 }

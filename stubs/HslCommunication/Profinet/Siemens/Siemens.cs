@@ -7,9 +7,8 @@ namespace HslCommunication.Profinet.Siemens
 
     public class SiemensS7Net : DeviceLineProtocol
     {
-        public SiemensS7Net(SiemensPLCS plcType) { PlcType = plcType; }
-        public SiemensS7Net(SiemensPLCS plcType, string ipAddress, int port = 102) : base(ipAddress, port) { PlcType = plcType; }
-        public SiemensPLCS PlcType { get; }
+        public SiemensS7Net(SiemensPLCS plcType) { }
+        public SiemensS7Net(SiemensPLCS plcType, string ipAddress, int port = 102) : base(ipAddress, port) { }
         public byte Rack { get; set; }
         public byte Slot { get; set; }
         public int LocalTSAP { get; set; } = 0x4D57;

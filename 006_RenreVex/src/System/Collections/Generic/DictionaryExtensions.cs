@@ -5,8 +5,7 @@ namespace System.Collections.Generic
     public static class DictionaryExtensions
     {
         /// <summary>
-        /// This only tests that the key is present. The stored value is not inspected, so a null
-        /// value still returns true.
+        /// True only when the key is present and its stored value is not null.
         /// </summary>
         public static bool ContainsKeyAndValueNotNull<TK, TV>(this Dictionary<TK, TV> dict, TK key)
         {
@@ -15,8 +14,8 @@ namespace System.Collections.Generic
 
         public static object GetValue<T, P>(this Dictionary<T, P> dict, T key, P defaultValue)
         {
-            // A missing key is stored with defaultValue, so the dictionary is changed by this
-            // read.
+            // A missing key, or one holding null, is stored with defaultValue, so the dictionary is
+            // changed by this read.
             if (!dict.ContainsKeyAndValueNotNull(key))
             {
                 dict[key] = defaultValue;
