@@ -73,7 +73,9 @@ public class ModbusDriverTests
         // 批量驱动用区域 + 从 1 编号的地址，不解码字符串；plain 同样从 1 编号；plc 用 PLC 地址
         var points = style == "batch" ? Points[..5] : Points;
         string Addr(int i) => style == "plc" ? (i == 0 ? "M5" : "D" + points[i].At) : (int.Parse(points[i].At) + 1).ToString();
-        var device = NewDevice(type, points.Select((p, i) => (p.Type, i == 0 ? "0" : "4", Addr(i))).ToArray());
+        // 逐点读的驱动末尾加一个空地址的点位：读为失败，不影响同设备的其它点位
+        var tagList = points.Select((p, i) => (p.Type, i == 0 ? "0" : "4", Addr(i)));
+        var device = NewDevice(type, (style == "batch" ? tagList : tagList.Append((DataType.Int16, "4", ""))).ToArray());
         var channel = (MyChannel)device.MyParent;
         bool serial = ((MyDriver)channel.MyParent).ChannelType == ChannelType.Com;
 
@@ -107,6 +109,7 @@ public class ModbusDriverTests
                 Assert.Equal(0, tags[i].Value.ErrorCode);
                 Assert.Equal(points[i].Value, Content(tags[i]));
             }
+            if (style != "batch") Assert.NotEqual(0, tags[^1].Value.ErrorCode);
 
             var w = tags[1];
             Assert.True(driver.Write2Device(w.DataType, new OperateResult<short> { Content = 4321 }, w.AddrType, w.AddrValue, w.BitEnable, w.BitMask).IsSuccess);

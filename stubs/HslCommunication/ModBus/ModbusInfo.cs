@@ -15,6 +15,7 @@ namespace HslCommunication.ModBus
         public static OperateResult<ModbusAddress> Parse(string address, bool startWithZero)
         {
             var a = new ModbusAddress();
+            var hasOffset = false;
             foreach (var part in (address ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
             {
                 var p = part.Trim();
@@ -28,8 +29,10 @@ namespace HslCommunication.ModBus
                     if (!startWithZero) offset--;
                     if (offset < 0 || offset > 65535) return new OperateResult<ModbusAddress>($"Address out of range: {address}");
                     a.Offset = (ushort)offset;
+                    hasOffset = true;
                 }
             }
+            if (!hasOffset) return new OperateResult<ModbusAddress>($"Address format error: {address}");
             return OperateResult.Ok(a);
         }
     }
