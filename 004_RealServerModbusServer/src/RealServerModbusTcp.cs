@@ -65,9 +65,10 @@ namespace RealServer.ModbusServer
                             // without a watch and without a log entry.
                             if (ushort.TryParse(tag.ServerAddrValue, out serverAddr))
                             {
-                                // Tag addresses in the configuration count from 1, while the watch
-                                // uses a 0-based offset: a configured "10" is watched at offset 9.
-                                monitor.ServerAddress = (ushort)(serverAddr - 1);
+                                // Unless the station counts from 0, tag addresses in the configuration
+                                // count from 1, while the watch uses a 0-based offset: a configured
+                                // "10" is watched at offset 9.
+                                monitor.ServerAddress = myServer.AddressStartWithZero ? serverAddr : (ushort)(serverAddr - 1);
                                 monitor.myServerTag = tag;
 
                                 // Area types other than "0", "1", "3" and "4" are ignored.
@@ -111,6 +112,7 @@ namespace RealServer.ModbusServer
             catch (Exception ex)
             {
                 MyLogger.Error(ex.Message);
+                return false;
             }
             return true;
         }
