@@ -72,6 +72,14 @@ namespace RenreVex.CodePlus.Algorithm
                 {
                     labels[index] = clusterId; // 将噪声点标记为当前簇
                 }
+
+                for (int j = index + 1; j < points.Length; j++)
+                {
+                    if (points[j] == q && labels[j] <= 0)
+                    {
+                        labels[j] = labels[index];
+                    }
+                }
             }
         }
 
