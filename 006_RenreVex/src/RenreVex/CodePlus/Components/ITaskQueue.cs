@@ -102,11 +102,26 @@ namespace RenreVex.CodePlus.Components
 
         private void FloaterWorkHandler()
         {
-            while (queue.TryDequeue(out TData data)) // 尝试从队列中取出数据
+            try
             {
-                ProcessHandler(data);
+                while (queue.TryDequeue(out TData data)) // 尝试从队列中取出数据
+                {
+                    ProcessHandler(data);
+                }
             }
-            isFree = true; // 队列中已经没有将要处理的任务，改变空闲状态变量，下次进入直接执行
+            finally
+            {
+                isFree = true; // 队列中已经没有将要处理的任务，改变空闲状态变量，下次进入直接执行
+                lock (processLocker)
+                {
+                    ConcurrentQueue<TData> pending = queue;
+                    if (isFree && pending != null && !pending.IsEmpty)
+                    {
+                        isFree = false;
+                        Task.Run(FloaterWorkHandler);
+                    }
+                }
+            }
         }
 
         public override void Dispose()
@@ -166,19 +181,41 @@ namespace RenreVex.CodePlus.Components
 
         private void LongTermWorkHandler()
         {
-            lock (floaterWorkLocker)
+            try
             {
-                while (!IsDisposed)
+                lock (floaterWorkLocker)
                 {
-                    while (queue.TryDequeue(out TData data)) // 尝试从队列中取出数据
+                    try
                     {
-                        ProcessHandler(data);
+                        while (!IsDisposed)
+                        {
+                            while (queue.TryDequeue(out TData data)) // 尝试从队列中取出数据
+                            {
+                                ProcessHandler(data);
+                            }
+                            if (!evt.WaitOne(Timeout))
+                            {
+                                // 缓冲时间结束，没有产生新的数据
+                                isFree = true; // 队列中已经没有将要处理的任务，改变空闲状态变量，下次进入直接执行
+                                return;
+                            }
+                        }
                     }
-                    if (!evt.WaitOne(Timeout))
+                    finally
                     {
-                        // 缓冲时间结束，没有产生新的数据
-                        isFree = true; // 队列中已经没有将要处理的任务，改变空闲状态变量，下次进入直接执行
-                        return;
+                        isFree = true;
+                    }
+                }
+            }
+            finally
+            {
+                lock (processLocker)
+                {
+                    ConcurrentQueue<TData> pending = queue;
+                    if (isFree && pending != null && !pending.IsEmpty)
+                    {
+                        isFree = false;
+                        Task.Run(LongTermWorkHandler);
                     }
                 }
             }
@@ -275,12 +312,21 @@ namespace RenreVex.CodePlus.Components
             {
                 lock (processLocker)
                 {
-                    isFree = false;
-                    while (queue.TryDequeue(out TData item)) // 尝试从队列中取出数据
+                    do
                     {
-                        ProcessHandler(item);
-                    }
-                    isFree = true; // 队列中已经没有将要处理的任务，改变空闲状态变量
+                        isFree = false;
+                        try
+                        {
+                            while (queue.TryDequeue(out TData item)) // 尝试从队列中取出数据
+                            {
+                                ProcessHandler(item);
+                            }
+                        }
+                        finally
+                        {
+                            isFree = true; // 队列中已经没有将要处理的任务，改变空闲状态变量
+                        }
+                    } while (!queue.IsEmpty);
                 }
             }
         }
@@ -340,6 +386,17 @@ namespace RenreVex.CodePlus.Components
         {
             queue.Enqueue(data);
             evt.Set();
+        }
+
+        public override void Dispose()
+        {
+            if (IsDisposed)
+            {
+                return;
+            }
+            base.Dispose();
+            evt.Set();
+            waiterTask.ContinueWith(t => evt.Dispose());
         }
     }
 }
