@@ -34,7 +34,7 @@ namespace RenreVex.CodePlus.Components
                 var value0 = BackupArray[i];                            //获取旧值
                 var value1 = CompareValuePickHandler(Source[i]);        //获取新值
 
-                if (!value1.Equals(value0))                             //对比差异
+                if (!EqualityComparer<TValue>.Default.Equals(value1, value0)) //对比差异
                 {
                     ValueChangedEventArgs<TIndex, TValue> result = new ValueChangedEventArgs<TIndex, TValue>(now, IndexConvertHandler(i), value0, value1); //触发事件
                     items.Add(result);                                  //加入集合
