@@ -58,6 +58,24 @@ namespace RenreVex.CodePlus.Drawing
             /// 构造函数
             /// </summary>
             public TiffBinaryReader(Stream input) : base(input) { }
+
+            public override ushort ReadUInt16()
+            {
+                var v = base.ReadUInt16();
+                return ByteOrder == ByteOrder.BigEndian ? (ushort)((v >> 8) | (v << 8)) : v;
+            }
+
+            public override short ReadInt16() => unchecked((short)ReadUInt16());
+
+            public override uint ReadUInt32()
+            {
+                var v = base.ReadUInt32();
+                return ByteOrder == ByteOrder.BigEndian
+                    ? (v >> 24) | ((v >> 8) & 0xFF00u) | ((v << 8) & 0xFF0000u) | (v << 24)
+                    : v;
+            }
+
+            public override int ReadInt32() => unchecked((int)ReadUInt32());
         }
 
         /// <summary>
