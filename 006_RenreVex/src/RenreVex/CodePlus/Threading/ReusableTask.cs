@@ -39,7 +39,8 @@ namespace RenreVex.CodePlus.Threading
             base.Dispose();
             tokenSource.Cancel();
             tokenSource.Dispose();
-            innerTask.Dispose();
+            if (innerTask.IsCompleted)
+                innerTask.Dispose();
         }
         protected override void InnerLifecycleHandler()
         {
