@@ -938,6 +938,7 @@ namespace IxbeVex
                             break;
                         default:
                             MyLogger.Error($"保存 {driver.ChannelType.ToString()} 出错");
+                            myXml.WriteEndElement();
                             continue;
                     }
 
