@@ -20,7 +20,7 @@ namespace IxbeVex
         /// <summary>
         /// 获取驱动是否已经成功连接的状态，如果异常，则返回False
         /// </summary>
-        public bool IsConnected { get; }
+        public bool IsConnected { get; protected set; }
 
         /// <summary>
         ///  等待服务器返回数据的超时时间
@@ -42,11 +42,13 @@ namespace IxbeVex
 
         public virtual bool Connect()
         {
+            IsConnected = true;
             return true;
         }
 
         public virtual bool Close()
         {
+            IsConnected = false;
             return true;
         }
 
