@@ -589,7 +589,10 @@ namespace DotNet.GsmModem
             {
                 sertrane = new SerialPortDataTransferEventArgs(string.Format("数据符合收到短信，result=\"{0}\"", result));
                 OnSerialPortDataTransfer(sertrane);
-                _newMsgIndexQueue.Enqueue(Convert.ToInt32(result.Split(',')[1]));
+                lock (_newMsgIndexQueue)
+                {
+                    _newMsgIndexQueue.Enqueue(Convert.ToInt32(result.Split(',')[1]));
+                }
                 sertrane = new SerialPortDataTransferEventArgs(string.Format("短信序号已保存，序号=\"{0}\"。下一步触发收到新短信事件。", Convert.ToInt32(result.Split(',')[1])));
                 OnSerialPortDataTransfer(sertrane);
                 this.OnMsgReceived(e, this._com.PortName);
@@ -1304,11 +1307,21 @@ namespace DotNet.GsmModem
         {
             lock (syncObj)
             {
-                if(_newMsgIndexQueue != null && _newMsgIndexQueue.Count > 0)
+                bool hasIndex = false;
+                int newIndex = 0;
+                lock (_newMsgIndexQueue)
+                {
+                    if(_newMsgIndexQueue != null && _newMsgIndexQueue.Count > 0)
+                    {
+                        newIndex = _newMsgIndexQueue.Dequeue();
+                        hasIndex = true;
+                    }
+                }
+                if (hasIndex)
                 {
                     // The index is dequeued before reading, so one whose read throws is not
                     // offered again by ReadNewMsg.
-                    return ReadMsgByIndex(_newMsgIndexQueue.Dequeue());
+                    return ReadMsgByIndex(newIndex);
                 }
 
                 return null;
