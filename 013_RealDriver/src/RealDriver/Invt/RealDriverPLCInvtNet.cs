@@ -84,11 +84,11 @@ public class RealDriverPLCInvtNet : RealDriverBase
                         {
                             var myvalue = mytag.Value as OperateResult<byte>;
                             // Length 1 is one 16-bit register, so two bytes come back; only the
-                            // first is kept.
+                            // second (low) byte is kept.
                             var _result = InnerDriverBase.Read(mytag.AddrValue, 1);
                             if (_result.IsSuccess)
                             {
-                                myvalue.Content = _result.Content[0];
+                                myvalue.Content = _result.Content[1];
                                 myvalue.ErrorCode = 0;
                                 mytag.UpdateTime = dateTime;
                                 mytag.GoodTimes++;
@@ -108,7 +108,7 @@ public class RealDriverPLCInvtNet : RealDriverBase
                             if (_result.IsSuccess)
                             {
                                 // The cast keeps the bits, so a byte of 200 becomes -56.
-                                myvalue.Content = (sbyte)_result.Content[0];
+                                myvalue.Content = (sbyte)_result.Content[1];
                                 myvalue.ErrorCode = 0;
                                 mytag.UpdateTime = dateTime;
                                 mytag.GoodTimes++;
