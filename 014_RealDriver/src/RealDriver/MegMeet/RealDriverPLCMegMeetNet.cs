@@ -95,7 +95,7 @@ namespace RealDriver.MegMeet
                             var readByte = this.InnerDriverBase.Read(tag.AddrValue, 1);
                             if (readByte.IsSuccess)
                             {
-                                valByte.Content = readByte.Content[0]; valByte.ErrorCode = 0;
+                                valByte.Content = readByte.Content[readByte.Content.Length - 1]; valByte.ErrorCode = 0;
                                 tag.UpdateTime = nowtime;
                                 tag.GoodTimes += 1;
                             }
@@ -106,9 +106,9 @@ namespace RealDriver.MegMeet
                             var readshort16 = this.InnerDriverBase.Read(tag.AddrValue, 1);
                             if (readshort16.IsSuccess)
                             {
-                                // Only the first returned byte is kept and reinterpreted as
+                                // Only the last (low) returned byte is kept and reinterpreted as
                                 // signed, so 0xFF becomes -1 and 0x80 becomes -128.
-                                ValInt16.Content = (sbyte)readshort16.Content[0];
+                                ValInt16.Content = (sbyte)readshort16.Content[readshort16.Content.Length - 1];
                                 ValInt16.ErrorCode = 0;
                                 tag.UpdateTime = nowtime;
                                 tag.GoodTimes += 1;
