@@ -28,6 +28,7 @@ namespace JalmeBex
         public int CurReTryTimes { get; set; }
         public int ReGetTokenTimesMax { get; set; }
         public int CurGetTokenTimes { get; set; }
+        public bool TokenRenewed { get; set; }
 
         public MyNotify myNotify;
 

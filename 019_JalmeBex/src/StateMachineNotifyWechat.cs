@@ -154,6 +154,7 @@ namespace JalmeBex
                         Status = ENUM_STATUS_WECHAT.SEND_KFMSG;
                         // The retry count is per message and restarts for each dequeued message.
                         CurReTryTimes = 0;
+                        TokenRenewed = false;
                     }
                     break;
 
@@ -169,14 +170,19 @@ namespace JalmeBex
                             break;
                         }
 
-                        // Token errors go to GET_TOKEN without incrementing CurReTryTimes, so they
-                        // do not use up the message's retries.
+                        // The first token error of a message goes to GET_TOKEN without incrementing
+                        // CurReTryTimes; a token error after that counts as a failed send.
                         switch (rt)
                         {
                             case 40001: //invalid credential, access_token is invalid or not latest  
                             case 41001: //missing access_token parameter
                             case 40014: //invalid access_token           
                             case 42001: //access_token expired         
+                                if (TokenRenewed)
+                                {
+                                    goto default;
+                                }
+                                TokenRenewed = true;
                                 Status = ENUM_STATUS_WECHAT.GET_TOKEN;
                                 CurGetTokenTimes = 0;
                                 break;
