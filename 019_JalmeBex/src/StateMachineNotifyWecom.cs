@@ -158,6 +158,7 @@ namespace JalmeBex
                         Status = ENUM_STATUS_WECOM.SEND_KFMSG;
                         // The retry count is per message and restarts for each dequeued message.
                         CurReTryTimes = 0;
+                        TokenRenewed = false;
                     }
                     break;
 
@@ -184,14 +185,20 @@ namespace JalmeBex
                         else
                         {
                             // Error codes are compared as strings here, so they must match the
-                            // text in ErrorCode exactly. Token errors do not increment
-                            // CurReTryTimes.
+                            // text in ErrorCode exactly. The first token error of a message does
+                            // not increment CurReTryTimes; a token error after that counts as a
+                            // failed send.
                             switch (rpt.ErrorCode)
                             {
                                 case "40001":// invalid credential  access_token is invalid or not latest
                                 case "41001"://missing access_token parameter
                                 case "40014": //invalid access_token           
                                 case "42001"://access_token expired          
+                                    if (TokenRenewed)
+                                    {
+                                        goto default;
+                                    }
+                                    TokenRenewed = true;
                                     Status = ENUM_STATUS_WECOM.GET_TOKEN;
                                     CurGetTokenTimes = 0;
                                     break;
