@@ -245,7 +245,7 @@ namespace JalmeBex
                     {
                         MyTag mytag = stag.myTag;
 
-                        if (mytag.Value.ErrorCode == 0 && stag.Enable)
+                        if (mytag != null && mytag.Value.ErrorCode == 0 && stag.Enable)
                         {
                             var result = realserver.Write2Server(mytag.DataType, mytag.Value, stag.ServerAddrType, stag.ServerAddrValue);
 
