@@ -94,11 +94,11 @@ namespace RealDriver.Delta
 							{
 								OperateResult<byte> fvalue = null;
 								fvalue = tag.Value as OperateResult<byte>;
-								// Reads one unit and keeps only its first byte.
+								// Reads one unit and keeps only its low byte.
 								var rr = InnerDriverBase.Read(tag.AddrValue, 1);
 								if (rr.IsSuccess)
 								{
-									fvalue.Content = rr.Content[0];
+									fvalue.Content = rr.Content[1];
 									fvalue.ErrorCode = 0;
 									tag.UpdateTime = time;
 									tag.GoodTimes++;
@@ -119,7 +119,7 @@ namespace RealDriver.Delta
 								if (rr.IsSuccess)
 								{
 									// Reinterprets the raw byte, so 200 becomes -56.
-									fvalue.Content = (sbyte)rr.Content[0];
+									fvalue.Content = (sbyte)rr.Content[1];
 									fvalue.ErrorCode = 0;
 									tag.UpdateTime = time;
 									tag.GoodTimes++;
