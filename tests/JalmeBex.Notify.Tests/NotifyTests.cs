@@ -101,6 +101,8 @@ public class NotifyTests(Env env) : IClassFixture<Env>
     [InlineData(SendMethod.Email, "nobody@example.com", Text)]
     [InlineData(SendMethod.WeChat, "fail", Text)]
     [InlineData(SendMethod.WeCom, "fail", Text)]
+    [InlineData(SendMethod.WeChat, "badtoken", Text)]
+    [InlineData(SendMethod.WeCom, "badtoken", Text)]
     [InlineData(SendMethod.SP, "fail", Text)]
     [InlineData(SendMethod.Bot, "fail", Text)]
     [InlineData(SendMethod.Speech, "", null)]

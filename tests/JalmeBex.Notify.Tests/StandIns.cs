@@ -13,7 +13,7 @@ using SoftwareLicensing;
 namespace JalmeBex.Notify.Tests;
 
 // Local HTTP listener playing the WeChat token proxy and template API, the WeCom API, the SMS platform and a bot webhook.
-// A request naming "fail" gets an error answer.
+// A request naming "fail" gets an error answer, one naming "badtoken" a token error.
 public sealed class Web : IDisposable
 {
     readonly HttpListener listener = new();
@@ -35,9 +35,9 @@ public sealed class Web : IDisposable
                 bool fail = body.Contains("fail");
                 (int status, string answer) = path switch
                 {
-                    "/wx/send" => (200, c.Request.QueryString["access_token"] != "tok2" ? "{\"errcode\":42001}" : fail ? "{\"errcode\":45009}" : "{\"errcode\":0}"),
+                    "/wx/send" => (200, c.Request.QueryString["access_token"] != "tok2" || body.Contains("badtoken") ? "{\"errcode\":42001}" : fail ? "{\"errcode\":45009}" : "{\"errcode\":0}"),
                     "/cgi-bin/gettoken" => (200, "{\"errcode\":0,\"access_token\":\"wc\",\"expires_in\":7200}"),
-                    "/cgi-bin/message/send" => (200, fail ? "{\"errcode\":45009,\"errmsg\":\"limit\"}" : "{\"errcode\":0}"),
+                    "/cgi-bin/message/send" => (200, body.Contains("badtoken") ? "{\"errcode\":42001,\"errmsg\":\"expired\"}" : fail ? "{\"errcode\":45009,\"errmsg\":\"limit\"}" : "{\"errcode\":0}"),
                     "/sms/" => fail ? (400, "{\"Code\":\"isv.MOBILE_NUMBER_ILLEGAL\",\"Message\":\"bad number\"}") : (200, "{\"Code\":\"OK\",\"Message\":\"OK\"}"),
                     "/hook" => (200, "{}"),
                     _ when path.StartsWith("/wx/token/") => (200, "[{\"token\":\"tok2\"}]"),
