@@ -99,12 +99,12 @@ namespace RealDriver.PLCOmron
 						case DataType.Byte:
 							{
 								var tagValue = tag.Value as OperateResult<byte>;
-								// Read returns a byte array; only its first element is kept.
+								// Read returns a byte array; only its second (low) byte is kept.
 								var retM = InnerDriverBase!.Read(tag.AddrValue, 1);
 
 								if (retM.IsSuccess)
 								{
-									tagValue.Content = retM.Content[0];
+									tagValue.Content = retM.Content[1];
 									tagValue.ErrorCode = 0;
 									tag.GoodTimes += 1;
 								}
@@ -124,7 +124,7 @@ namespace RealDriver.PLCOmron
 								{
 									// The byte is reinterpreted, not range-checked: 0xFF becomes
 									// -1, 0x80 becomes -128.
-									tagValue.Content = (sbyte)retM.Content[0];
+									tagValue.Content = (sbyte)retM.Content[1];
 									tagValue.ErrorCode = 0;
 
 									tag.GoodTimes += 1;

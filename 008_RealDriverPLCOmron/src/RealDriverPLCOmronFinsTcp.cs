@@ -95,11 +95,11 @@ public class RealDriverPLCOmronFinsTcp : RealDriverBase
                         break;
                     case DataType.Byte:
                         var bytedata = tag.Value as OperateResult<byte>;
-                        // Only the first byte of the returned array is kept.
+                        // Only the second (low) byte of the returned array is kept.
                         var bytresread = InnerDriverBase.Read(tag.AddrValue, 1);
                         if (bytresread.IsSuccess)
                         {
-                            bytedata.Content = bytresread.Content[0];
+                            bytedata.Content = bytresread.Content[1];
                             bytedata.ErrorCode = 0;
                             tag.UpdateTime = date;
                             tag.GoodTimes += 1;
@@ -118,7 +118,7 @@ public class RealDriverPLCOmronFinsTcp : RealDriverBase
                         {
                             // The cast reinterprets the bits: 0xFF becomes -1 and 0x80 becomes
                             // -128.
-                            sbytedata.Content = (sbyte)sbytresread.Content[0];
+                            sbytedata.Content = (sbyte)sbytresread.Content[1];
                             sbytedata.ErrorCode = 0;
                             tag.UpdateTime = date;
                             tag.GoodTimes += 1;

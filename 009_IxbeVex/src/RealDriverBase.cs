@@ -93,7 +93,7 @@ namespace IxbeVex
                             OperateResult<byte[]> srcV_byte = InnerDriverBase.Read(myTag.AddrValue, 1);                                                    
                             if (srcV_byte.IsSuccess)
                             {
-                                destV_byte.Content = srcV_byte.Content[0];
+                                destV_byte.Content = (byte)InnerDriverBase.ByteTransform.TransUInt16(srcV_byte.Content, 0);
                                 destV_byte.ErrorCode = 0;
                                 myTag.UpdateTime = nowDateTime;
                                 myTag.GoodTimes++;
@@ -111,7 +111,7 @@ namespace IxbeVex
                              
                             if (srcV_sbyte.IsSuccess)
                             {
-                                destV_sbyte.Content = (sbyte)srcV_sbyte.Content[0];
+                                destV_sbyte.Content = (sbyte)InnerDriverBase.ByteTransform.TransInt16(srcV_sbyte.Content, 0);
                                 destV_sbyte.ErrorCode = 0;
                                 myTag.UpdateTime = nowDateTime;
                                 myTag.GoodTimes++;

@@ -97,11 +97,11 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                     case DataType.Byte:
                         {
                             OperateResult<byte> value = tag.Value as OperateResult<byte>;
-                            // Only the first byte of the returned buffer is stored.
+                            // Only the second (low) byte of the returned buffer is stored.
                             OperateResult<byte[]> op = InnerDriverBase.Read(tag.AddrValue, 1);
                             if (op.IsSuccess)
                             {
-                                value.Content = op.Content[0];
+                                value.Content = op.Content[1];
                                 value.ErrorCode = 0;
                                 tag.UpdateTime = time;
                                 tag.GoodTimes++;
@@ -122,7 +122,7 @@ public class RealDriverPLCInovanceSerialOverTcp : RealDriverBase
                             if (op.IsSuccess)
                             {
                                 // The cast keeps the bit pattern, so a raw 200 is stored as -56.
-                                value.Content = (sbyte)op.Content[0];
+                                value.Content = (sbyte)op.Content[1];
                                 value.ErrorCode = 0;
                                 tag.UpdateTime = time;
                                 tag.GoodTimes++;

@@ -100,9 +100,9 @@ namespace RealDriver.XinJE
                                 OperateResult<byte[]> rt = InnerDriverBase.Read(item.AddrValue, 1);
                                 if (rt.IsSuccess)
                                 {
-                                    // Only the first returned byte is kept, whatever the client
+                                    // Only the second (low) returned byte is kept, whatever the client
                                     // returns for a length of 1 at this address.
-                                    val.Content = rt.Content[0];
+                                    val.Content = rt.Content[1];
                                     val.ErrorCode = 0;
                                     item.UpdateTime = now;
                                     item.GoodTimes += 1;
@@ -124,7 +124,7 @@ namespace RealDriver.XinJE
                                 {
                                     // The cast keeps the bit pattern: 0xFF becomes -1 and 0x80
                                     // becomes -128.
-                                    val.Content = (sbyte)rt.Content[0];
+                                    val.Content = (sbyte)rt.Content[1];
                                     val.ErrorCode = 0;
                                     item.UpdateTime = now;
                                     item.GoodTimes += 1;

@@ -93,11 +93,11 @@ namespace RealDriver.Yokogawa
                         case IxbeVex.DataType.Byte:
                             {
                                 OperateResult<Byte> mr = mt.Value as OperateResult<Byte>;
-                                // Reads one unit at the address and keeps only its first byte.
+                                // Reads one unit at the address and keeps only its second (low) byte.
                                 var rt = InnerDriverBase.Read(mt.AddrValue, 1);
                                 if (rt.IsSuccess)
                                 {
-                                    mr.Content = rt.Content[0];
+                                    mr.Content = rt.Content[1];
                                     mr.ErrorCode = 0;
                                     mt.UpdateTime = nowtime;
                                     mt.GoodTimes += 1;
@@ -118,7 +118,7 @@ namespace RealDriver.Yokogawa
                                 {
                                     // Reinterprets the raw byte as signed. For example, 0xFF
                                     // becomes -1 and 0x80 becomes -128.
-                                    mr.Content = (sbyte)rt.Content[0];
+                                    mr.Content = (sbyte)rt.Content[1];
                                     mr.ErrorCode = 0;
                                     mt.UpdateTime = nowtime;
                                     mt.GoodTimes += 1;

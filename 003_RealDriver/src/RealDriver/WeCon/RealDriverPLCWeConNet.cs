@@ -113,11 +113,11 @@ namespace RealDriver.WeCon
                             {
                                 var o = myTag.Value as HslCommunication.OperateResult<byte>;
                                 // Modbus counts this length in registers, so one register (two
-                                // bytes) comes back and only the first byte is kept.
+                                // bytes) comes back and only the second (low) byte is kept.
                                 var r = InnerDriverBase.Read(myTag.AddrValue, 1);
                                 if (r.IsSuccess)
                                 {
-                                    o!.Content = r.Content[0];           //o是source，r是返回值
+                                    o!.Content = r.Content[1];           //o是source，r是返回值
                                     o.ErrorCode = 0;
                                     myTag.UpdateTime = dt;
                                     myTag.GoodTimes++;
@@ -138,7 +138,7 @@ namespace RealDriver.WeCon
                                 {
                                     // The cast keeps the bit pattern, so 0xFF gives -1 and 0x80
                                     // gives -128.
-                                    o!.Content = (sbyte)r.Content[0];           //o是source，r是返回值
+                                    o!.Content = (sbyte)r.Content[1];           //o是source，r是返回值
                                     o.ErrorCode = 0;
                                     myTag.UpdateTime = dt;
                                     myTag.GoodTimes++;

@@ -101,12 +101,12 @@ namespace RealDriver.MegMeet
 
                         case DataType.Byte:
                             OperateResult<byte> p2 = tag.Value as OperateResult<byte>;
-                            // This reads one unit at the address and keeps only the first byte of
+                            // This reads one unit at the address and keeps only the second (low) byte of
                             // the returned array.
                             OperateResult<byte[]> r2 = InnerDriverBase.Read(tag.AddrValue, 1);
                             if (r2.IsSuccess)
                             {
-                                p2.Content = r2.Content[0];
+                                p2.Content = r2.Content[1];
                                 p2.ErrorCode = 0;
                                 tag.UpdateTime = updateTime;
                                 tag.GoodTimes++;
@@ -126,7 +126,7 @@ namespace RealDriver.MegMeet
                             {
                                 // The cast reinterprets the byte, so 0xFF becomes -1 and 0x80
                                 // becomes -128.
-                                p3.Content = (sbyte)r3.Content[0];
+                                p3.Content = (sbyte)r3.Content[1];
                                 p3.ErrorCode = 0;
                                 tag.UpdateTime = updateTime;
                                 tag.GoodTimes++;

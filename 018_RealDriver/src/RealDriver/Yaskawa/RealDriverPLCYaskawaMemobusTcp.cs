@@ -89,11 +89,11 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     break;
                 case DataType.Byte:
                     var rByteValue = t.Value as OperateResult<byte>;
-                    // Read returns a byte array, and only its first element is kept.
+                    // Read returns a byte array, and only its second (low) byte is kept.
                     var readRes_byte = InnerDriverBase.Read(t.AddrValue, 1);
                     if (readRes_byte.IsSuccess)
                     {
-                        rByteValue.Content = readRes_byte.Content[0];
+                        rByteValue.Content = readRes_byte.Content[1];
                         rByteValue.ErrorCode = 0;
                         t.UpdateTime = updateTime;
                         t.GoodTimes++;
@@ -113,7 +113,7 @@ public class RealDriverPLCYaskawaMemobusTcp : RealDriverBase
                     {
                         // In the default unchecked context the cast keeps the bit pattern, so a
                         // raw 200 becomes -56.
-                        rSByteValue.Content = (sbyte)readRes_sbyte.Content[0];
+                        rSByteValue.Content = (sbyte)readRes_sbyte.Content[1];
 
                         rSByteValue.ErrorCode = 0;
                         t.UpdateTime = updateTime;

@@ -81,11 +81,11 @@ public class RealDriverPLCYaskawaMemobusUdp : RealDriverBase
                     break;
                 case DataType.Byte:
                     var rByteValue = t.Value as OperateResult<byte>;
-                    // Only the first byte of the returned array is kept.
+                    // Only the second (low) byte of the returned array is kept.
                     var readRes_byte = InnerDriverBase.Read(t.AddrValue, 1);
                     if (readRes_byte.IsSuccess)
                     {
-                        rByteValue.Content = readRes_byte.Content[0];
+                        rByteValue.Content = readRes_byte.Content[1];
                         rByteValue.ErrorCode = 0;
                         t.UpdateTime = updateTime;
                         t.GoodTimes++;
@@ -105,7 +105,7 @@ public class RealDriverPLCYaskawaMemobusUdp : RealDriverBase
                     {
                         // In the default unchecked context the cast keeps the bit pattern, so a
                         // raw 200 becomes -56.
-                        rSByteValue.Content = (sbyte)readRes_sbyte.Content[0];
+                        rSByteValue.Content = (sbyte)readRes_sbyte.Content[1];
 
                         rSByteValue.ErrorCode = 0;
                         t.UpdateTime = updateTime;
