@@ -19,6 +19,7 @@ public class ModbusDriverTests
     {
         (DataType.Bool, true, "5"), (DataType.Int16, (short)-1234, "100"), (DataType.UInt32, 3000000000u, "102"),
         (DataType.Float32, 2.5f, "104"), (DataType.Double64, -0.125, "106"), (DataType.String, "AB", "110"),
+        (DataType.Byte, (byte)5, "112"), (DataType.SByte, (sbyte)-3, "113"),
     };
 
     /// <summary>驱动 → 通道 → 设备 → 组 → 点位，按 MyBox 装载的方式建模</summary>

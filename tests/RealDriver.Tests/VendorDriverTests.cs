@@ -10,12 +10,13 @@ public class VendorDriverTests
     {
         ("M1", DataType.Bool, true), ("D0", DataType.Int16, (short)-12), ("D10", DataType.Int32, 123456789),
         ("D20", DataType.Float32, 2.5f), ("D30", DataType.Double64, -1.25), ("D40", DataType.String, "AB"),
+        ("D50", DataType.Byte, (byte)5), ("D60", DataType.SByte, (sbyte)-3),
     };
 
     static byte[] Bytes(ByteTransform t, object v) => v switch
     {
         bool b => new[] { (byte)(b ? 1 : 0) }, short s => t.TransByte(s), int i => t.TransByte(i),
-        float f => t.TransByte(f), double d => t.TransByte(d), _ => t.TransByte((string)v),
+        float f => t.TransByte(f), double d => t.TransByte(d), byte or sbyte => t.TransByte(Convert.ToInt16(v)), _ => t.TransByte((string)v),
     };
 
     /// <summary>Sets a device setting the device class has; false when it has none.</summary>
