@@ -38,11 +38,11 @@ namespace RealDriver.Modbus
 
 
             //正式读取
-            OperateResult<short> read = InnerDriver.ReadInt16("Program:MainProgram.a1");
+            OperateResult<short> read = InnerDriver.ReadInt16("0");
 
             if (!read.IsSuccess)
             {
-                MyLogger.Error("Read [Program:MainProgram.a1] failed: " + read.Message);
+                MyLogger.Error("Read [0] failed: " + read.Message);
                 return;
             }
 
