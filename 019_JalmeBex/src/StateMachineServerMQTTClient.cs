@@ -240,7 +240,7 @@ namespace JalmeBex
 
                     foreach (MyServerTag item1 in item.ServerTagList.Values)
                     {
-                        if (item1.Enable)
+                        if (item1.Enable && item1.myTag != null)
                         {
                             MyTag t = item1.myTag;
                             var value = t.GetValueContentAsString();
