@@ -22,7 +22,7 @@ public class GatewayTests
     static int FreePort() { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int p = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
 
     // box1.box: a Modbus TCP device with three tags, the system tags, a Modbus TCP gateway and an MQTT gateway.
-    static MyBox LoadBox(int plc, int gateway, int broker, bool readOnly = false, string format = "ABCD", int intVal = 1)
+    static MyBox LoadBox(int plc, int gateway, int broker, bool readOnly = false, string format = "ABCD", int intVal = 1, bool zero = false)
     {
         var dir = Directory.CreateTempSubdirectory("gateway").FullName;
         Directory.SetCurrentDirectory(dir);
@@ -40,7 +40,7 @@ public class GatewayTests
                 </Device></Channel></Driver>
               <UserList /><UserGroupList /><SysTagGroup>{sys}<Tag Name="$sn" DataType="String" Enable="True" /></SysTagGroup>
               <ServerList>
-                <Server Name="ModbusTcpServer" Enable="True" ServerType="ModbusTcpServer" Port="{gateway}" ReadOnly="{readOnly}" DataFormat="{format}">
+                <Server Name="ModbusTcpServer" Enable="True" ServerType="ModbusTcpServer" Port="{gateway}" ReadOnly="{readOnly}" DataFormat="{format}" AddressStartWithZero="{zero}">
                   <ServerGroup Name="D1.C1.Dev1.G1"><ServerTag Name="T1" ServerAddrType="4" ServerAddrValue="10" />
                     <ServerTag Name="B1" ServerAddrType="0" ServerAddrValue="3" /><ServerTag Name="R1" ServerAddrType="4" ServerAddrValue="11" ReadOnly="True" />
                     <ServerTag Name="F1" ServerAddrType="4" ServerAddrValue="20" /><ServerTag Name="L1" ServerAddrType="4" ServerAddrValue="22" /></ServerGroup>
@@ -86,7 +86,7 @@ public class GatewayTests
 
     // Runs body while the box's tasks run against a stand-in PLC holding 1234 at register 100, coil 5 on
     // and 12.34375 at register 110 in the device's own byte order (CDAB).
-    static async Task Run(Func<MyBox, ModbusTcpServer, int, int, Task> body, bool readOnly = false, string format = "ABCD", int intVal = 1)
+    static async Task Run(Func<MyBox, ModbusTcpServer, int, int, Task> body, bool readOnly = false, string format = "ABCD", int intVal = 1, bool zero = false)
     {
         var plc = new ModbusTcpServer { DataFormat = DataFormat.CDAB };
         plc.ServerStart(0);
@@ -94,7 +94,7 @@ public class GatewayTests
         plc.Write("5", true);
         plc.Write("110", 12.34375f);
         int gateway = FreePort(), broker = FreePort();
-        var box = LoadBox(plc.Port, gateway, broker, readOnly, format, intVal);
+        var box = LoadBox(plc.Port, gateway, broker, readOnly, format, intVal, zero);
         using var cts = new CancellationTokenSource();
         var tasks = StartTasks(box, cts.Token);
         try { await body(box, plc, gateway, broker); }
@@ -106,10 +106,14 @@ public class GatewayTests
         }
     }
 
-    [Fact]
-    public Task Modbus_gateway_serves_device_values_and_writes_through_to_the_device() => Run(async (box, plc, gateway, _) =>
+    // 网关地址从 0 或从 1 编号；客户端按同样的编号访问
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public Task Modbus_gateway_serves_device_values_and_writes_through_to_the_device(bool zero) => Run(async (box, plc, gateway, _) =>
     {
         var master = Master(gateway);
+        master.AddressStartWithZero = zero;
         var device = Master(plc.Port);
         await Until(() => master.ReadInt16("10").Content == 1234 && master.ReadBool("3").Content);
         // The gateway answers a write once the device state machine has run the WriteVaue mission.
@@ -119,7 +123,7 @@ public class GatewayTests
         Assert.False(device.ReadBool("6").Content);
         Assert.True(master.Write("11", (short)55).IsSuccess);   // read-only server tag: kept away from the device
         Assert.Equal(0, device.ReadInt16("102").Content);
-    });
+    }, zero: zero);
 
     // 网关按自己的字节序发布 32 位值，也按它解码客户端写入；设备驱动再按设备的字节序写入
     [Theory]
