@@ -72,7 +72,7 @@ namespace JalmeBex {
             try {
                 // 仅绑定通用端口，不绑定特定网段（允许接收任意网卡的数据）
                 _mainListener = new UdpClient(new IPEndPoint(IPAddress.Any, _port));
-                _mainListener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
+                _mainListener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 _mainListener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
 
                 // 启动异步接收
