@@ -11,7 +11,7 @@ using RealDriver.Modbus;
 using RealDriver.WeCon;
 using RealServer.ModbusServer;
 
-// Modbus 系驱动（016 及 003/013/014）与 Modbus 转发服务（004），对替身设备和真实的 Modbus 服务端
+// Modbus 系驱动（Modbus 及 WeCon/Invt/MegMeet）与 Modbus 转发服务，对替身设备和真实的 Modbus 服务端
 public class ModbusDriverTests
 {
     // 设备端的值及其在设备上的地址（Modbus 从 0 编号；行协议设备用驱动地址）
