@@ -3,7 +3,7 @@ namespace PLC.WeCon;
 /// <summary>
 /// Has no members and adds no behaviour.
 /// </summary>
-public class Class1
+public class WeConPlaceholder
 {
 
 }

@@ -7,7 +7,7 @@ namespace PLC.Melsec
     /// <summary>
     /// Declares no members, so it holds no state and no behaviour.
     /// </summary>
-    public class Class1
+    public class MelsecPlaceholder
     {
     }
 }
