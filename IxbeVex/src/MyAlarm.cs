@@ -577,14 +577,14 @@ namespace IxbeVex
                         else
                         {
                             //重复报警处理
-                            var cc = UtilsCommon.GetNowSeconds() - dest.StartSeconds - dest.AlmMsgDelay;
-                            // StartSeconds is not moved on send, so cc counts the seconds since
+                            var dueSeconds = UtilsCommon.GetNowSeconds() - dest.StartSeconds - dest.AlmMsgDelay;
+                            // StartSeconds is not moved on send, so dueSeconds counts the seconds since
                             // the message became due. With the defaults of 60 minutes and
-                            // AlmMsgDelay 30, cc passes 3600 at 3631 seconds. The countdown then
+                            // AlmMsgDelay 30, dueSeconds passes 3600 at 3631 seconds. The countdown then
                             // restarts, so the next send comes another 30 seconds later.
-                            if (ReSendEnable && cc > ReSendIntVal * 60)
+                            if (ReSendEnable && dueSeconds > ReSendIntVal * 60)
                             {
-                                MyLogger.Warn($" {cc} seconds passed, re post msg of {Name}  ");
+                                MyLogger.Warn($" {dueSeconds} seconds passed, re post msg of {Name}  ");
                                 dest.StartSeconds = UtilsCommon.GetNowSeconds();
                                 dest.AlmSended = false;
                             }

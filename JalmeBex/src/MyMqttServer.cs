@@ -616,8 +616,7 @@ namespace JalmeBex
             strTag.DataType = dataType;
             strTag.AddrType = myTag.AddrType;
             strTag.AddrValue = myTag.AddrValue;
-            bool bb = strTag.GetValueContentFromString(newValue);
-            if (bb == false)
+            if (strTag.GetValueContentFromString(newValue) == false)
             {
                 return false;
             }

@@ -382,14 +382,14 @@ public class RealDriverPLCInvtNetTest
         };
 
         // Resolved through the Invt_Ts mapping registered above; writes false.
-        var zzz = myClient.Write("mx0.0", false);
-        if (zzz.IsSuccess)
+        var writeResult = myClient.Write("mx0.0", false);
+        if (writeResult.IsSuccess)
         {
             MyLogger.Info($"Write [mx0.0] success", "test");
         }
         else
         {
-            MyLogger.Error($"Write [mx0.0] failed: {zzz.Message}", "test");
+            MyLogger.Error($"Write [mx0.0] failed: {writeResult.Message}", "test");
         }
 
     }

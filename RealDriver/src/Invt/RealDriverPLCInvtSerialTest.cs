@@ -30,14 +30,14 @@ public class RealDriverPLCInvtSerialTest
         pipe.SleepTime = 20;
         myClient.CommunicationPipe = pipe;
 
-        var zzz = myClient.Write("mx0.0", false);
-        if (zzz.IsSuccess)
+        var writeResult = myClient.Write("mx0.0", false);
+        if (writeResult.IsSuccess)
         {
             MyLogger.Info($"Write [mx0.0] success", "test");
         }
         else
         {
-            MyLogger.Error($"Write [mx0.0] failed: {zzz.Message}", "test");
+            MyLogger.Error($"Write [mx0.0] failed: {writeResult.Message}", "test");
         }
 
     }
