@@ -114,8 +114,7 @@ namespace RenreVex.CodePlus.Components
                 isFree = true; // 队列中已经没有将要处理的任务，改变空闲状态变量，下次进入直接执行
                 lock (processLocker)
                 {
-                    ConcurrentQueue<TData> pending = queue;
-                    if (isFree && pending != null && !pending.IsEmpty)
+                    if (isFree && queue != null && !queue.IsEmpty)
                     {
                         isFree = false;
                         Task.Run(FloaterWorkHandler);
@@ -185,34 +184,27 @@ namespace RenreVex.CodePlus.Components
             {
                 lock (floaterWorkLocker)
                 {
-                    try
+                    while (!IsDisposed)
                     {
-                        while (!IsDisposed)
+                        while (queue.TryDequeue(out TData data)) // 尝试从队列中取出数据
                         {
-                            while (queue.TryDequeue(out TData data)) // 尝试从队列中取出数据
-                            {
-                                ProcessHandler(data);
-                            }
-                            if (!evt.WaitOne(Timeout))
-                            {
-                                // 缓冲时间结束，没有产生新的数据
-                                isFree = true; // 队列中已经没有将要处理的任务，改变空闲状态变量，下次进入直接执行
-                                return;
-                            }
+                            ProcessHandler(data);
                         }
-                    }
-                    finally
-                    {
-                        isFree = true;
+                        if (!evt.WaitOne(Timeout))
+                        {
+                            // 缓冲时间结束，没有产生新的数据
+                            isFree = true; // 队列中已经没有将要处理的任务，改变空闲状态变量，下次进入直接执行
+                            return;
+                        }
                     }
                 }
             }
             finally
             {
+                isFree = true;
                 lock (processLocker)
                 {
-                    ConcurrentQueue<TData> pending = queue;
-                    if (isFree && pending != null && !pending.IsEmpty)
+                    if (isFree && queue != null && !queue.IsEmpty)
                     {
                         isFree = false;
                         Task.Run(LongTermWorkHandler);
