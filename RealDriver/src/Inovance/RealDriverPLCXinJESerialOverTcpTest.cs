@@ -30,10 +30,10 @@ namespace RealDriver.Inovance
 
             OperateResult<Int16> rResult;
 
-            rResult = inovanceTCPtest.ReadInt16("Program:MainProgram.a1");
+            rResult = inovanceTCPtest.ReadInt16("D0");
             if (!rResult.IsSuccess)
             {
-                MyLogger.Error("Read [Program:MainProgram.a1] failed: " + rResult.Message);
+                MyLogger.Error("Read [D0] failed: " + rResult.Message);
                 return;
             }
 

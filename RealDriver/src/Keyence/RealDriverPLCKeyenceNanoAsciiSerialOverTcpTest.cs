@@ -33,10 +33,10 @@ namespace RealDriver.Keyence
             iJKSJ.CommunicationPipe.ReceiveTimeOut = 10000;
 
 
-            OperateResult<Int16> readResult = iJKSJ.ReadInt16("Program:MainProgram.a1");
+            OperateResult<Int16> readResult = iJKSJ.ReadInt16("DM0");
             if (readResult.IsSuccess == false)
             {
-                MyLogger.Error("Read [Program:MainProgram.a1] failed: " + readResult.Message);
+                MyLogger.Error("Read [DM0] failed: " + readResult.Message);
             }
         }
     }

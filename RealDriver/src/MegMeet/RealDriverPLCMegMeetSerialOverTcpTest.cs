@@ -27,10 +27,10 @@ namespace RealDriver.MegMeet
             serial.CommunicationPipe = net;
 
 
-            var read1 = serial.ReadInt16("Program:MainProgram.a1");
+            var read1 = serial.ReadInt16("D0");
             if (!read1.IsSuccess)
             {
-                MyLogger.Error("Read [Program:MainProgram.a1] failed: " + read1.Message);
+                MyLogger.Error("Read [D0] failed: " + read1.Message);
             }
         }
     }

@@ -23,10 +23,10 @@ namespace RealDriver.Melsec
                 ConnectTimeOut = 5000,
                 ReceiveTimeOut = 10000,
             };
-            var af = inner.ReadInt16("Program:MainProgram.a1");
+            var af = inner.ReadInt16("D0");
             if (!af.IsSuccess)
             {
-                MyLogger.Error("Read [Program:MainProgram.a1] failed: " + af.Message);
+                MyLogger.Error("Read [D0] failed: " + af.Message);
             }
         }
     }

@@ -27,13 +27,13 @@ namespace RealDriver.Vigor
             };
             // The address must be in a form the Vigor protocol accepts, or the read fails and logs
             // the library's message.
-            var read = vigorSerialOverTcp1.ReadInt16("Program:MainProgram.a1");
+            var read = vigorSerialOverTcp1.ReadInt16("D0");
             if (read.IsSuccess)
             {
             }
             else
             {
-                MyLogger.Error("Read [Program:MainProgram.a1] failed: " + read.Message);
+                MyLogger.Error("Read [D0] failed: " + read.Message);
             }
         }
     }
