@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text;
 using DeviceStandIn;
 using HslCommunication;
@@ -79,6 +82,25 @@ public class OpcDriverTests
     }
 
     [Fact]
+    public void OpcUaConnectFailsWhenTheServerDoesNotAnswerInTime()
+    {
+        // A listener whose one-place accept queue is full leaves further connects unanswered.
+        using var listener = new Socket(SocketType.Stream, ProtocolType.Tcp);
+        listener.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+        listener.Listen(0);
+        int port = ((IPEndPoint)listener.LocalEndPoint!).Port;
+        var fillers = Enumerable.Range(0, 2).Select(_ => new TcpClient()).ToList();
+        fillers.ForEach(f => f.ConnectAsync("127.0.0.1", port));
+        Thread.Sleep(200);
+        var device = Model<MyDeviceOpcUaClient>(DriverType.OpcUaClient, "ns=2;s=Dev.T1", "ns=2;s=Dev.T2");
+        device.Uri = $"opc.tcp://127.0.0.1:{port}";
+        var driver = new RealDriverOpcUaClient();
+        driver.BulkInit(device);
+        Assert.False(driver.Connect());
+        fillers.ForEach(f => f.Dispose());
+    }
+
+    [Fact]
     public void OpcUaBrowseAndReadStaticsAnswerFromTheDevice()
     {
         var dev = Device("ns=2;s=Dev.T1", "ns=2;s=Dev.T2", out int port);
@@ -87,6 +109,8 @@ public class OpcDriverTests
         var nodes = new[] { new NodeId("ns=2;s=Dev.T1"), new NodeId("ns=2;s=Dev.T2") };
         Assert.Equal(new object[] { (short)-5, 2.5 }, RealDriverOpcUaClient.ReadNodes(uri, nodes).Select(v => v.Value));
         Assert.Equal(new object[] { "ns=2;s=Dev.T1", "T1", "T1", "Int16", (short)-5 }, RealDriverOpcUaClient.ReadOneNode5Attr(uri, nodes.Take(1).ToArray()).Select(v => v.Value));
+        // Each call disconnects its own session at the end.
+        Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
         dev.Stop();
     }
 

@@ -151,12 +151,14 @@ public class ModbusDriverTests
         server.Write("x=1;1", true);
         server.Write("x=1;200", true);
         server.Write("x=2;2", true);
+        server.Write("x=3;400", 1234567890123L);
         int requests = 0;
         server.OnDataReceived += (s, session, frame) => Interlocked.Increment(ref requests);
         // 区域 "4" 保持寄存器、"3" 输入寄存器、"0" 线圈、"1" 离散输入；"110.5" 为寄存器 110 的第 5 位
         var device = NewDevice(type, (DataType.Int16, "4", "101"), (DataType.Int32, "4", "102"), (DataType.Bool, "4", "110.5"),
             (DataType.Bool, "4", "110.12"), (DataType.Bool, "4", "110.4"), (DataType.Float32, "4", "112"), (DataType.Int16, "4", "300"),
-            (DataType.UInt16, "3", "5"), (DataType.Bool, "0", "1"), (DataType.Bool, "0", "3"), (DataType.Bool, "0", "200"), (DataType.Bool, "1", "2"));
+            (DataType.UInt16, "3", "5"), (DataType.Bool, "0", "1"), (DataType.Bool, "0", "3"), (DataType.Bool, "0", "200"), (DataType.Bool, "1", "2"),
+            (DataType.Int64, "4", "400"), (DataType.Int16, "4", "401"));
         var tags = Tags(device);
         tags[0].BitEnable = tags[1].BitEnable = true;
         tags[0].BitMask = 0x00F0;
@@ -171,14 +173,16 @@ public class ModbusDriverTests
             Assert.True(driver.BulkInit(device));
             Assert.True(driver.Connect());
             Assert.True(driver.BulkReadDevice());
-            // 两段保持寄存器（101..113 与 300）、一段输入寄存器、两段线圈（1..3 与 200）、一段离散输入
+            // 两段保持寄存器（101..113 与 300..403，401 落在 400 的 Long 之内）、一段输入寄存器、两段线圈（1..3 与 200）、一段离散输入
             Assert.Equal(6, requests);
-            Assert.Equal(new object[] { (short)3, 0x12, true, true, false, 2.5f, (short)-7, (ushort)777, true, false, true, true }, tags.Select(Content));
+            Assert.Equal(new object[] { (short)3, 0x12, true, true, false, 2.5f, (short)-7, (ushort)777, true, false, true, true, 1234567890123L, peer.ReadInt16("x=3;401").Content }, tags.Select(Content));
             Assert.All(tags, t => Assert.Equal(0, t.Value.ErrorCode));
 
             // 按位写：只改掩码内的位；线圈写
             Assert.True(driver.Write2Device(DataType.Int16, new OperateResult<short> { Content = 7 }, "4", "101", true, 0x00F0).IsSuccess);
             Assert.Equal((ushort)0x1274, peer.ReadUInt16("x=3;101").Content);
+            Assert.True(driver.Write2Device(DataType.Int32, new OperateResult<int> { Content = 0x56 }, "4", "102", true, 0xFF00).IsSuccess);
+            Assert.Equal(0x77885634, peer.ReadInt32("x=3;102").Content);
             Assert.True(driver.Write2Device(DataType.Bool, new OperateResult<bool> { Content = false }, "0", "1", false, 0).IsSuccess);
             Assert.False(peer.ReadBool("x=1;1").Content);
 

@@ -171,10 +171,12 @@ public class ModbusWord
             int i = 0;
             while (i < WordListCount)
             {
-                // words is the span from the start of the open block to the last register of tag
-                // i, inclusive. Tag i joins the block while that span is below OneBulkMaxWords.
+                // words is the span from the start of the open block to the furthest register of
+                // its tags up to tag i, inclusive, so a tag that ends inside a longer one does not
+                // shorten it. Tag i joins the block while that span is below OneBulkMaxWords.
                 // Example: a block opened at 100 and a Long at 150 give 153 - 100 + 1 = 54 words.
-                words = AddrList[i].end_addrValue - bulk_begin_addr + 1;
+                int openWords = AlreadyAdded ? 0 : words;
+                words = Math.Max(openWords, AddrList[i].end_addrValue - bulk_begin_addr + 1);
                 if (words < OneBulkMaxWords)
                 {
                     AlreadyAdded = false;
@@ -210,7 +212,7 @@ public class ModbusWord
                     readPair.TagList = new List<MyTag>();
                     readPair.addrType = AddrType;
                     readPair.begin_addrValue = bulk_begin_addr;
-                    readPair.count = AddrList[i - 1].end_addrValue - bulk_begin_addr + 1;
+                    readPair.count = openWords;
                     AllReadList.Add(readPair);
                     AlreadyAdded = true;
 
@@ -794,8 +796,15 @@ public class ModbusWord
                             {
                                 // A masked write is read-modify-write: the current register is
                                 // read first, and only the bits under the mask are replaced. The
-                                // read and the write are two separate requests.
-                                Int16 originalValue = RealDriver.InnerDriverBase.ReadInt16(format_addr ?? "").Content;
+                                // read and the write are two separate requests; a failed read
+                                // ends the write with the read's failure.
+                                OperateResult<Int16> original = RealDriver.InnerDriverBase.ReadInt16(format_addr ?? "");
+                                if (!original.IsSuccess)
+                                {
+                                    result = original;
+                                    break;
+                                }
+                                Int16 originalValue = original.Content;
                                 int shiftCount = 0;
                                 UInt16 mask = bitMask;
                                 // The new value is shifted left by the mask's trailing zero count,
@@ -831,7 +840,13 @@ public class ModbusWord
                         {
                             if (bitEnable)
                             {
-                                UInt16 originalValue = RealDriver.InnerDriverBase.ReadUInt16(format_addr ?? "").Content;
+                                OperateResult<UInt16> original = RealDriver.InnerDriverBase.ReadUInt16(format_addr ?? "");
+                                if (!original.IsSuccess)
+                                {
+                                    result = original;
+                                    break;
+                                }
+                                UInt16 originalValue = original.Content;
                                 int shiftCount = 0;
                                 UInt16 mask = bitMask;
                                 while (((mask & 1) == 0) && mask != 0)
@@ -863,7 +878,13 @@ public class ModbusWord
                         {
                             if (bitEnable)
                             {
-                                Int32 originalValue = RealDriver.InnerDriverBase.ReadInt32(format_addr ?? "").Content;
+                                OperateResult<Int32> original = RealDriver.InnerDriverBase.ReadInt32(format_addr ?? "");
+                                if (!original.IsSuccess)
+                                {
+                                    result = original;
+                                    break;
+                                }
+                                Int32 originalValue = original.Content;
                                 int shiftCount = 0;
                                 UInt16 mask = bitMask;
                                 while (((mask & 1) == 0) && mask != 0)
@@ -872,7 +893,7 @@ public class ModbusWord
                                     ++shiftCount;
                                 }
                                 Int32 temp = p.Content << shiftCount;
-                                UInt16 reverseBitMask = (UInt16)~bitMask;
+                                Int32 reverseBitMask = ~bitMask;
                                 Int32 value = (Int32)((temp & bitMask) | (originalValue & reverseBitMask));
                                 result = RealDriver.InnerDriverBase.Write(format_addr, value);
                             }
@@ -893,7 +914,13 @@ public class ModbusWord
                         {
                             if (bitEnable)
                             {
-                                UInt32 originalValue = RealDriver.InnerDriverBase.ReadUInt32(format_addr ?? "").Content;
+                                OperateResult<UInt32> original = RealDriver.InnerDriverBase.ReadUInt32(format_addr ?? "");
+                                if (!original.IsSuccess)
+                                {
+                                    result = original;
+                                    break;
+                                }
+                                UInt32 originalValue = original.Content;
                                 int shiftCount = 0;
                                 UInt16 mask = bitMask;
                                 while (((mask & 1) == 0) && mask != 0)
@@ -902,7 +929,7 @@ public class ModbusWord
                                     ++shiftCount;
                                 }
                                 UInt32 temp = p.Content << shiftCount;
-                                UInt16 reverseBitMask = (UInt16)~bitMask;
+                                UInt32 reverseBitMask = ~(UInt32)bitMask;
                                 UInt32 value = (UInt32)((temp & bitMask) | (originalValue & reverseBitMask));
                                 result = RealDriver.InnerDriverBase.Write(format_addr, value);
                             }
@@ -923,7 +950,13 @@ public class ModbusWord
                         {
                             if (bitEnable)
                             {
-                                Int64 originalValue = RealDriver.InnerDriverBase.ReadInt64(format_addr ?? "").Content;
+                                OperateResult<Int64> original = RealDriver.InnerDriverBase.ReadInt64(format_addr ?? "");
+                                if (!original.IsSuccess)
+                                {
+                                    result = original;
+                                    break;
+                                }
+                                Int64 originalValue = original.Content;
                                 int shiftCount = 0;
                                 UInt16 mask = bitMask;
                                 while (((mask & 1) == 0) && mask != 0)
@@ -932,7 +965,7 @@ public class ModbusWord
                                     ++shiftCount;
                                 }
                                 Int64 temp = p.Content << shiftCount;
-                                UInt16 reverseBitMask = (UInt16)~bitMask;
+                                Int64 reverseBitMask = ~(Int64)bitMask;
                                 Int64 value = (Int64)((temp & bitMask) | (originalValue & reverseBitMask));
                                 result = RealDriver.InnerDriverBase.Write(format_addr, value);
                             }
@@ -953,7 +986,13 @@ public class ModbusWord
                         {
                             if (bitEnable)
                             {
-                                UInt64 originalValue = RealDriver.InnerDriverBase.ReadUInt64(format_addr ?? "").Content;
+                                OperateResult<UInt64> original = RealDriver.InnerDriverBase.ReadUInt64(format_addr ?? "");
+                                if (!original.IsSuccess)
+                                {
+                                    result = original;
+                                    break;
+                                }
+                                UInt64 originalValue = original.Content;
                                 int shiftCount = 0;
                                 UInt16 mask = bitMask;
                                 while (((mask & 1) == 0) && mask != 0)
@@ -962,7 +1001,7 @@ public class ModbusWord
                                     ++shiftCount;
                                 }
                                 UInt64 temp = p.Content << shiftCount;
-                                UInt16 reverseBitMask = (UInt16)~bitMask;
+                                UInt64 reverseBitMask = ~(UInt64)bitMask;
                                 UInt64 value = (UInt64)((temp & bitMask) | (originalValue & reverseBitMask));
                                 result = RealDriver.InnerDriverBase.Write(format_addr, value);
                             }

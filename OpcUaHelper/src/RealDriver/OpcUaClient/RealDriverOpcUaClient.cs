@@ -44,9 +44,10 @@ public class RealDriverOpcUaClient : RealDriverBase
     {
         try
         {
-            // Blocks for at most 3000 ms. A faulted connect rethrows here and makes Connect return
-            // false.
-            _opcUaClient.ConnectServer(myDevice.Uri).Wait(3000);
+            // Blocks for at most 3000 ms. A connect that is not done by then, or a faulted one
+            // that rethrows here, makes Connect return false.
+            if (!_opcUaClient.ConnectServer(myDevice.Uri).Wait(3000))
+                return false;
             myOPCUaGrouplist.Clear();
             if (myDevice.GroupList is null)
                 return true;
@@ -230,15 +231,15 @@ public class RealDriverOpcUaClient : RealDriverBase
     }
 
     /// <summary>
-    /// Each call opens its own client and waits at most 3000 ms to connect. A null nodeid browses
-    /// the Objects folder. Any exception is logged and returns null.
+    /// Each call opens its own client, waits at most 3000 ms to connect and disconnects at the
+    /// end. A null nodeid browses the Objects folder. Any exception is logged and returns null.
     /// </summary>
     public static ReferenceDescription[]? BrowserOpcUaItem(string uri, NodeId nodeid)
     {
 
+        OpcUaClientHelper opcUaClient = new OpcUaClientHelper();
         try
         {
-            OpcUaClientHelper opcUaClient = new OpcUaClientHelper();
             opcUaClient.ConnectServer(uri).Wait(3000);
             if (nodeid is null)
                  return opcUaClient.BrowseNodeReference(ObjectIds.ObjectsFolder);
@@ -247,6 +248,10 @@ public class RealDriverOpcUaClient : RealDriverBase
         {
             MyLogger.Error("BrowserOpcUaItem " + e.Message);
             return null;
+        }
+        finally
+        {
+            opcUaClient.Disconnect();
         }
     }
     /// <summary>
@@ -266,14 +271,14 @@ public class RealDriverOpcUaClient : RealDriverBase
         }
     }
     /// <summary>
-    /// Opens a separate connection per call. Results follow the order of nodeIds, or null on any
-    /// exception.
+    /// Opens a separate connection per call and disconnects it at the end. Results follow the
+    /// order of nodeIds, or null on any exception.
     /// </summary>
     public static DataValue[]? ReadNodes(string uri , NodeId[] nodeIds)
     {
+        OpcUaClientHelper opcUaClient = new OpcUaClientHelper();
         try
         {
-            OpcUaClientHelper opcUaClient = new OpcUaClientHelper();
             opcUaClient.ConnectServer(uri).Wait(3000);
             var values = opcUaClient.ReadNodes(nodeIds);
             return values.ToArray();
@@ -283,12 +288,16 @@ public class RealDriverOpcUaClient : RealDriverBase
             MyLogger.Error("ReadNodes " + e.Message);
             return null;
         }
+        finally
+        {
+            opcUaClient.Disconnect();
+        }
     }
     public static DataValue[]? ReadOneNode5Attr(string uri, NodeId[] nodeIds)
     {
+        OpcUaClientHelper opcUaClient = new OpcUaClientHelper();
         try
         {
-            OpcUaClientHelper opcUaClient = new OpcUaClientHelper();
             opcUaClient.ConnectServer(uri).Wait(3000);
             var values = opcUaClient.ReadOneNode5Attr(nodeIds.ToList());
             return values;
@@ -297,6 +306,10 @@ public class RealDriverOpcUaClient : RealDriverBase
         {
             MyLogger.Error("ReadOneNode5Attr " + e.Message);
             return null;
+        }
+        finally
+        {
+            opcUaClient.Disconnect();
         }
     }
 }
