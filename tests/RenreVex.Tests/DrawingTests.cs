@@ -35,6 +35,15 @@ public class DrawingTests
         byte[][] block = bmp.Take(new Rectangle(0, 0, 2, 2));
         Assert.Equal([[16, 16, 16, 17, 17, 17], [0, 0, 0, 1, 1, 1]], block);
         Assert.Throws<ArgumentOutOfRangeException>(() => bmp.Take(new Rectangle(2, 0, 2, 1)));
+
+        // 8×2、1位 BMP（两色调色板）：每行1字节补齐到4字节，自下而上
+        var ms = new MemoryStream();
+        var w = new BinaryWriter(ms);
+        w.Write("BM"u8.ToArray()); w.Write(62 + 8); w.Write(0); w.Write(62);
+        w.Write(40); w.Write(8); w.Write(2); w.Write((short)1); w.Write((short)1); w.Write(0); w.Write(8); w.Write(new byte[16]);
+        w.Write(new byte[8]); w.Write(new byte[] { 0x0F, 0, 0, 0, 0xA5, 0, 0, 0 });
+        using var mono = new BmpReader(ms.ToArray());
+        Assert.Equal(new byte[] { 0xA5 }, mono.Take(new Rectangle(0, 0, 8, 1)).Single());
     }
 
     static void Chunk(BinaryWriter w, string name, byte[] data)
@@ -75,17 +84,18 @@ public class DrawingTests
         (ushort tag, ushort type, uint count, uint value)[] entries =
         [
             (256, 3, 1, 2), (257, 3, 1, 2), (258, 3, 1, 8), (259, 3, 1, 1), (262, 3, 1, 1),
-            (273, 4, 2, 110), (278, 3, 1, 1), (279, 3, 2, 2 | 2 << 16)
+            (273, 4, 2, 122), (278, 3, 1, 1), (279, 3, 2, 2 | 2 << 16), (282, 5, 1, 134)
         ];
         w.Write((short)entries.Length);
         foreach (var e in entries) { w.Write(e.tag); w.Write(e.type); w.Write(e.count); w.Write(e.value); }
         w.Write(0);
-        w.Write(118); w.Write(120);                       // 110：两条带的偏移
-        w.Write(new byte[] { 1, 2, 3, 4 });              // 118：两条带，各2字节
+        w.Write(130); w.Write(132);                       // 122：两条带的偏移
+        w.Write(new byte[] { 1, 2, 3, 4 });              // 130：两条带，各2字节
+        w.Write(300); w.Write(1);                        // 134：XResolution 为 RATIONAL 300/1
         using var tiff = new TiffReader(ms.ToArray());
         var d = tiff.FileDirectory;
         Assert.Equal((TiffReader.ByteOrder.LittleEndian, (ushort)42), (tiff.FileHeader.ByteOrder, tiff.FileHeader.Identifier));
-        Assert.Equal((8, 2u, 2u), (d.Entries.Length, d.ImageWidth, d.ImageLength));
+        Assert.Equal((9, 2u, 2u, 300.0), (d.Entries.Length, d.ImageWidth, d.ImageLength, d.XResolution));
         Assert.Equal(new ushort[] { 8 }, d.BitsPerSample);
         Assert.Equal((TiffReader.TiffCompression.None, TiffReader.TiffPhotometricInterpretation.BlackIsZero), (d.Compression, d.PhotometricInterpretation));
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, tiff.GetImageData());

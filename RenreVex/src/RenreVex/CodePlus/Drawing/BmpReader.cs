@@ -88,21 +88,24 @@ namespace RenreVex.CodePlus.Drawing
                 }
                 else
                 {
-                    //每个像素的字节数
-                    int pixelByteCount = InfoHeader.BitCount / 8;
+                    //每个像素的位数（1位、4位图像一个字节含多个像素）
+                    int pixelBitCount = InfoHeader.BitCount;
 
-                    //行尾填充的字节数
-                    int repeatCount = (4 - InfoHeader.Width * pixelByteCount % 4) % 4;
+                    //每行的字节数，含行尾按4字节补齐的填充
+                    int rowByteCount = (InfoHeader.Width * pixelBitCount + 31) / 32 * 4;
+
+                    //矩形在行内的第一个字节
+                    int firstByte = rectangle.Left * pixelBitCount / 8;
 
                     //设置起始位置
                     Reader.BaseStream.Position = FileHeader.Offset +
-                        (InfoHeader.Height - rectangle.Top - rectangle.Height) * (InfoHeader.Width * pixelByteCount + repeatCount) + rectangle.Left * pixelByteCount;
+                        (InfoHeader.Height - rectangle.Top - rectangle.Height) * rowByteCount + firstByte;
 
-                    //每行要读取的字节数
-                    int readByteCount = rectangle.Width * pixelByteCount;
+                    //每行要读取的字节数：含矩形像素的各字节，不足一字节的像素格式可带上同一字节里矩形外的像素
+                    int readByteCount = ((rectangle.Left + rectangle.Width) * pixelBitCount + 7) / 8 - firstByte;
 
                     //每行要跳过的字节数
-                    int skipCount = (InfoHeader.Width - rectangle.Width) * pixelByteCount + repeatCount;
+                    int skipCount = rowByteCount - readByteCount;
 
                     List<byte[]> tempRaw = new List<byte[]>();
                     for (int i = 0; i < rectangle.Height; i++)

@@ -93,8 +93,8 @@ namespace RenreVex.CodePlus.Drawing
             public uint StripOffsets => GetEntry(TiffTags.StripOffsets).ValueOrOffset;
             public uint RowsPerStrip => GetEntry(TiffTags.RowsPerStrip).ValueOrOffset;
             public uint StripByteCounts => GetEntry(TiffTags.StripByteCounts).ValueOrOffset;
-            public uint XResolution => GetEntry(TiffTags.XResolution).ValueOrOffset;
-            public uint YResolution => GetEntry(TiffTags.YResolution).ValueOrOffset;
+            public double XResolution => BitConverter.ToUInt32(GetEntry(TiffTags.XResolution).Data, 0) / (double)BitConverter.ToUInt32(GetEntry(TiffTags.XResolution).Data, 4);
+            public double YResolution => BitConverter.ToUInt32(GetEntry(TiffTags.YResolution).Data, 0) / (double)BitConverter.ToUInt32(GetEntry(TiffTags.YResolution).Data, 4);
             public uint ResolutionUnit => GetEntry(TiffTags.ResolutionUnit).ValueOrOffset;
             public ushort[] BitsPerSample => GetEntry(TiffTags.BitsPerSample).Data.Slice(2).Take((int)GetEntry(TiffTags.BitsPerSample).Count).Select(x => BitConverter.ToUInt16(x, 0)).ToArray();
 
