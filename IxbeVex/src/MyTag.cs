@@ -1406,7 +1406,7 @@ namespace IxbeVex
 
         /// <summary>
         /// A mismatch between Value and DataType returns "-1", the same text a stored -1 produces.
-        /// For Bool, a mismatch returns "0".
+        /// For Bool, a mismatch returns "0". A String tag that holds no text yet returns "".
         /// </summary>
         public String GetValueContentAsString()
         {
@@ -1456,7 +1456,7 @@ namespace IxbeVex
                     return (Value as OperateResult<double>)?.Content.ToString() ?? "-1";
                 case DataType.String:
 
-                    return (Value as OperateResult<string>)?.Content.ToString() ?? "-1";
+                    return Value is OperateResult<string> str ? str.Content ?? "" : "-1";
                 default:
                     return "-1";
             }
@@ -1520,7 +1520,7 @@ namespace IxbeVex
                     return (Value as OperateResult<double>).Content.ToString();
                 case DataType.String:
 
-                    return (Value as OperateResult<string>).Content.ToString();
+                    return (Value as OperateResult<string>).Content ?? "";
                 default:
                     return "-1";
             }

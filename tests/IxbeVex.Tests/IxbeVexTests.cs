@@ -209,6 +209,9 @@ public class IxbeVexTests : IDisposable
     {
         // The type name comes back from the file in any case.
         var tag = MyTag.FactoryProduct(null, "T", DataTypeHelper.GetDataTypeFromString(type.ToString().ToUpper()));
+        // A new tag shows its default; a new String tag holds no text yet.
+        Assert.Equal(type == DataType.String ? "" : "0", tag.GetValueContentAsString());
+        Assert.Equal(tag.GetValueContentAsString(), tag.GetValueContentAsStringWithBoolText());
         Assert.Equal(parsed, tag.GetValueContentFromString(text));
         Assert.Equal(shown, tag.GetValueContentAsString());
     }
