@@ -1409,9 +1409,10 @@ namespace DotNet.GsmModem
         {
             lock (syncObj)
             {
-                // msgType is inserted as given. The reply goes through the same PDU parser, and
-                // Open has set PDU mode.
-                string atCom = string.Format("AT+CMGL={0}", msgType);
+                // Open has set PDU mode and the reply goes through the PDU parser, so the type is
+                // sent as its PDU-mode number: the four types above and "ALL" are 0 to 4. An
+                // unknown type is sent as -1, which the modem refuses.
+                string atCom = string.Format("AT+CMGL={0}", Array.IndexOf(new[] { "REC UNREAD", "REC READ", "STO UNSENT", "STO SENT", "ALL" }, msgType.Trim('"')));
                 return ReadAllMsgByAtCom(atCom);
             }
         }

@@ -87,6 +87,8 @@ public class ModemTests
         Assert.Null(gsm.ReadMsgByIndex(2));                   // 解不开的短信不论是否自动删除都删掉
         Assert.Equal(new[] { 1 }, rig.Modem.Stored.Keys);
         Assert.Equal("hellohello", Assert.Single(gsm.ReadAllMsgByPduMode(Convert.ToUInt32(GsmModemMsgType.SM_All))).MsgContent);
+        Assert.Equal("hellohello", Assert.Single(gsm.ReadAllMsgByTextMode("REC READ")).MsgContent);
+        Assert.Empty(gsm.ReadAllMsgByTextMode("REC UNREAD"));
         gsm.DeleteMsgByIndex(1);
         Assert.Empty(rig.Modem.Stored);
         Assert.ThrowsAny<Exception>(() => gsm.ReadMsgByIndex(1));
