@@ -80,19 +80,19 @@ namespace RenreVex.CodePlus.Drawing
             {
                 byte[][] raw;
 
+                //每行的字节数，含行尾按4字节补齐的填充
+                int rowByteCount = (InfoHeader.Width * InfoHeader.BitCount + 31) / 32 * 4;
+
                 if (rectangle == Rectangle.Empty)   //为空时图像为全图
                 {
                     Reader.BaseStream.Position = FileHeader.Offset;
                     raw = Reader.ReadBytes((int)(FileHeader.Size - FileHeader.Offset))
-                        .Slice((InfoHeader.Width * InfoHeader.BitCount + 31) / 32 * 4).ToArray();
+                        .Slice(rowByteCount).ToArray();
                 }
                 else
                 {
                     //每个像素的位数（1位、4位图像一个字节含多个像素）
                     int pixelBitCount = InfoHeader.BitCount;
-
-                    //每行的字节数，含行尾按4字节补齐的填充
-                    int rowByteCount = (InfoHeader.Width * pixelBitCount + 31) / 32 * 4;
 
                     //矩形在行内的第一个字节
                     int firstByte = rectangle.Left * pixelBitCount / 8;

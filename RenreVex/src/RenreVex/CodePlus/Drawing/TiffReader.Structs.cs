@@ -93,8 +93,8 @@ namespace RenreVex.CodePlus.Drawing
             public uint StripOffsets => GetEntry(TiffTags.StripOffsets).ValueOrOffset;
             public uint RowsPerStrip => GetEntry(TiffTags.RowsPerStrip).ValueOrOffset;
             public uint StripByteCounts => GetEntry(TiffTags.StripByteCounts).ValueOrOffset;
-            public double XResolution => BitConverter.ToUInt32(GetEntry(TiffTags.XResolution).Data, 0) / (double)BitConverter.ToUInt32(GetEntry(TiffTags.XResolution).Data, 4);
-            public double YResolution => BitConverter.ToUInt32(GetEntry(TiffTags.YResolution).Data, 0) / (double)BitConverter.ToUInt32(GetEntry(TiffTags.YResolution).Data, 4);
+            public double XResolution => GetRational(TiffTags.XResolution);
+            public double YResolution => GetRational(TiffTags.YResolution);
             public uint ResolutionUnit => GetEntry(TiffTags.ResolutionUnit).ValueOrOffset;
             public ushort[] BitsPerSample => GetEntry(TiffTags.BitsPerSample).Data.Slice(2).Take((int)GetEntry(TiffTags.BitsPerSample).Count).Select(x => BitConverter.ToUInt16(x, 0)).ToArray();
 
@@ -122,6 +122,15 @@ namespace RenreVex.CodePlus.Drawing
             }
 
             public TiffDirectoryEntry GetEntry(TiffTags tag) => Entries.FirstOrDefault(e => e.Tag == tag);
+
+            /// <summary>
+            /// RATIONAL 条目的值：分子除以分母
+            /// </summary>
+            private double GetRational(TiffTags tag)
+            {
+                byte[] data = GetEntry(tag).Data;
+                return BitConverter.ToUInt32(data, 0) / (double)BitConverter.ToUInt32(data, 4);
+            }
         }
 
         /// <summary>
